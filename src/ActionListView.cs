@@ -6,16 +6,6 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 
-public struct OpRequest{
-	public Operation operation;
-	public RectTransform targetCell;
-
-	public OpRequest(Operation operation, RectTransform targetCell){
-		this.operation = operation;
-		this.targetCell = targetCell;
-	}
-}
-
 /// <summary>
 /// Hosts both actions and items in one table; ShowActions picks a data source per list, and each
 /// factory rebinds a recycled cell to a new operation.

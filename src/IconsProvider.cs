@@ -14,7 +14,7 @@ public class IconsProvider : MonoBehaviour
 	    Instance = this;
 	}
 
-    public Sprite Get (string s, bool ico)
+    public Sprite Get (string s, bool ico = false)
     {
         if (!ico)
         {

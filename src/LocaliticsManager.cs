@@ -309,7 +309,7 @@ public class LocaliticsManager : MonoBehaviour
         
         connections.add = GameController.instance.player.vkData.vkProfileInfo.Subscribe(profile => {
             string gender = string.Empty;
-            if (profile == null || profile.gender == VKProfileInfo.Gender.Unknown) {
+            if (profile == null || profile.gender == VKGender.Unknown) {
                 gender = "Unknown";
             }
             else {
@@ -605,7 +605,7 @@ public class LocaliticsManager : MonoBehaviour
             Dictionary<string, string> dictionary = this.LevelAndSession(this.data.sessionNum.Value, this.player.level.Value);
             // The sale index starts at zero, so 1 is added to make the name start from "Sale1".
             dictionary.Add("Name", "Sale" + (e.Item2 + 1));
-            dictionary.Add("Status", e.Item1 == StockEvent.Purchase ? "Purchase" : "Drop");
+            dictionary.Add("Status", e.Item1 == StockEvent.StockPurchased ? "Purchase" : "Drop");
             this.SendEvent(LocaliticsEventType.Sales, dictionary, 0);
         });
         connections.add = this.player.goldSpent.Subscribe(e => {

@@ -33,7 +33,7 @@ public class StudentView : MonoBehaviour {
     public GameObject GoodEmotion;
     public GameObject Eyes;
 
-    public DSSDKWindow DssdkWindow;
+    public DSSDKQuation DssdkWindow;
 
     public ParticleNode actionParticles;
     /// <summary>

@@ -489,7 +489,7 @@ public class TutorialScenario
 
 		scenario.tasks.Add(new TutorialTask { type = TutorialTask.Type.Action, charId = student, target = new NavInfo(ResourceType.Money), text = "tutor3", pressCount = 2 });
 		scenario.tasks.Add(new TutorialTask { type = TutorialTask.Type.Action, charId = student, target = new NavInfo(ResourceType.Money), text = "tutor4", pressCount = 4 });
-		scenario.tasks.Add(new TutorialTask { type = TutorialTask.Type.Action, charId = student, target = new NavInfo(ResourceType.Health), text = " tutor5", pressCount = 2 });
+		scenario.tasks.Add(new TutorialTask { type = TutorialTask.Type.Action, charId = student, target = new NavInfo(ResourceType.Health), text = "tutor5", pressCount = 2 });
 		scenario.tasks.Add(new TutorialTask { type = TutorialTask.Type.Action, charId = student, target = new NavInfo(ResourceType.Joy), text = "tutor6", pressCount = 3 });
 		scenario.tasks.Add(new TutorialTask { type = TutorialTask.Type.LevelUp, charId = student, target = new NavInfo(ResourceType.Money), text = "tutor7", actionIndex = 0, pressCount = 1 });
 

@@ -1,3 +1,4 @@
+using Range = UnityEngine.SocialPlatforms.Range;
 using UnityEngine.SocialPlatforms;
 using System;
 using UnityEngine;

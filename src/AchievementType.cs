@@ -1,0 +1,10 @@
+public enum AchievementType
+{
+	Level,
+	MoneyGain,
+	HealthRestore,
+	JoyRestore,
+	KnowledgeRestore,
+	AllInCategory,
+	EachCategoryItem
+}

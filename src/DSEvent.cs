@@ -1,0 +1,4 @@
+public class DSEvent
+{
+	public string name;
+}

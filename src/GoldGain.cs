@@ -1,0 +1,11 @@
+public enum GoldGain
+{
+	InApp,
+	Offerwall,
+	VideoAds,
+	Free,
+	InviteFriend,
+	VKJoinGroup,
+	VKLogin,
+	Ds
+}

@@ -1,0 +1,6 @@
+public class GoldGainInfo
+{
+	public long ammount;
+	public GoldGain type;
+	public string name;
+}

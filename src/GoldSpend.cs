@@ -1,0 +1,9 @@
+public enum GoldSpend
+{
+	PremiumItems,
+	Stats,
+	Death,
+	Rubles,
+	BuyNowWithCat,
+	SpeedUp
+}

@@ -1,0 +1,7 @@
+public class GoldSpendInfo
+{
+	public long ammount;
+	public GoldSpend type;
+	public string name;
+	public ResourceType cat;
+}

@@ -1,0 +1,9 @@
+using System;
+
+[Serializable]
+public class JobInfo
+{
+	public int daysToPay;
+	public long payAmmount;
+	public int payInterval;
+}

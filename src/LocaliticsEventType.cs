@@ -1,0 +1,20 @@
+public enum LocaliticsEventType
+{
+	Ads,
+	Death,
+	Events,
+	GoldDec,
+	GoldInc,
+	Install,
+	Revenue,
+	RubDec,
+	RubInc,
+	SessionEnd,
+	SessionEndDev,
+	SessionStart,
+	LevelUp,
+	ErrorReport,
+	Tutorial,
+	Sales,
+	DC
+}

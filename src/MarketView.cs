@@ -1,0 +1,65 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// One market offer: name, description, icon, price and what it gives. clickButton is the root
+/// Button unless the prefab names another.
+/// </summary>
+public class MarketView : MonoBehaviour
+{
+	public Text priceText;
+	public Text itemName;
+	public Text description;
+	public Text incomeText;
+	public Text timer;
+	public Image iconImage;
+	public Button clickButton;
+
+	void Awake()
+	{
+		if (clickButton == null) {
+			clickButton = GetComponent<Button>();
+		}
+	}
+
+	/// <summary>
+	/// deliveryPrice is added to the gold price (fast buy of an item still being delivered).
+	/// </summary>
+	public void Init(MarketItem item, int deliveryPrice)
+	{
+		itemName.text = item.Name;
+		description.text = item.Desc;
+		iconImage.sprite = ActionViewBase.FindIcon(item.icon);
+		priceText.text = Utils.GetNumberRepresentation(item.price + deliveryPrice);
+		if (item.isGoldGiving) {
+			SetIncome(item.income);
+		}
+	}
+
+	public void SetIncome(long income)
+	{
+		if (incomeText != null) {
+			incomeText.text = Utils.GetNumberRepresentation(income);
+		}
+	}
+
+	public void SetAvailable(bool available)
+	{
+		clickButton.interactable = available;
+	}
+
+	/// <summary>
+	/// An empty store title keeps the catalogue name.
+	/// </summary>
+	public void SetMarketName(string name)
+	{
+		if (!string.IsNullOrEmpty(name)) {
+			itemName.text = name;
+		}
+	}
+
+	public void SetPriceString(string price)
+	{
+		priceText.text = price;
+	}
+}

@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
+using UnityEngine;
+
+/// <summary>
+/// Keeps objects in files under Application.persistentDataPath, one per key, with BinaryFormatter.
+/// </summary>
+public static class PersistentData
+{
+	static string PathFor(string key)
+	{
+		return Path.Combine(Application.persistentDataPath, key + ".sav");
+	}
+
+	/// <summary>
+	/// Writes to a temporary file first, so a failed save leaves the previous one intact.
+	/// </summary>
+	public static void Save<T>(T value, string key)
+	{
+		var path = PathFor(key);
+		var tmp = path + ".tmp";
+		try
+		{
+			using (var file = File.Create(tmp))
+			{
+				new BinaryFormatter().Serialize(file, value);
+			}
+			File.Move(tmp, path, true);
+		}
+		catch (Exception e)
+		{
+			Debug.LogError("save error for " + key + ": " + e.Message);
+		}
+	}
+
+	/// <summary>
+	/// Null when nothing is stored under the key or the stored data cannot be read.
+	/// </summary>
+	public static T Load<T>(string key) where T : class
+	{
+		var path = PathFor(key);
+		if (!File.Exists(path))
+			return null;
+		try
+		{
+			using (var file = File.OpenRead(path))
+			{
+				return new BinaryFormatter().Deserialize(file) as T;
+			}
+		}
+		catch (Exception e)
+		{
+			Debug.LogError("load error for " + key + ": " + e.Message);
+			return null;
+		}
+	}
+}

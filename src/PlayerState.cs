@@ -1,0 +1,7 @@
+public enum PlayerState
+{
+	Normal,
+	LowHealth,
+	LowJoy,
+	LowKnowledge
+}

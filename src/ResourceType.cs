@@ -1,0 +1,19 @@
+public enum ResourceType
+{
+	Invalid,
+	Health,
+	Joy,
+	Knowledge,
+	Money,
+	Business,
+	Clothes,
+	Girls,
+	Gadgets,
+	Cars,
+	Doge,
+	Appartamens,
+	PussyCat,
+	PremiumShop,
+	Shop,
+	WallPaper
+}

@@ -1,0 +1,7 @@
+public enum RubleGain
+{
+	Gold,
+	Job,
+	Salary,
+	Event
+}

@@ -1,0 +1,6 @@
+public class RubleGainInfo
+{
+	public long amount;
+	public RubleGain type;
+	public string name;
+}

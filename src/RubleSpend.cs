@@ -1,0 +1,7 @@
+public enum RubleSpend
+{
+	Action,
+	Item,
+	Event,
+	Static
+}

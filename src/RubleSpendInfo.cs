@@ -1,0 +1,7 @@
+public class RubleSpendInfo
+{
+	public long amount;
+	public RubleSpend type;
+	public string name;
+	public ResourceType cat;
+}

@@ -1,0 +1,5 @@
+public enum StockEvent
+{
+	StockStarted,
+	StockPurchased
+}

@@ -1,0 +1,128 @@
+// Stand-in for AdMob (GoogleMobileAds.Api): requests always fill; a banner loads and shows, an interstitial loads, opens and closes, events on later frames.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace GoogleMobileAds.Api
+{
+	public class AdRequest
+	{
+		internal readonly List<string> keywords = new List<string>();
+
+		public class Builder
+		{
+			readonly AdRequest request = new AdRequest();
+
+			public Builder AddTestDevice(string deviceId)
+			{
+				return this;
+			}
+
+			public Builder AddKeyword(string keyword)
+			{
+				request.keywords.Add(keyword);
+				return this;
+			}
+
+			public AdRequest Build()
+			{
+				return request;
+			}
+		}
+	}
+
+	public class AdFailedToLoadEventArgs : EventArgs
+	{
+		public string Message { get; set; }
+	}
+
+	public class AdSize
+	{
+		public static readonly AdSize SmartBanner = new AdSize();
+	}
+
+	public enum AdPosition
+	{
+		Top,
+		Bottom
+	}
+
+	public class BannerView
+	{
+		public event EventHandler<EventArgs> AdLoaded;
+		public event EventHandler<AdFailedToLoadEventArgs> AdFailedToLoad;
+		public event EventHandler<EventArgs> AdOpened;
+		public event EventHandler<EventArgs> AdClosing;
+		public event EventHandler<EventArgs> AdClosed;
+		public event EventHandler<EventArgs> AdLeftApplication;
+
+		readonly string adUnitId;
+		readonly AdPosition position;
+
+		public BannerView(string adUnitId, AdSize adSize, AdPosition position)
+		{
+			this.adUnitId = adUnitId;
+			this.position = position;
+		}
+
+		public void LoadAd(AdRequest request)
+		{
+			Debug.Log("AdMob: banner " + adUnitId + " loading, keywords " + string.Join(",", request.keywords));
+			Later.Run(() => AdLoaded?.Invoke(this, EventArgs.Empty));
+		}
+
+		public void Show()
+		{
+			Debug.Log("AdMob: banner shown at " + position);
+		}
+
+		public void Hide()
+		{
+			Debug.Log("AdMob: banner hidden");
+		}
+	}
+
+	public class InterstitialAd
+	{
+		public event EventHandler<EventArgs> AdOpened;
+		public event EventHandler<EventArgs> AdClosed;
+		public event EventHandler<EventArgs> AdLeftApplication;
+		public event EventHandler<AdFailedToLoadEventArgs> AdFailedToLoad;
+
+		readonly string adUnitId;
+		bool loaded;
+		bool destroyed;
+
+		public InterstitialAd(string adUnitId)
+		{
+			this.adUnitId = adUnitId;
+		}
+
+		public void LoadAd(AdRequest request)
+		{
+			Debug.Log("AdMob: interstitial " + adUnitId + " loading");
+			Later.Run(() => loaded = !destroyed);
+		}
+
+		public bool IsLoaded()
+		{
+			return loaded;
+		}
+
+		/// <summary>Opens the loaded ad; the user closes it without clicking. An interstitial shows once.</summary>
+		public void Show()
+		{
+			if (!loaded) return;
+			loaded = false;
+			Debug.Log("AdMob: interstitial shown");
+			Later.Run(() => AdOpened?.Invoke(this, EventArgs.Empty));
+			Later.Run(() => AdClosed?.Invoke(this, EventArgs.Empty), 2);
+		}
+
+		public void Destroy()
+		{
+			destroyed = true;
+			loaded = false;
+		}
+	}
+}

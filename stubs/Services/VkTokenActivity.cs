@@ -1,0 +1,78 @@
+// Stand-in for the Android activity com.example.vksuspiciousactivity.VkTokenActivity (VK login, profile, friends): answers the SuspiciousVKWrapper object by UnitySendMessage, with the data of vk.json.
+using System;
+using System.IO;
+using System.Text.Json;
+
+namespace UnityEngine
+{
+	internal static class VkTokenActivity
+	{
+		internal const string className = "com.example.vksuspiciousactivity.VkTokenActivity";
+		const string receiver = "SuspiciousVKWrapper";
+		const string notAuthorized = "{\"error\":{\"error_code\":5,\"error_msg\":\"User authorization failed\"}}";
+
+		static bool loggedIn;
+		static JsonElement data;
+
+		internal static object CallStatic(string method, object[] args)
+		{
+			if (method == "IsLoggedIn")
+				return loggedIn;
+			Debug.Log("VK activity: " + method + (args.Length > 0 ? " " + string.Join(",", args) : ""));
+			switch (method) {
+				case "Login":
+					loggedIn = true;
+					Send("LogInResponse", "success");
+					break;
+				case "Logout":
+					loggedIn = false;
+					break;
+				case "GetUserProfile":
+					Send("ProfileResponse", Data("profile"));
+					break;
+				case "GetFriendList":
+					Send("FriendListResponse", Data("friends"));
+					Send("FriendListAppUsersResponse", Data("appUsers"));
+					break;
+				case "JoinGroup":
+				case "InviteFriend":
+					Send(method + "Response", loggedIn ? "{\"response\":1}" : notAuthorized);
+					break;
+				case "RequestUserOrigin":
+					Send("UserOriginResponse", "1");
+					break;
+			}
+			return null;
+		}
+
+		/// <summary>A reply of the VK API from vk.json, or its authorization error while logged out.</summary>
+		static string Data(string name)
+		{
+			if (!loggedIn) return notAuthorized;
+			if (data.ValueKind == JsonValueKind.Undefined)
+				data = JsonSerializer.Deserialize<JsonElement>(File.ReadAllText(DataFile()));
+			return data.GetProperty(name).GetRawText();
+		}
+
+		static string DataFile()
+		{
+			foreach (var start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() }) {
+				for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent) {
+					var file = Path.Combine(dir.FullName, "stubs", "Services", "vk.json");
+					if (File.Exists(file)) return file;
+				}
+			}
+			throw new FileNotFoundException("stubs/Services/vk.json");
+		}
+
+		/// <summary>UnitySendMessage: delivered on the next frame to the wrapper's object.</summary>
+		static void Send(string method, string text)
+		{
+			Later.Run(() => {
+				var target = GameObject.Find(receiver);
+				if (target != null)
+					target.SendMessage(method, text);
+			});
+		}
+	}
+}

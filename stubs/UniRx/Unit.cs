@@ -1,0 +1,13 @@
+// Stand-in for UniRx.Unit (UniRx): the value-less notification.
+namespace UniRx
+{
+	public struct Unit
+	{
+		public static readonly Unit Default = new Unit();
+
+		public override string ToString()
+		{
+			return "()";
+		}
+	}
+}

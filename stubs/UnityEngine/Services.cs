@@ -1,0 +1,139 @@
+// Stand-in for Unity's runtime services (Unity engine): Time, Debug, Application, Screen, Input, PlayerPrefs, attributes.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine
+{
+	public static class Time
+	{
+		public static float deltaTime { get; internal set; }
+		public static float time { get; internal set; }
+		public static int frameCount { get; internal set; }
+	}
+
+	public static class Debug
+	{
+		// Every logged error and exception, so a test or the player can check that none happened.
+		public static readonly List<string> errors = new List<string>();
+		// Silences Log and LogWarning (not errors).
+		public static bool quiet;
+
+		public static void Log(object message)
+		{
+			if (!quiet)
+				Console.WriteLine(message);
+		}
+
+		public static void LogWarning(object message)
+		{
+			if (!quiet)
+				Console.WriteLine("WARNING: " + message);
+		}
+
+		public static void LogError(object message)
+		{
+			lock (errors)
+				errors.Add(message?.ToString());
+			Console.WriteLine("ERROR: " + message);
+		}
+
+		public static void LogException(Exception exception) => LogError(exception);
+	}
+
+	public enum RuntimePlatform { IPhonePlayer = 8, Android = 11 }
+
+	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+
+	public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation }
+
+	public static class Application
+	{
+		public static bool isEditor => false;
+		public static RuntimePlatform platform => RuntimePlatform.Android;
+		public static string persistentDataPath => Engine.persistentDataPath;
+		public static NetworkReachability internetReachability =>
+			Engine.wwwHosts.Count == 0 ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork;
+		public static void OpenURL(string url) => Console.WriteLine("OpenURL: " + url);
+	}
+
+	public static class Screen
+	{
+		public static int width { get; set; } = 640;
+		public static int height { get; set; } = 1136;
+		public static float dpi { get; set; } = 320;
+		public static bool autorotateToPortrait { get; set; }
+		public static bool autorotateToPortraitUpsideDown { get; set; }
+		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
+
+		public static void SetResolution(int width, int height, bool fullscreen)
+		{
+			Screen.width = width;
+			Screen.height = height;
+		}
+	}
+
+	public static class Input
+	{
+		public static int touchCount => 0;
+		public static bool multiTouchEnabled { get; set; } = true;
+		public static bool GetMouseButton(int button) => false;
+	}
+
+	// Kept in PlayerPrefs.txt under persistentDataPath, one `key=value` a line, written on every change.
+	public static class PlayerPrefs
+	{
+		static Dictionary<string, int> values;
+		static string loadedFrom;
+
+		static string File => Path.Combine(Engine.persistentDataPath, "PlayerPrefs.txt");
+
+		static Dictionary<string, int> Values
+		{
+			get
+			{
+				if (values == null || loadedFrom != File) {
+					loadedFrom = File;
+					values = new Dictionary<string, int>();
+					if (System.IO.File.Exists(loadedFrom))
+						foreach (var line in System.IO.File.ReadAllLines(loadedFrom)) {
+							int eq = line.LastIndexOf('=');
+							if (eq > 0 && int.TryParse(line.Substring(eq + 1), out var v))
+								values[line.Substring(0, eq)] = v;
+						}
+				}
+				return values;
+			}
+		}
+
+		public static bool HasKey(string key) => Values.ContainsKey(key);
+
+		public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out var v) ? v : defaultValue;
+
+		public static void SetInt(string key, int value)
+		{
+			Values[key] = value;
+			Save();
+		}
+
+		public static void Save() => System.IO.File.WriteAllLines(File, Values.Select(p => p.Key + "=" + p.Value));
+
+		internal static void Forget() => values = null;
+	}
+
+	[AttributeUsage(AttributeTargets.Field)]
+	public sealed class HideInInspector : Attribute { }
+
+	[AttributeUsage(AttributeTargets.Field)]
+	public sealed class SerializeField : Attribute { }
+
+	public static class RectTransformUtility
+	{
+		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam) =>
+			rect != null && rect.ScreenRect().Contains(screenPoint);
+
+		// Positions are already screen pixels in this stand-in (see RectTransform).
+		public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => new Vector2(worldPoint.x, worldPoint.y);
+	}
+}
