@@ -13,20 +13,14 @@ public static class PersistentData
 		return Path.Combine(Application.persistentDataPath, key + ".sav");
 	}
 
-	/// <summary>
-	/// Writes to a temporary file first, so a failed save leaves the previous one intact.
-	/// </summary>
 	public static void Save<T>(T value, string key)
 	{
-		var path = PathFor(key);
-		var tmp = path + ".tmp";
 		try
 		{
-			using (var file = File.Create(tmp))
+			using (var file = File.Create(PathFor(key)))
 			{
 				new BinaryFormatter().Serialize(file, value);
 			}
-			File.Move(tmp, path, true);
 		}
 		catch (Exception e)
 		{

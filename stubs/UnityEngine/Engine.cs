@@ -64,13 +64,13 @@ namespace UnityEngine
 				if (w.Poll())
 					pendingWww.Remove(w);
 			foreach (var b in behaviours.ToArray())
-				if (b.isOn && !b.started && !b.destroyed) {
+				if (b.running && !b.started && !b.destroyed) {
 					b.started = true;
 					if (b.Send("Start") is IEnumerator routine)
 						b.StartCoroutine(routine);
 				}
 			foreach (var b in behaviours.ToArray())
-				if (b.isOn && b.started && !b.destroyed)
+				if (b.running && b.started && !b.destroyed)
 					b.Send("Update");
 			foreach (var c in coroutines.ToArray())
 				if (!c.done && Alive(c) && Ready(c))
@@ -99,7 +99,7 @@ namespace UnityEngine
 		public static void ApplicationPause(bool paused)
 		{
 			foreach (var b in behaviours.ToArray())
-				if (b.isOn && !b.destroyed) {
+				if (b.running && !b.destroyed) {
 					b.Send("OnApplicationPause", paused);
 					b.Send("OnApplicationPause");
 				}
@@ -108,7 +108,7 @@ namespace UnityEngine
 		public static void ApplicationQuit()
 		{
 			foreach (var b in behaviours.ToArray())
-				if (b.isOn && !b.destroyed)
+				if (b.running && !b.destroyed)
 					b.Send("OnApplicationQuit");
 		}
 
@@ -219,8 +219,8 @@ namespace UnityEngine
 		{
 			if (!(c is MonoBehaviour b))
 				return;
-			if (b.isOn) {
-				b.isOn = false;
+			if (b.running) {
+				b.running = false;
 				b.Send("OnDisable");
 			}
 			if (b.awoken)

@@ -11,8 +11,8 @@ namespace UnityEngine
 		static readonly Dictionary<(Type, string, int), MethodInfo> messages = new Dictionary<(Type, string, int), MethodInfo>();
 		static readonly object[] none = new object[0];
 
-		// awoken: Awake ran; isOn: OnEnable ran and OnDisable not since; started: Start ran.
-		[NonSerialized] internal bool awoken, isOn, started;
+		// awoken: Awake ran; running: OnEnable ran and OnDisable not since; started: Start ran.
+		[NonSerialized] internal bool awoken, running, started;
 
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
@@ -49,11 +49,11 @@ namespace UnityEngine
 				Send("Awake");
 			}
 			bool on = enabled && Active();
-			if (on && !isOn) {
-				isOn = true;
+			if (on && !running) {
+				running = true;
 				Send("OnEnable");
-			} else if (!on && isOn) {
-				isOn = false;
+			} else if (!on && running) {
+				running = false;
 				Send("OnDisable");
 			}
 			if (!Active())
