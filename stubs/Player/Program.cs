@@ -67,18 +67,23 @@ public static class Program
 	/// </summary>
 	public static string SaveGameData(string file)
 	{
-		var options = new JsonSerializerOptions {
-			IncludeFields = true,
-			Converters = { new JsonStringEnumConverter() },
-			TypeInfoResolver = new DefaultJsonTypeInfoResolver { Modifiers = { SkipNonSerialized } },
-		};
-		var d = JsonSerializer.Deserialize<GameData>(File.ReadAllText(file), options);
+		var d = ReadCatalogue(file);
 		GameDataLoader.saveGameData(d);
 		var cats = new[] { d.healthCat, d.joyCat, d.knowledgeCat, d.businessCat, d.moneyCat, d.clothes, d.vehicles, d.girls, d.gadgets, d.premiumShop };
 		return string.Format("wrote Assets/Resources/gd.bytes ({0} bytes) from {1}: {2} operations, {3} events, {4} market items, {5} levels, {6} achievements",
 			new FileInfo("Assets/Resources/gd.bytes").Length, file,
 			cats.Sum(c => c.subcategories.Sum(s => s.operations.Count)), d.events.Count,
 			d.market.Sum(c => c.marketitems.Count), d.levels.Count, d.achievements.Count);
+	}
+
+	public static GameData ReadCatalogue(string file)
+	{
+		var options = new JsonSerializerOptions {
+			IncludeFields = true,
+			Converters = { new JsonStringEnumConverter() },
+			TypeInfoResolver = new DefaultJsonTypeInfoResolver { Modifiers = { SkipNonSerialized } },
+		};
+		return JsonSerializer.Deserialize<GameData>(File.ReadAllText(file), options);
 	}
 
 	static void SkipNonSerialized(JsonTypeInfo info)
