@@ -39,12 +39,18 @@ public static class Commands
 	/// <summary>Active objects on the canvas with their paths; same-named siblings get #2, #3... as in `screen`.</summary>
 	static IEnumerable<(string path, GameObject go)> Walk()
 	{
-		var stack = new Stack<(string, GameObject)>(Named(Engine.RootObjects(), "").Reverse());
+		var stack = new Stack<(string, GameObject)>(Named(Canvases(), "").Reverse());
 		while (stack.Count > 0) {
 			var (path, go) = stack.Pop();
 			yield return (path, go);
 			foreach (var c in Named(Children(go), path + "/").Reverse()) stack.Push(c);
 		}
+	}
+
+	/// <summary>What the screen draws: root objects with a Canvas (a window waiting in the popup queue has none).</summary>
+	static IEnumerable<GameObject> Canvases()
+	{
+		return Engine.RootObjects().Where(o => o.GetComponent<Canvas>() != null);
 	}
 
 	static IEnumerable<GameObject> Children(GameObject go)
@@ -74,7 +80,7 @@ public static class Commands
 	static string Print()
 	{
 		var sb = new StringBuilder();
-		foreach (var (path, go) in Named(Engine.RootObjects(), "")) Print(go, path, 0, sb);
+		foreach (var (path, go) in Named(Canvases(), "")) Print(go, path, 0, sb);
 		return sb.ToString().TrimEnd();
 	}
 

@@ -39,7 +39,10 @@ namespace UnityEngine
 			}
 		}
 
-		public static readonly SocialPlatforms.ILocalUser localUser = new LocalUser();
+		public static SocialPlatforms.ILocalUser localUser { get; private set; } = new LocalUser();
+
+		// A new start of the app (Engine.Reset) is signed out.
+		internal static void SignOut() => localUser = new LocalUser();
 
 		/// <summary>Reported progress by achievement id, and the latest score by leaderboard id.</summary>
 		public static readonly Dictionary<string, double> achievements = new Dictionary<string, double>();

@@ -134,6 +134,7 @@ namespace UnityEngine
 			lock (Debug.errors)
 				Debug.errors.Clear();
 			PlayerPrefs.Forget();
+			Social.SignOut();
 		}
 
 		internal static int RootIndex(GameObject go) => RootObjects().ToList().IndexOf(go);

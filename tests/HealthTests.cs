@@ -1,0 +1,196 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class HealthTests
+{
+	/// <summary>
+	/// A player who has done the tutorial (its end clears firstTime; step 5 is what StartNewGame gives a returning
+	/// player, so no later scenario starts) and closed the video offer just before (its 5-minute lock), saved on
+	/// pause and read back on the next start.
+	/// </summary>
+	static void StartReturningPlayer(Action<PlayerData> setup)
+	{
+		Game.Start();
+		Game.player.persistent.firstTime = false;
+		Game.player.persistent.tutorialStep.Value = 5;
+		Game.player.lastAdsVideoWindowUse.Value = DateTime.Now;
+		setup(Game.player);
+		Commands.Run("pause");
+		Game.Start(false);
+	}
+
+	/// <summary>Taps the cell and lets its half-second cool-down pass.</summary>
+	static void Tap(string path)
+	{
+		Assert.StartsWith("clicked", Game.Click(path));
+		Game.Wait(0.6f);
+	}
+
+	const string flyers = "Cells/ActionView(Clone)";
+
+	[Fact]
+	public void SixBadTurnsEndInDeathAndANewGameStartsOver()
+	{
+		StartReturningPlayer(p => p.health.Value = 2);
+		Tap(flyers);
+		var screen = Game.Screen();
+		Assert.Contains("NearDeath(Clone) [window_bg]\n      Title \"" + I18n.Get("heart_broke").Value, screen);
+		Assert.Contains("Turns \"5\"", screen);
+		Assert.Contains("RestoreButton [item_bg] <button>", screen);
+		for (var left = 4; left > 0; left--) {
+			Tap(flyers);
+			Assert.Contains("Turns \"" + left + "\"", Game.Screen());
+		}
+		Tap(flyers);
+		screen = Game.Screen();
+		Assert.Contains("DeathWindow(Clone) [window_bg]\n      Title \"" + I18n.Get("heart_broke").Value, screen);
+		Assert.Contains("RebornButton [item_bg] <button>", screen);
+		Assert.Contains("Price \"30\"", screen);
+		Assert.Contains("DeathButton [button_red] <button>", screen);
+		Assert.False(Game.gc.isPlayerAlive);
+
+		Tap("DeathButton");
+		Game.Wait(1);
+		Assert.True(Game.gc.isPlayerAlive);
+		Assert.Equal(1, Game.player.level.Value);
+		Assert.Equal(400, Game.player.turns.Value);
+		Assert.Equal(100, Game.player.health.Value);
+		screen = Game.Screen();
+		Assert.DoesNotContain("DeathWindow(Clone)", screen);
+		Assert.DoesNotContain("NearDeath(Clone)", screen);
+		Assert.Empty(Debug.errors);
+	}
+
+	[Fact]
+	public void RestoreInTimeEndsTheDangerAndResurrectNeedsGold()
+	{
+		StartReturningPlayer(p => { p.health.Value = 2; p.hardMoney.Value = 10; });
+		Tap(flyers);
+		Tap("RestoreButton");
+		Assert.Equal(0, Game.player.hardMoney.Value);
+		Assert.Equal(100, Game.player.health.Value);
+		Assert.DoesNotContain("NearDeath(Clone)", Game.Screen());
+		Tap(flyers);
+		Assert.Equal(0, Game.player.deathDoor.Value);
+
+		// Joy at rock bottom (as an event can leave it) for six turns.
+		Game.player.joy.Value = 1;
+		for (var i = 0; i < 6; i++)
+			Tap(flyers);
+		Assert.Contains("DeathWindow(Clone) [window_bg]\n      Title \"" + I18n.Get("depression_die").Value, Game.Screen());
+		Tap("RebornButton");
+		var screen = Game.Screen();
+		Assert.Contains("RestrictionWindow(Clone)", screen);
+		Assert.Contains("MoneyText \"30\"", screen);
+		Assert.False(Game.gc.isPlayerAlive);
+	}
+
+	[Fact]
+	public void StudentsFaceFollowsTheStats()
+	{
+		StartReturningPlayer(p => p.joy.Value = 22);
+		var screen = Game.Screen();
+		Assert.DoesNotContain("GoodEmotion", screen);
+		Assert.DoesNotContain("BadEmotion", screen);
+
+		Tap(flyers);
+		Assert.Contains("BadEmotion [bad]", Game.Screen());
+
+		Game.Click("TabBar/Joy");
+		Game.Wait(0.5f);
+		Tap("Cells/ActionView(Clone)");
+		screen = Game.Screen();
+		Assert.DoesNotContain("BadEmotion", screen);
+		Assert.DoesNotContain("GoodEmotion", screen);
+		// Four more walks: joy 69, every stat at 60% or more.
+		for (var i = 0; i < 4; i++)
+			Tap("Cells/ActionView(Clone)");
+		Assert.Contains("GoodEmotion [good]", Game.Screen());
+	}
+
+	[Fact]
+	public void StudentAndGirlBlinkAndARisingStatPulsesItsIcon()
+	{
+		StartReturningPlayer(p => {
+			p.joy.Value = 50;
+			p.items["g_classmate"].bought.Value = true;
+			p.items["g_classmate"].delivered.Value = true;
+			p.selectedItems[ResourceType.Girls].Value = "g_classmate";
+		});
+		// Ten seconds of frames: each blinks once or twice, a few frames each time.
+		int studentEyes = 0, girlEyes = 0;
+		for (var i = 0; i < 300; i++) {
+			Game.Wait(1 / 30f);
+			var screen = Game.Screen();
+			if (screen.Contains("Eyes [eyes_closed]")) studentEyes++;
+			if (screen.Contains("Girl\n      Image [big_g_classmate]\n      Eyes")) girlEyes++;
+		}
+		Assert.InRange(studentEyes, 1, 30);
+		Assert.InRange(girlEyes, 1, 30);
+
+		// The status bar's joy icon swells for a moment when joy rises.
+		var joyIcon = Game.gc.scene.statusBar.joyIcon.transform;
+		Game.Click("TabBar/Joy");
+		Game.Wait(0.5f);
+		Game.Click("Cells/ActionView(Clone)");
+		Game.Wait(0.1f);
+		Assert.True(joyIcon.localScale.x > 1.2f);
+		Game.Wait(0.5f);
+		Assert.Equal(1, joyIcon.localScale.x);
+	}
+
+	const string board = "LEADERBOARD_ID_PLACEHOLDER";
+
+	/// <summary>Taps the settings button, then one of the window's buttons; returns what the boards printed.</summary>
+	static string FromSettings(string button)
+	{
+		var console = Console.Out;
+		var printed = new StringWriter();
+		Console.SetOut(printed);
+		Debug.quiet = false;
+		try {
+			Game.Click("StatusBar/Settings");
+			Game.Wait(0.5f);
+			Tap("SettingsWindow(Clone)/" + button);
+			Game.Wait(0.5f);
+		} finally {
+			Debug.quiet = true;
+			Console.SetOut(console);
+		}
+		return printed.ToString();
+	}
+
+	[Fact]
+	public void SignInFromLevel3PostsTheLevelAndUnlocksAchievements()
+	{
+		Social.achievements.Clear();
+		Social.scores.Clear();
+		StartReturningPlayer(p => {
+			p.level.Value = 2;
+			p.exp.Value = 30;
+			p.persistent.restoreClicks[ResourceType.Health].Value = 49;
+		});
+		Game.Wait(10);
+		Assert.Empty(Social.scores);
+
+		Tap(flyers);
+		Assert.Equal(3, Game.player.level.Value);
+		Game.Wait(10);
+		Assert.Equal(3, Social.scores[board]);
+		Assert.Empty(Social.achievements);
+
+		// The 50th time looking after health.
+		Game.Click("TabBar/Health");
+		Game.Wait(0.5f);
+		Tap("Cells/ActionView(Clone)");
+		Assert.Equal(100, Social.achievements["ach_health_50"]);
+		Assert.Equal(new[] { "ach_health_50" }, Social.achievements.Keys.ToArray());
+
+		Assert.Contains("Play Games: leaderboard " + board + ", your score 3", FromSettings("LeaderboardsButton"));
+		Assert.Contains("Play Games: achievements unlocked: ach_health_50", FromSettings("AchievementsButton"));
+		Assert.Empty(Debug.errors);
+	}
+}

@@ -1,0 +1,204 @@
+using System.Collections.Generic;
+using System.Linq;
+using LocalyticsUnity;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using Xunit;
+
+public class ServiceTests : System.IDisposable
+{
+	/// <summary>Saves a player who is past the tutorials (set up further by setup) and starts the game on that save.</summary>
+	static void StartReturning(System.Action<PlayerData> setup)
+	{
+		Game.Start();
+		Game.player.persistent.firstTime = false;
+		Game.player.persistent.tutorialStep.Value = 4;
+		setup(Game.player);
+		Commands.Run("pause");
+		Game.Start(false);
+	}
+
+	/// <summary>Taps each path as the player does, letting 1.5 s pass after each tap.</summary>
+	static void Tap(params string[] paths)
+	{
+		foreach (var path in paths) {
+			Assert.StartsWith("clicked", Game.Click(path));
+			Game.Wait(1.5f);
+		}
+	}
+
+	/// <summary>The names of the events tagged while act runs.</summary>
+	static List<string> Tagged(System.Action act)
+	{
+		var count = Localytics.taggedEvents.Count;
+		act();
+		return Localytics.taggedEvents.Skip(count).ToList();
+	}
+
+	static float BannerHeight => GameObject.Find("BottomAds").GetComponent<DynamicHeightNode>().height;
+
+	static void LogOutOfVk()
+	{
+		new AndroidJavaClass("com.example.vksuspiciousactivity.VkTokenActivity").CallStatic("Logout");
+	}
+
+	public void Dispose()
+	{
+		Store.testAnswersPaid = false;
+		Engine.wwwHosts.Remove("garraren.com");
+		LogOutOfVk();
+	}
+
+	[Fact]
+	public void AdsForANonPayingPlayerLeadToTheShop()
+	{
+		var ads = Tagged(() => {
+			StartReturning(p => { });
+			// A video is ready: the movie offer window is up.
+			Tap("MovieWindow(Clone)/WatchButton");
+			Assert.Contains("RewardText \"5\"", Game.Screen());
+			Tap("PopupLayer");
+			// The AdMob interstitial follows once the player has not touched the screen for 5 s.
+			Game.Wait(6);
+		});
+		Assert.Equal(5, Game.player.hardMoney.Value);
+		Assert.Equal(2, ads.Count(e => e == "Advertisment"));
+
+		// Nothing in the game asks for the banner; asked for, it takes its height at the bottom.
+		Game.gc.ads.ShowBottomBanner();
+		Game.Wait(2);
+		Assert.Equal(150, BannerHeight);
+
+		Game.gc.ShowAidsWindow();
+		Game.Wait(1);
+		Tap("WindowTiredOfAids(Clone)/ShopButton");
+		var screen = Game.Screen();
+		Assert.DoesNotContain("WindowTiredOfAids", screen);
+		Assert.Contains("Shop <on", screen);
+		Assert.Contains("Handful of gold", screen);
+
+		// A purchase makes a paying player: the banner goes.
+		Store.testAnswersPaid = true;
+		Tap("Items/MarketBuyHardWithReal(Clone)");
+		Game.Wait(1);
+		Assert.True(Game.player.persistent.goodCustomer.Value);
+		Assert.Equal(0, BannerHeight);
+	}
+
+	[Fact]
+	public void PayingPlayerGetsNoInterstitialNorBanner()
+	{
+		var events = Tagged(() => {
+			StartReturning(p => p.persistent.goodCustomer.Value = true);
+			Tap("MovieWindow(Clone)/CloseButton");
+			Game.Wait(10);
+		});
+		Assert.DoesNotContain("Advertisment", events);
+		Game.gc.ads.ShowBottomBanner();
+		Game.Wait(1);
+		Assert.True(BannerHeight <= 0);
+	}
+
+	[Fact]
+	public void VkLogInProfileFriendsGroupAndLogOut()
+	{
+		// The VK activity keeps its login across games: start logged out.
+		LogOutOfVk();
+		// Online, as the player is (it maps the time server's host).
+		Engine.wwwHosts["garraren.com"] = TimeServer.Start();
+		StartReturning(p => { });
+		Tap("MovieWindow(Clone)/CloseButton", "TabBar/Shop");
+		Assert.Contains("Name \"" + I18n.Get("vk_login").Value + "\"", Game.Screen());
+
+		Tap("VKView(Clone)/Button");
+		Assert.Contains("RewardText \"50\"", Game.Screen());
+		Tap("PopupLayer");
+		Assert.Equal(50, Game.player.hardMoney.Value);
+		var screen = Game.Screen();
+		Assert.Contains("Name \"Артём Соколов\"", screen);
+		Assert.Contains("Label \"" + I18n.Get("vk_quit").Value + "\"", screen);
+
+		// Friends who already play are not offered; an invite pays 10 and takes the friend off the list.
+		Tap("VKView(Clone)#2/Button");
+		screen = Game.Screen();
+		Assert.Contains("Мария Ковалёва", screen);
+		Assert.DoesNotContain("Дмитрий Орлов", screen);
+		Tap("FriendView(Clone)/InviteButton");
+		Assert.Contains("RewardText \"10\"", Game.Screen());
+		Tap("PopupLayer");
+		Assert.Equal(60, Game.player.hardMoney.Value);
+		Assert.DoesNotContain("Мария Ковалёва", Game.Screen());
+		Assert.Equal(new[] { "187420113" }, Game.player.vkData.invitedFriends);
+		Tap("PopupLayer");
+
+		// Joining the group pays 10 once.
+		Tap("VKView(Clone)#3/Button", "PopupLayer");
+		Assert.Equal(70, Game.player.hardMoney.Value);
+		Tap("VKView(Clone)#3/Button");
+		Assert.DoesNotContain("WindowReward", Game.Screen());
+		Assert.Equal(70, Game.player.hardMoney.Value);
+
+		Tap("VKView(Clone)/Button");
+		screen = Game.Screen();
+		Assert.DoesNotContain("Артём Соколов", screen);
+		Assert.Contains("Label \"" + I18n.Get("vk_login_short").Value + "\"", screen);
+
+		// Logging in again brings the profile back without a second reward.
+		Tap("VKView(Clone)/Button");
+		Assert.Contains("Артём Соколов", Game.Screen());
+		Assert.DoesNotContain("WindowReward", Game.Screen());
+		Assert.Equal(70, Game.player.hardMoney.Value);
+	}
+
+	[Fact]
+	public void AnalyticsEventsReachLocalytics()
+	{
+		Assert.Equal(new[] { "Session start", "install" }, Tagged(() => Game.Start()));
+		Assert.Equal(new[] { "Tutorial" }, Tagged(() => Tap("Tutorial/Hint", "Tutorial/Hint")));
+		Tap("TabBar/Shop");
+		Assert.Equal(new[] { "Advertisment", "Gold inc" }, Tagged(() => Tap("Items/MarketBuyHardWithReal(Clone)#6", "PopupLayer")));
+		Store.testAnswersPaid = true;
+		Assert.Equal(new[] { "Gold inc", "Revenue" }, Tagged(() => Tap("Items/MarketBuyHardWithReal(Clone)")));
+		Assert.Equal(new[] { "Gold dec", "Rub inc" }, Tagged(() => Tap("Items/MarketBuySoft(Clone)")));
+		Tap("TabBar/Clothes");
+		Assert.Equal(new[] { "Rub dec" }, Tagged(() => Tap("Cells/ItemView(Clone)")));
+		Assert.Equal(new[] { "Level up" }, Tagged(() => Game.gc.IncrementLevel()));
+		Tap("PopupLayer", "TabBar/Money");
+
+		// Health has run out: six more turns and the student dies.
+		Game.player.health.Value = 0;
+		var died = Tagged(() => { for (int i = 0; i < 6; i++) Tap("Cells/ActionView(Clone)"); });
+		Assert.Equal(new[] { "Death" }, died);
+		// A new game drops the level: the session ends with the job earnings flushed, a new one starts.
+		Assert.Equal(new[] { "Rub inc", "Session end", "Session start" }, Tagged(() => Tap("DeathWindow(Clone)/ButtonsPanel/DeathButton")));
+	}
+
+	[Fact]
+	public void PauseSchedulesNotificationsAndResumeCancelsThem()
+	{
+		StartReturning(p => { p.level.Value = 10; p.money.Value = 1000; p.rateUsNotifyCount.Value = 4; });
+		// Level 10 starts the discount offer (3 h).
+		Tap("MovieWindow(Clone)/CloseButton", "MmmWindow(Clone)/CloseButton", "TabBar/Clothes", "Cells/ItemView(Clone)");
+		Commands.Run("pause");
+		var notifications = Game.gc.GetComponent<NotificationManager>().scheduled;
+		var hours = notifications.ToDictionary(n => n.id, n => (n.fireTime - System.DateTime.Now).TotalHours);
+		Assert.Equal(new[] { "delivery", "getback", "mmm", "movie" }, hours.Keys.OrderBy(id => id));
+		Assert.InRange(hours["mmm"], 1.9, 2);
+		Assert.InRange(hours["getback"], 23.9, 24);
+		Assert.InRange(hours["movie"], 0.9, 1);
+		Assert.InRange(hours["delivery"] * 3600, 1, 10);
+		Assert.StartsWith(Game.gc.gameStatic.reqInfos["cl_shirt"].Name, notifications.Single(n => n.id == "delivery").text);
+
+		Commands.Run("resume");
+		Assert.Empty(notifications);
+	}
+
+	[Fact]
+	public void PauseWithNothingPendingSchedulesOnlyComeBackAndMovie()
+	{
+		Game.Start();
+		Commands.Run("pause");
+		var ids = Game.gc.GetComponent<NotificationManager>().scheduled.Select(n => n.id).OrderBy(id => id);
+		Assert.Equal(new[] { "getback", "movie" }, ids);
+	}
+}

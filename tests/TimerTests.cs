@@ -1,0 +1,150 @@
+using System;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+public class TimerTests
+{
+	/// <summary>
+	/// A player who has done the tutorial (its end clears firstTime; step 5 is what StartNewGame gives a returning
+	/// player, so no later scenario starts) and closed the video offer just before (its 5-minute lock), saved on
+	/// pause and read back on the next start.
+	/// </summary>
+	static void StartReturningPlayer(Action<PlayerData> setup)
+	{
+		Game.Start();
+		Game.player.persistent.firstTime = false;
+		Game.player.persistent.tutorialStep.Value = 5;
+		Game.player.lastAdsVideoWindowUse.Value = DateTime.Now;
+		setup(Game.player);
+		Commands.Run("pause");
+		Game.Start(false);
+	}
+
+	/// <summary>The time server answers over the loopback in real time: frames run until its answer is used.</summary>
+	static void WaitFor(Func<bool> done)
+	{
+		for (var i = 0; i < 100 && !done(); i++) {
+			Thread.Sleep(20);
+			Game.Wait(0.1f);
+		}
+	}
+
+	/// <summary>Both clocks, the phone's and the time server's, as if that much time had passed.</summary>
+	static void Elapse(double seconds)
+	{
+		Game.player.lastTurnTick -= TimeSpan.FromSeconds(seconds);
+		Game.player.lastTurnTickServer -= (int)seconds;
+	}
+
+	static bool TickDone() => (DateTime.Now - Game.player.lastTurnTick).TotalSeconds < GameController.instance.turnRestoreInterval;
+
+	[Fact]
+	public void SpentTurnComesBackAfter30SecondsCheckedWithTheTimeServer()
+	{
+		Engine.wwwHosts["garraren.com"] = TimeServer.Start();
+		try {
+			StartReturningPlayer(p => p.turns.Value = 150);
+			Game.Click("Cells/ActionView(Clone)");
+			Assert.Equal(149, Game.player.turns.Value);
+
+			Game.player.lastTurnTick -= TimeSpan.FromSeconds(30);
+			WaitFor(() => Game.player.turns.Value != 149);
+			Assert.Equal(150, Game.player.turns.Value);
+			// The time server was asked: its clock now anchors the count.
+			Assert.InRange(DateTimeOffset.UtcNow.ToUnixTimeSeconds() - Game.player.lastTurnTickServer, 0, 40);
+			Assert.Empty(Debug.errors);
+		} finally {
+			Engine.wwwHosts.Remove("garraren.com");
+		}
+	}
+
+	[Fact]
+	public void StatsRiseOverTimeOnTheStatusBar()
+	{
+		StartReturningPlayer(p => { p.health.Value = 20; p.joy.Value = 50; });
+		Assert.Contains("Health\n      Icon [health]\n      Bar\n        Fill fill 0.20", Game.Screen());
+
+		// 12 minutes away: a full bar fills in 2 hours, so a tenth of it comes back.
+		Game.player.lastStatTick -= TimeSpan.FromMinutes(12);
+		Game.Wait(2.5f);
+		Assert.Equal(30, Game.player.health.Value, 0);
+		Assert.Equal(60, Game.player.joy.Value, 0);
+		var screen = Game.Screen();
+		Assert.Contains("Health\n      Icon [health]\n      Bar\n        Fill fill 0.30", screen);
+		Assert.Contains("Joy\n      Icon [joy]\n      Bar\n        Fill fill 0.60", screen);
+	}
+
+	[Fact]
+	public void StatsRestoreOnlyToThreeQuartersAndNotWhileDead()
+	{
+		StartReturningPlayer(p => { p.health.Value = 70; p.joy.Value = 0; p.knowledge.Value = 90; });
+		Game.player.lastStatTick -= TimeSpan.FromHours(1);
+		Game.Wait(2.5f);
+		Assert.Equal(75, Game.player.health.Value, 2);
+		Assert.Equal(0, Game.player.joy.Value);
+		Assert.Equal(90, Game.player.knowledge.Value);
+
+		// Dead (joy at 0 for the whole death door): the time away is used up without restoring.
+		Game.player.health.Value = 20;
+		Game.player.deathDoor.Value = Game.gc.deathDoorLimit;
+		Game.player.lastStatTick -= TimeSpan.FromHours(1);
+		Game.Wait(2.5f);
+		Assert.Equal(20, Game.player.health.Value);
+		Game.player.deathDoor.Value = 0;
+		Game.Wait(2.5f);
+		Assert.Equal(20, Game.player.health.Value, 0);
+	}
+
+	[Fact]
+	public void JobAndBusinessPaySalaryEveryTurn()
+	{
+		StartReturningPlayer(p => { p.level.Value = 6; p.money.Value = 5000; });
+		Assert.DoesNotContain("Salary\n      Value", Game.Screen());
+
+		Game.Click("TabBar/Business");
+		Game.Wait(0.5f);
+		Game.Click("Cells/ItemView(Clone)");
+		Game.Wait(0.5f);
+		Assert.Contains("Salary\n      Value \"20\"", Game.Screen());
+		Game.Click("SubTabs/Sub2");
+		Game.Wait(0.5f);
+		Game.Click("Cells/ItemView(Clone)");
+		Game.Wait(0.5f);
+		// Buying is no turn: nothing paid yet.
+		Assert.Equal(0, Game.player.money.Value);
+		Assert.Contains("Salary\n      Value \"120\"", Game.Screen());
+
+		Game.Click("TabBar/Money");
+		Game.Wait(0.5f);
+		Game.Click("Cells/ActionView(Clone)");
+		Game.Wait(0.5f);
+		Assert.Equal(50 + 120, Game.player.money.Value);
+		Assert.Contains("Rubles\n      Icon [ruble]\n      Value \"170\"", Game.Screen());
+	}
+
+	[Fact]
+	public void SalaryGetsTheGoldenPhoneBonusAndOnlyForSpentTurns()
+	{
+		StartReturningPlayer(p => {
+			p.level.Value = 3;
+			p.turns.Value = 150;
+			p.items["gadgets_premium"].bought.Value = true;
+			p.items["gadgets_premium"].delivered.Value = true;
+		});
+		Game.Click("TabBar/Business");
+		Game.Wait(0.5f);
+		Game.Click("Cells/ItemView(Clone)");
+		Game.Click("TabBar/Money");
+		Game.Wait(0.5f);
+		Game.Click("Cells/ActionView(Clone)");
+		Game.Wait(0.5f);
+		Assert.Equal(50 + 21, Game.player.money.Value);
+
+		// Turns coming back are not spent turns.
+		Game.player.lastTurnTick -= TimeSpan.FromSeconds(60);
+		Game.Wait(1);
+		Assert.Equal(151, Game.player.turns.Value);
+		Assert.Equal(50 + 21, Game.player.money.Value);
+	}
+}

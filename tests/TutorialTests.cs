@@ -1,0 +1,203 @@
+using System.IO;
+using System.Linq;
+using LocalyticsUnity;
+using UnityEngine;
+using Xunit;
+
+public class TutorialTests
+{
+	const string Hint = "Tutorial/Hint";
+	const string Flyers = "Cells/ActionView(Clone)";
+
+	/// <summary>Saves a player who is past the first tutorial (set up further by setup) and starts the game on that save.</summary>
+	static void StartReturning(System.Action<PlayerData> setup)
+	{
+		Game.Start();
+		Game.player.persistent.firstTime = false;
+		Game.player.persistent.tutorialStep.Value = 4;
+		setup(Game.player);
+		Commands.Run("pause");
+		Game.Start(false);
+	}
+
+	/// <summary>Taps each path as the player does, letting 1.5 s pass after each tap (hints slide, cells cool down).</summary>
+	static void Tap(params string[] paths)
+	{
+		foreach (var path in paths) {
+			Assert.StartsWith("clicked", Game.Click(path));
+			Game.Wait(1.5f);
+		}
+	}
+
+	static void AssertHint(string key)
+	{
+		Assert.Contains("Text \"" + I18n.Get(key).Value + "\"", Game.Screen());
+	}
+
+	[Fact]
+	public void FirstRunTutorialGuidesThroughItsStepsToTheEnd()
+	{
+		// Logged out of VK (the activity keeps its login across games), so no avatar is fetched.
+		new AndroidJavaClass("com.example.vksuspiciousactivity.VkTokenActivity").CallStatic("Logout");
+		var tagged = Localytics.taggedEvents.Count;
+		Game.Start();
+		AssertHint("tutor1");
+		Tap(Hint, Hint, Hint, Flyers, Flyers);
+		AssertHint("tutor4");
+		Tap(Hint, Flyers, Flyers, Flyers, Flyers);
+		AssertHint("tutor5");
+		Tap(Hint, "TabBar/Health", Flyers, Flyers);
+		AssertHint("tutor6");
+		Tap(Hint, "TabBar/Joy", Flyers, Flyers, Flyers);
+		AssertHint("tutor7");
+		Assert.Equal(2, Game.player.level.Value);
+		Tap(Hint, "LevelUpWindow(Clone)/AvailableList/Content/ShortActionView(Clone)", "Cells/ActionView(Clone)#2");
+		AssertHint("tutor8");
+		Tap(Hint, "RestrictionWindow(Clone)/AvailableList/Content/ShortActionView(Clone)", "Cells/ItemView(Clone)");
+		AssertHint("tutor9");
+		// The shirt is delivered on the clock (10 s); the step ends when the delivery window opens.
+		var until = System.DateTime.Now.AddSeconds(15);
+		while (!Game.Screen().Contains("WindowDelivery(Clone)") && System.DateTime.Now < until) {
+			System.Threading.Thread.Sleep(100);
+			Game.Wait(0.1f);
+		}
+		Game.Wait(1);
+		Tap("PopupLayer");
+		AssertHint("tutor10");
+		Tap(Hint, "TabBar/Money", "Cells/ActionView(Clone)#2");
+		AssertHint("tutor11");
+		Tap(Hint, "TabBar/Girls", "Cells/ItemView(Clone)");
+		AssertHint("tutor12");
+		Tap(Hint, "ShopNode/FastBuyNow(Clone)");
+		AssertHint("tutor13");
+		Tap(Hint, "TabBar/Cars");
+		AssertHint("tutor14");
+		Tap(Hint, "TabBar/Money");
+
+		var screen = Game.Screen();
+		Assert.DoesNotContain("Tutorial", screen);
+		Assert.False(Game.player.persistent.firstTime);
+		Assert.Equal(1, Game.player.persistent.tutorialStep.Value);
+		Assert.True(Game.gc.ownedItem("cl_shirt").Value);
+		Assert.True(Game.gc.ownedItem("g_classmate").Value);
+		// 40 gold from the tutorial, 27 spent on the rubles the classmate was missing.
+		Assert.Equal(13, Game.player.hardMoney.Value);
+		// Every step but the two opening hints is reported.
+		Assert.Equal(14, Localytics.taggedEvents.Skip(tagged).Count(e => e == "Tutorial"));
+		Assert.Empty(Debug.errors);
+	}
+
+	[Fact]
+	public void Level3AndRolikiTutorialsFollowTheirConditions()
+	{
+		StartReturning(p => { p.persistent.tutorialStep.Value = 1; p.level.Value = 2; p.money.Value = 1000; });
+		Tap("MovieWindow(Clone)/CloseButton");
+		Assert.DoesNotContain("Tutorial", Game.Screen());
+
+		// Level 3 without the promoter job: the hint waits for the level-up window to close.
+		Game.gc.IncrementLevel();
+		Game.Wait(1.5f);
+		Assert.DoesNotContain("Tutorial", Game.Screen());
+		Tap("PopupLayer");
+		AssertHint("tutor15");
+		Tap(Hint);
+		AssertHint("tutor16");
+		Tap(Hint, "TabBar/Business", "Cells/ItemView(Clone)");
+		AssertHint("tutor17");
+		Tap(Hint);
+		Assert.Equal(2, Game.player.persistent.tutorialStep.Value);
+		Assert.True(Game.gc.ownedItem("work_01").Value);
+
+		// Buying the vintage jacket starts the shop part: free gold, then back to clothes to speed the jacket up.
+		Tap("TabBar/Clothes", "Cells/ItemView(Clone)#2");
+		AssertHint("tutor18");
+		Tap(Hint, "TabBar/Shop");
+		AssertHint("tutor19");
+		Tap(Hint, "Items/MarketBuyHardWithReal(Clone)");
+		Assert.Equal(150, Game.player.hardMoney.Value);
+		Assert.Equal(3, Game.player.persistent.tutorialStep.Value);
+		Assert.Contains("Clothes <on", Game.Screen());
+		AssertHint("tutor20");
+		Tap(Hint, "ItemView(Clone)#2/SpeedUpButton");
+		Assert.True(Game.gc.ownedItem("oldfashion").Value);
+		Assert.Equal(145, Game.player.hardMoney.Value);
+		Assert.Equal(4, Game.player.persistent.tutorialStep.Value);
+		Assert.False(Game.gc.scene.tutorial.IsTutorialActive);
+	}
+
+	[Fact]
+	public void Level3TutorialIsSkippedWhenThePromoterJobIsOwned()
+	{
+		StartReturning(p => {
+			p.persistent.tutorialStep.Value = 1;
+			p.level.Value = 3;
+			Game.gc.boughtItem("work_01").Value = true;
+			Game.gc.ownedItem("work_01").Value = true;
+		});
+		Tap("MovieWindow(Clone)/CloseButton");
+		Game.Wait(3);
+		Assert.False(Game.gc.scene.tutorial.IsTutorialActive);
+		Assert.DoesNotContain("Tutorial", Game.Screen());
+		Assert.Equal(1, Game.player.persistent.tutorialStep.Value);
+	}
+
+	[Fact]
+	public void RateUsPromptFromLevel10UpToFourTimes()
+	{
+		StartReturning(p => { p.level.Value = 9; p.stockFirstRun.Value = false; });
+		Tap("MovieWindow(Clone)/CloseButton");
+		Game.Wait(3);
+		Assert.DoesNotContain("WindowRateUs", Game.Screen());
+
+		// Level 10, next start: the prompt after 2 s; closing it keeps it coming back.
+		Game.gc.IncrementLevel();
+		Commands.Run("pause");
+		Game.Start(false);
+		Tap("Windows/WindowRateUs(Clone)/CloseButton");
+		Assert.DoesNotContain("WindowRateUs", Game.Screen());
+		Assert.Equal(1, Game.player.rateUsNotifyCount.Value);
+
+		// Next start: 10 minutes in; rating opens the store and ends the prompts.
+		Commands.Run("pause");
+		Game.Start(false);
+		Game.Wait(590);
+		Assert.DoesNotContain("WindowRateUs", Game.Screen());
+		Game.Wait(15);
+		var console = new StringWriter();
+		var stdout = System.Console.Out;
+		System.Console.SetOut(console);
+		var clicked = Game.Click("Windows/WindowRateUs(Clone)/RateUsButton");
+		System.Console.SetOut(stdout);
+		Assert.StartsWith("clicked", clicked);
+		Game.Wait(1.5f);
+		Assert.Contains("OpenURL: market://details?id=", console.ToString());
+		Assert.DoesNotContain("WindowRateUs", Game.Screen());
+		Assert.Equal(4, Game.player.rateUsNotifyCount.Value);
+
+		Commands.Run("pause");
+		Game.Start(false);
+		Game.Wait(660);
+		Assert.DoesNotContain("WindowRateUs", Game.Screen());
+	}
+
+	[Fact]
+	public void OfferQuestionShowsCatalogueTextsAndCloses()
+	{
+		StartReturning(p => { });
+		Tap("MovieWindow(Clone)/CloseButton");
+		var window = Game.gc.scene.studentView.DssdkWindow;
+		// Nothing in the game opens it (the offer SDK's part); it is opened as that SDK would.
+		window.gameObject.SetActive(true);
+		var screen = Game.Screen();
+		foreach (var key in new[] { "dssdkQuastion", "dssdkYes", "dssdkLater" }) {
+			Assert.NotEqual(key, I18n.Get(key).Value);
+			Assert.Contains("\"" + I18n.Get(key).Value + "\"", screen);
+		}
+		Tap("DssdkWindow/Later");
+		Assert.DoesNotContain("DssdkWindow", Game.Screen());
+
+		window.gameObject.SetActive(true);
+		Tap("TabBar/Health");
+		Assert.DoesNotContain("DssdkWindow", Game.Screen());
+	}
+}
