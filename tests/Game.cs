@@ -22,6 +22,23 @@ static class Game
 		Wait(3);
 	}
 
+	/// <summary>
+	/// A player who has been through the tutorial: its end clears firstTime, and tutorialStep 5 is what StartNewGame
+	/// gives a returning player, so no later scenario starts; videoOfferSeen: he closed the video offer just before
+	/// (its 5-minute lock). Set up further by setup, saved on pause and read back by the next start, as the game does.
+	/// </summary>
+	public static void StartReturning(System.Action<PlayerData> setup = null, bool videoOfferSeen = false)
+	{
+		Start();
+		player.persistent.firstTime = false;
+		player.persistent.tutorialStep.Value = 5;
+		if (videoOfferSeen)
+			player.lastAdsVideoWindowUse.Value = System.DateTime.Now;
+		setup?.Invoke(player);
+		Commands.Run("pause");
+		Start(false);
+	}
+
 	public static void Wait(float seconds) => Commands.Run("wait " + seconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
 	public static string Screen() => Commands.Run("screen");

@@ -6,21 +6,7 @@ using Xunit;
 
 public class HealthTests
 {
-	/// <summary>
-	/// A player who has done the tutorial (its end clears firstTime; step 5 is what StartNewGame gives a returning
-	/// player, so no later scenario starts) and closed the video offer just before (its 5-minute lock), saved on
-	/// pause and read back on the next start.
-	/// </summary>
-	static void StartReturningPlayer(Action<PlayerData> setup)
-	{
-		Game.Start();
-		Game.player.persistent.firstTime = false;
-		Game.player.persistent.tutorialStep.Value = 5;
-		Game.player.lastAdsVideoWindowUse.Value = DateTime.Now;
-		setup(Game.player);
-		Commands.Run("pause");
-		Game.Start(false);
-	}
+	static void StartReturningPlayer(Action<PlayerData> setup) => Game.StartReturning(setup, videoOfferSeen: true);
 
 	/// <summary>Taps the cell and lets its half-second cool-down pass.</summary>
 	static void Tap(string path)

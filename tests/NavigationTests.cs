@@ -171,20 +171,7 @@ public class NavigationTests
 		Assert.Empty(Debug.errors);
 	}
 
-	/// <summary>
-	/// A player who has been through the tutorial: the first run marks it done (and the movie offer just seen), quits
-	/// (the game saves), and the game starts again reading that save, so no tutorial or offer takes the first taps.
-	/// </summary>
-	static void StartReturningPlayer(System.Action<PlayerData> setup = null)
-	{
-		Game.Start();
-		Game.player.persistent.firstTime = false;
-		Game.player.persistent.tutorialStep.Value = 5;
-		Game.player.lastAdsVideoWindowUse.Value = System.DateTime.Now;
-		setup?.Invoke(Game.player);
-		Engine.ApplicationQuit();
-		Game.Start(false);
-	}
+	static void StartReturningPlayer(System.Action<PlayerData> setup = null) => Game.StartReturning(setup, videoOfferSeen: true);
 
 	/// <summary>The settings window's sound switch as `screen` shows it (a toggle's state or its checkmark).</summary>
 	static bool SoundShownOn()

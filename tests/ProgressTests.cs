@@ -6,20 +6,10 @@ using Xunit;
 /// <summary>What a returning player does on the screen (used by ProgressTests and ShopTests).</summary>
 static class ReturningPlayer
 {
-	/// <summary>
-	/// A player who has been through the tutorial: its end clears firstTime, and a new game then sets
-	/// tutorialStep 5 (StartNewGame), so no later scenario runs. Saved on pause and read back on the next
-	/// start, as the game does. A higher level is reached with the debug call. The video offer that greets
-	/// him is left to the test.
-	/// </summary>
+	/// <summary>Game.StartReturning at a level reached with the debug call; the video offer that greets him is left to the test.</summary>
 	public static void Start(int level = 1)
 	{
-		Game.Start();
-		for (var l = 1; l < level; l++) Game.gc.IncrementLevel();
-		Game.player.persistent.firstTime = false;
-		Game.player.persistent.tutorialStep.Value = 5;
-		Commands.Run("pause");
-		Game.Start(false);
+		Game.StartReturning(p => { for (var l = 1; l < level; l++) Game.gc.IncrementLevel(); });
 	}
 
 	/// <summary>Watches the offered video (5 gold, granted when the reward window is closed) or closes the offer.</summary>

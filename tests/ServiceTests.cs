@@ -7,16 +7,8 @@ using Xunit;
 
 public class ServiceTests : System.IDisposable
 {
-	/// <summary>Saves a player who is past the tutorials (set up further by setup) and starts the game on that save.</summary>
-	static void StartReturning(System.Action<PlayerData> setup)
-	{
-		Game.Start();
-		Game.player.persistent.firstTime = false;
-		Game.player.persistent.tutorialStep.Value = 4;
-		setup(Game.player);
-		Commands.Run("pause");
-		Game.Start(false);
-	}
+	/// <summary>A returning player at tutorial step 4 (past the roliki scenario), set up further by setup.</summary>
+	static void StartReturning(System.Action<PlayerData> setup) => Game.StartReturning(p => { p.persistent.tutorialStep.Value = 4; setup(p); });
 
 	/// <summary>Taps each path as the player does, letting 1.5 s pass after each tap.</summary>
 	static void Tap(params string[] paths)
