@@ -152,7 +152,7 @@ public static class Scenes
 		localytics.inApps = inapp;
 		localytics.market = market;
 
-		foreach (var root in new[] { iconsGo, gcGo, servicesGo, vkGo, camGo, canvas }) root.SetActive(true);
+		Engine.ActivateScene(iconsGo, gcGo, servicesGo, vkGo, camGo, canvas);
 	}
 
 	static StudentView Student(GameObject parent)

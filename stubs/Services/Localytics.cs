@@ -27,6 +27,14 @@ namespace LocalyticsUnity
 
 		static bool opened;
 
+		// A new start of the app (Engine.Reset) has no listeners yet.
+		internal static void Forget()
+		{
+			OnLocalyticsSessionWillOpen = null;
+			OnLocalyticsSessionDidOpen = null;
+			OnLocalyticsSessionWillClose = null;
+		}
+
 		public static void RegisterForMessagingEvents()
 		{
 		}

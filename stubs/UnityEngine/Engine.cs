@@ -135,9 +135,19 @@ namespace UnityEngine
 				Debug.errors.Clear();
 			PlayerPrefs.Forget();
 			Social.SignOut();
+			LocalyticsUnity.Localytics.Forget();
 		}
 
 		internal static int RootIndex(GameObject go) => RootObjects().ToList().IndexOf(go);
+
+		/// <summary>Activates the roots of a loaded scene: all are active before the first Awake, which then run in the given order.</summary>
+		public static void ActivateScene(params GameObject[] roots)
+		{
+			foreach (var go in roots)
+				go._active = true;
+			foreach (var go in roots)
+				Refresh(go);
+		}
 
 		internal static void MakeLive(GameObject root)
 		{
