@@ -16,7 +16,7 @@ public static class I18n
 	public static void Load(GameData gd)
 	{
 		useEn = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName != "ru";
-		texts = (useEn ? gd.enI18n : gd.ruI18n) ?? gd.ruI18n ?? gd.enI18n;
+		texts = useEn ? gd.enI18n : gd.ruI18n;
 		foreach (var pair in cache)
 		{
 			pair.Value.Value = Text(pair.Key);

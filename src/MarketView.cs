@@ -2,8 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// One market offer: name, description, icon, price and what it gives. clickButton is the root
-/// Button unless the prefab names another.
+/// One market offer: name, description, icon, price and what it gives.
 /// </summary>
 public class MarketView : MonoBehaviour
 {
@@ -14,13 +13,6 @@ public class MarketView : MonoBehaviour
 	public Text timer;
 	public Image iconImage;
 	public Button clickButton;
-
-	void Awake()
-	{
-		if (clickButton == null) {
-			clickButton = GetComponent<Button>();
-		}
-	}
 
 	/// <summary>
 	/// deliveryPrice is added to the gold price (fast buy of an item still being delivered).
@@ -38,9 +30,7 @@ public class MarketView : MonoBehaviour
 
 	public void SetIncome(long income)
 	{
-		if (incomeText != null) {
-			incomeText.text = Utils.GetNumberRepresentation(income);
-		}
+		incomeText.text = Utils.GetNumberRepresentation(income);
 	}
 
 	public void SetAvailable(bool available)

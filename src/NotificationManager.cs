@@ -16,8 +16,8 @@ public class NotificationManager : MonoBehaviour {
 
 	public List<Notification> scheduled = new List<Notification>();
 
-	public float getBackDelay = 24 * 60 * 60;
-	public float movieDelay = 60 * 60;
+	const float getBackDelay = 24 * 60 * 60;
+	const float movieDelay = 60 * 60;
 
 	public void NotifyMmm(double secondsFromNow) {
 		Schedule("mmm", secondsFromNow, Text("Скидка закончится через час!", "The discount ends in an hour!"));

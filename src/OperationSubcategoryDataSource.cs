@@ -51,7 +51,7 @@ public class OperationSubcategoryDataSource : ITableViewDataSource
             cell._id = CacheId();
         }
 
-        if (data == null || data.Count <= row)
+        if (data.Count <= row)
         {
             Debug.LogError("out of range data");
             return factory(defOperation, cell.gameObject);

@@ -15,16 +15,9 @@ public static class PersistentData
 
 	public static void Save<T>(T value, string key)
 	{
-		try
+		using (var file = File.Create(PathFor(key)))
 		{
-			using (var file = File.Create(PathFor(key)))
-			{
-				new BinaryFormatter().Serialize(file, value);
-			}
-		}
-		catch (Exception e)
-		{
-			Debug.LogError("save error for " + key + ": " + e.Message);
+			new BinaryFormatter().Serialize(file, value);
 		}
 	}
 

@@ -122,9 +122,6 @@ public static class Utils
         return from + (to - from) * (1 - (1 - t) * (1 - t));
     }
 
-    /// <summary>
-    /// The value stored under k; a new one is stored first when k is absent.
-    /// </summary>
     public static TValue TryGetOrNew<TKey, TValue>(IDictionary<TKey, TValue> d, TKey k) where TValue : new()
     {
         TValue value;

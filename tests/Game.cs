@@ -13,6 +13,8 @@ static class Game
 	{
 		Engine.Reset();
 		Debug.quiet = true;
+		// The same chances (spreads, events) on every run.
+		Random.InitState(1);
 		if (freshData || dataPath == null) {
 			dataPath = Path.Combine(Path.GetTempPath(), "student-tests-" + Path.GetRandomFileName());
 			Directory.CreateDirectory(dataPath);

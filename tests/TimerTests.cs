@@ -85,7 +85,8 @@ public class TimerTests
 	[Fact]
 	public void JobAndBusinessPaySalaryEveryTurn()
 	{
-		StartReturningPlayer(p => { p.level.Value = 6; p.money.Value = 5000; });
+		// A recent event: none comes with the turn and changes the rubles.
+		StartReturningPlayer(p => { p.level.Value = 6; p.money.Value = 5000; p.eventCooldown = 10; });
 		Assert.DoesNotContain("Salary\n      Value", Game.Screen());
 
 		Game.Click("TabBar/Business");
@@ -115,6 +116,7 @@ public class TimerTests
 		StartReturningPlayer(p => {
 			p.level.Value = 3;
 			p.turns.Value = 150;
+			p.eventCooldown = 10;
 			p.items["gadgets_premium"].bought.Value = true;
 			p.items["gadgets_premium"].delivered.Value = true;
 		});

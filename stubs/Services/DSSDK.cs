@@ -4,7 +4,6 @@ namespace DSSDK
 	public enum DSInitType
 	{
 		NotInitialized,
-		Failed,
 		Success
 	}
 }

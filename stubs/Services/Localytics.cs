@@ -10,8 +10,7 @@ namespace LocalyticsUnity
 	{
 		public enum ProfileScope
 		{
-			Application,
-			Organization
+			Application
 		}
 
 		public static event Action<bool, bool, bool> OnLocalyticsSessionWillOpen;

@@ -3,23 +3,13 @@ using System;
 
 namespace UniRx
 {
-	public class Subject<T> : IObservable<T>, IObserver<T>
+	public class Subject<T> : IObservable<T>
 	{
 		readonly System.Reactive.Subjects.Subject<T> inner = new System.Reactive.Subjects.Subject<T>();
 
 		public void OnNext(T value)
 		{
 			inner.OnNext(value);
-		}
-
-		public void OnError(Exception error)
-		{
-			inner.OnError(error);
-		}
-
-		public void OnCompleted()
-		{
-			inner.OnCompleted();
 		}
 
 		public IDisposable Subscribe(IObserver<T> observer)
@@ -29,7 +19,7 @@ namespace UniRx
 	}
 
 	// Replays the latest value to each new subscriber.
-	public class BehaviorSubject<T> : IObservable<T>, IObserver<T>
+	public class BehaviorSubject<T> : IObservable<T>
 	{
 		readonly System.Reactive.Subjects.BehaviorSubject<T> inner;
 
@@ -41,16 +31,6 @@ namespace UniRx
 		public void OnNext(T value)
 		{
 			inner.OnNext(value);
-		}
-
-		public void OnError(Exception error)
-		{
-			inner.OnError(error);
-		}
-
-		public void OnCompleted()
-		{
-			inner.OnCompleted();
 		}
 
 		public IDisposable Subscribe(IObserver<T> observer)

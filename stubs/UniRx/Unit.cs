@@ -4,10 +4,5 @@ namespace UniRx
 	public struct Unit
 	{
 		public static readonly Unit Default = new Unit();
-
-		public override string ToString()
-		{
-			return "()";
-		}
 	}
 }

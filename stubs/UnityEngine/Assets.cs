@@ -1,47 +1,29 @@
 // Stand-in for Unity's assets and media components (Unity engine): sprites, textures, text assets, audio, animation, particles, camera.
-using System.Collections.Generic;
-using System.Text;
-
 namespace UnityEngine
 {
-	public class Texture : Object
-	{
-		public int width { get; protected set; } = 64;
-		public int height { get; protected set; } = 64;
-	}
-
 	// Blank: no pixels are kept.
-	public class Texture2D : Texture
+	public class Texture2D : Object
 	{
 		internal Texture2D() { }
 
-		public Texture2D(int width, int height)
-		{
-			this.width = width;
-			this.height = height;
-		}
+		public int width => 64;
+		public int height => 64;
 	}
 
 	public sealed class Sprite : Object
 	{
 		public Rect rect { get; private set; } = new Rect(0, 0, 100, 100);
-		public Texture2D texture { get; private set; }
 
 		internal Sprite() { }
 
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect, name = texture?.name };
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { rect = rect, name = texture?.name };
 	}
 
 	public class TextAsset : Object
 	{
-		readonly byte[] data;
+		internal TextAsset(byte[] bytes) { this.bytes = bytes; }
 
-		public TextAsset(string text) : this(Encoding.UTF8.GetBytes(text)) { }
-
-		internal TextAsset(byte[] data) { this.data = data; }
-
-		public byte[] bytes => data;
-		public string text => Encoding.UTF8.GetString(data);
+		public byte[] bytes { get; }
 	}
 
 	public class Material : Object
@@ -61,11 +43,11 @@ namespace UnityEngine
 
 	public class ParticleSystemRenderer : Renderer { }
 
+	// Nothing is heard.
 	public class AudioSource : Behaviour
 	{
 		public AudioClip clip { get; set; }
-		public bool isPlaying { get; private set; }
-		public void Play() => isPlaying = !AudioListener.pause;
+		public void Play() { }
 	}
 
 	public class AudioListener : Behaviour
@@ -73,29 +55,22 @@ namespace UnityEngine
 		public static bool pause { get; set; }
 	}
 
-	// Keeps the parameters set on it; no animation runs.
+	// Animator, Animation and ParticleSystem: nothing moves on screen here, so playing does nothing.
 	public class Animator : Behaviour
 	{
-		[System.NonSerialized] readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
-		[System.NonSerialized] internal readonly List<string> triggers = new List<string>();
-
-		public void SetTrigger(string name) => triggers.Add(name);
-		public void SetBool(string name, bool value) => bools[name] = value;
-		public bool GetBool(string name) => bools.TryGetValue(name, out var v) && v;
+		public void SetTrigger(string name) { }
+		public void SetBool(string name, bool value) { }
 	}
 
 	public class Animation : Behaviour
 	{
-		public bool isPlaying { get; private set; }
-		public bool Play() => isPlaying = true;
-		public void Stop() => isPlaying = false;
+		public void Play() { }
+		public void Stop() { }
 	}
 
 	public class ParticleSystem : Component
 	{
-		public bool isPlaying { get; private set; }
-		public void Play() => isPlaying = true;
-		public void Stop() => isPlaying = false;
+		public void Play() { }
 	}
 
 	public class Camera : Behaviour

@@ -19,10 +19,6 @@ namespace UnityEngine
 
 		public T GetComponent<T>() => _go.GetComponent<T>();
 
-		public Component GetComponent(Type type) => _go.GetComponent(type);
-
-		public T[] GetComponents<T>() => _go.GetComponents<T>();
-
 		public T GetComponentInChildren<T>(bool includeInactive = false) => _go.GetComponentInChildren<T>(includeInactive);
 
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _go.GetComponentsInChildren<T>(includeInactive);
@@ -55,27 +51,13 @@ namespace UnityEngine
 			set => localPosition = _parent == null ? value : value - _parent.position;
 		}
 
-		public Transform parent { get => _parent; set => SetParent(value, true); }
+		public Transform parent => _parent;
 
 		public Transform root => _parent == null ? this : _parent.root;
 
-		public int childCount => children.Count;
-
-		public Transform GetChild(int index) => children[index];
-
 		public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
-		// Unity's Transform.Find: a child name, or a path of names joined by '/'.
-		public Transform Find(string path)
-		{
-			var t = this;
-			foreach (var part in path.Split('/')) {
-				t = t.children.Find(c => c.gameObject.name == part);
-				if (t == null)
-					return null;
-			}
-			return t;
-		}
+		public Transform Find(string name) => children.Find(c => c.gameObject.name == name);
 
 		public Transform FindChild(string name) => Find(name);
 
@@ -112,8 +94,6 @@ namespace UnityEngine
 		}
 
 		public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-		public void SetAsFirstSibling() => SetSiblingIndex(0);
 	}
 
 	// Layout as in a screen-space canvas: a rect's size is sizeDelta plus its anchor span of the parent rect, and a
@@ -124,7 +104,7 @@ namespace UnityEngine
 		public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 anchoredPosition { get; set; }
 		public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
-		public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+		static readonly Vector2 pivot = new Vector2(0.5f, 0.5f);
 
 		public Vector2 offsetMin
 		{

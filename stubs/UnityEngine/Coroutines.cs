@@ -38,13 +38,12 @@ namespace UnityEngine
 	{
 		static readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
 		readonly Task<(byte[] body, string error)> task;
-
-		public string url { get; }
+		readonly string url;
 		public bool isDone { get; private set; }
 		public string error { get; private set; }
 		public byte[] bytes { get; private set; }
 		public string text => bytes == null ? "" : Encoding.UTF8.GetString(bytes);
-		public Texture2D texture => isDone && error == null ? new Texture2D(64, 64) { name = url } : null;
+		public Texture2D texture => isDone && error == null ? new Texture2D { name = url } : null;
 
 		public WWW(string url)
 		{
@@ -91,6 +90,7 @@ namespace UnityEngine.SceneManagement
 	{
 		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => Engine.LoadScene(sceneBuildIndex);
 
-		public static bool UnloadScene(int sceneBuildIndex) => true;
+		// The single-mode load has already removed the scene's objects.
+		public static void UnloadScene(int sceneBuildIndex) { }
 	}
 }

@@ -10,15 +10,7 @@ namespace UnityEngine
 		internal Transform _transform;
 		internal bool _active = true, live, hidden;
 
-		public GameObject() : this("New Game Object") { }
-
 		public GameObject(string name) : this(name, true) { }
-
-		public GameObject(string name, params Type[] components) : this(name, true)
-		{
-			foreach (var t in components)
-				AddComponent(t);
-		}
 
 		internal GameObject(string name, bool live)
 		{
@@ -54,15 +46,6 @@ namespace UnityEngine
 				if (!c.destroyed && type.IsInstanceOfType(c))
 					return c;
 			return null;
-		}
-
-		public T[] GetComponents<T>()
-		{
-			var list = new List<T>();
-			foreach (var c in components)
-				if (!c.destroyed && c is T t)
-					list.Add(t);
-			return list.ToArray();
 		}
 
 		public T GetComponentInChildren<T>(bool includeInactive = false)
@@ -133,16 +116,9 @@ namespace UnityEngine
 
 		public static GameObject Find(string name)
 		{
-			var path = name.TrimStart('/').Split('/', 2);
-			foreach (var go in Engine.objects.ToArray()) {
-				if (go.hidden || go.name != path[0] || !go.activeInHierarchy || (path.Length > 1 && go._transform._parent != null))
-					continue;
-				if (path.Length == 1)
+			foreach (var go in Engine.objects)
+				if (!go.hidden && go.name == name && go.activeInHierarchy)
 					return go;
-				var t = go._transform.Find(path[1]);
-				if (t != null && t.gameObject.activeInHierarchy)
-					return t.gameObject;
-			}
 			return null;
 		}
 

@@ -26,11 +26,9 @@ namespace UnityEngine
 
 		public override string ToString() => name + " (" + GetType().FullName + ")";
 
-		public static Object Instantiate(Object original) => Cloner.Clone(original, null);
+		public static Object Instantiate(Object original) => Cloner.Clone(original);
 
-		public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null);
-
-		public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Clone(original, parent);
+		public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original);
 
 		public static void Destroy(Object obj) => Engine.Destroy(obj);
 
@@ -51,7 +49,7 @@ namespace UnityEngine
 	{
 		static readonly Dictionary<Type, FieldInfo[]> fieldCache = new Dictionary<Type, FieldInfo[]>();
 
-		internal static Object Clone(Object original, Transform parent)
+		internal static Object Clone(Object original)
 		{
 			if ((object)original == null || original.destroyed)
 				throw new ArgumentException("The Object you want to instantiate is null.");
@@ -68,8 +66,6 @@ namespace UnityEngine
 			foreach (var pair in map)
 				if (pair.Key is Component c)
 					CopyFields(c, (Component)pair.Value, map);
-			if (parent != null)
-				copy.transform.Attach(parent);
 			Engine.MakeLive(copy);
 			return original is Component oc ? (Object)map[oc] : copy;
 		}
@@ -94,7 +90,7 @@ namespace UnityEngine
 		{
 			foreach (var f in Fields(src.GetType())) {
 				bool own = f.DeclaringType.Namespace == "UnityEngine" || f.DeclaringType.Namespace == "UnityEngine.UI";
-				if (own || f.IsPublic || f.IsDefined(typeof(SerializeField)) || (src.setFields != null && src.setFields.Contains(f.Name)))
+				if (own || f.IsPublic || (src.setFields != null && src.setFields.Contains(f.Name)))
 					f.SetValue(dst, Remap(f.GetValue(src), map));
 			}
 		}

@@ -17,7 +17,6 @@ namespace UnityEngine
 	{
 		// Every logged error and exception, so a test or the player can check that none happened.
 		public static readonly List<string> errors = new List<string>();
-		// Silences Log and LogWarning (not errors).
 		public static bool quiet;
 
 		public static void Log(object message)
@@ -44,9 +43,9 @@ namespace UnityEngine
 
 	public enum RuntimePlatform { IPhonePlayer = 8, Android = 11 }
 
-	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+	public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
 
-	public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation }
+	public enum ScreenOrientation { LandscapeRight }
 
 	public static class Application
 	{
@@ -60,12 +59,12 @@ namespace UnityEngine
 
 	public static class Screen
 	{
-		public static int width { get; set; } = 640;
-		public static int height { get; set; } = 1136;
-		public static float dpi { get; set; } = 320;
+		public static int width { get; private set; } = 640;
+		public static int height { get; private set; } = 1136;
+		public static float dpi => 320;
 		public static bool autorotateToPortrait { get; set; }
 		public static bool autorotateToPortraitUpsideDown { get; set; }
-		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
+		public static ScreenOrientation orientation { get; set; }
 
 		public static void SetResolution(int width, int height, bool fullscreen)
 		{
@@ -77,7 +76,7 @@ namespace UnityEngine
 	public static class Input
 	{
 		public static int touchCount => 0;
-		public static bool multiTouchEnabled { get; set; } = true;
+		public static bool multiTouchEnabled { get; set; }
 		public static bool GetMouseButton(int button) => false;
 	}
 
@@ -124,9 +123,6 @@ namespace UnityEngine
 
 	[AttributeUsage(AttributeTargets.Field)]
 	public sealed class HideInInspector : Attribute { }
-
-	[AttributeUsage(AttributeTargets.Field)]
-	public sealed class SerializeField : Attribute { }
 
 	public static class RectTransformUtility
 	{

@@ -128,13 +128,8 @@ namespace UnityEngine.UI
 
 	public class ScrollRect : UIBehaviour
 	{
-		public class ScrollRectEvent : UnityEvent<Vector2> { }
-
 		public RectTransform content;
-		public RectTransform viewport;
-		public bool horizontal = true;
 		public bool vertical = true;
-		public ScrollRectEvent onValueChanged = new ScrollRectEvent();
 
 		// 1 is the top, 0 the bottom: content.anchoredPosition.y runs from 0 to the content's overhang.
 		public float verticalNormalizedPosition
@@ -149,13 +144,12 @@ namespace UnityEngine.UI
 				if (content == null)
 					return;
 				content.anchoredPosition = new Vector2(content.anchoredPosition.x, (1 - value) * Mathf.Max(0, Overhang()));
-				onValueChanged.Invoke(new Vector2(0, value));
 			}
 		}
 
 		float Overhang()
 		{
-			var view = viewport != null ? viewport : GetComponent<RectTransform>();
+			var view = GetComponent<RectTransform>();
 			return content == null || view == null ? 0 : content.rect.height - view.rect.height;
 		}
 	}
