@@ -20,8 +20,7 @@ public class CatalogueTests
 	public void PrepareRefsIndexesEveryItemIdAndLevel()
 	{
 		var d = GameDataLoader.getGameData();
-		var ops = new[] { d.healthCat, d.joyCat, d.knowledgeCat, d.businessCat, d.moneyCat, d.clothes, d.vehicles, d.girls, d.gadgets, d.premiumShop }
-			.SelectMany(c => c.subcategories).SelectMany(s => s.operations).ToList();
+		var ops = Program.CategoryOperations(d).ToList();
 		var items = ops.Where(o => o.isStatic).ToList();
 
 		Assert.Equal(items.Count, items.Select(o => o.id).Distinct().Count());

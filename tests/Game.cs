@@ -43,6 +43,22 @@ static class Game
 
 	public static void Wait(float seconds) => Commands.Run("wait " + seconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
+	/// <summary>What the game prints, logs included, while act runs.</summary>
+	public static string Printed(System.Action act)
+	{
+		var console = System.Console.Out;
+		var printed = new StringWriter();
+		System.Console.SetOut(printed);
+		Debug.quiet = false;
+		try {
+			act();
+		} finally {
+			Debug.quiet = true;
+			System.Console.SetOut(console);
+		}
+		return printed.ToString();
+	}
+
 	public static string Screen() => Commands.Run("screen");
 
 	public static string Click(string path) => Commands.Run("click " + path);

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -133,20 +132,12 @@ public class HealthTests
 	/// <summary>Taps the settings button, then one of the window's buttons; returns what the boards printed.</summary>
 	static string FromSettings(string button)
 	{
-		var console = Console.Out;
-		var printed = new StringWriter();
-		Console.SetOut(printed);
-		Debug.quiet = false;
-		try {
+		return Game.Printed(() => {
 			Game.Click("StatusBar/Settings");
 			Game.Wait(0.5f);
 			Tap("SettingsWindow(Clone)/" + button);
 			Game.Wait(0.5f);
-		} finally {
-			Debug.quiet = true;
-			Console.SetOut(console);
-		}
-		return printed.ToString();
+		});
 	}
 
 	[Fact]

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -153,21 +152,14 @@ public class NavigationTests
 		Assert.DoesNotContain(Paths(), l => l.StartsWith(settings));
 		Assert.Contains("Canvas/StatusBar/Rubles/Value \"0\"", Paths());
 
-		var printed = new StringWriter();
-		var console = System.Console.Out;
-		System.Console.SetOut(printed);
-		Debug.quiet = false;
-		try {
+		var printed = Game.Printed(() => {
 			Tap("StatusBar/Settings");
 			Tap(settings + "/LeaderboardsButton");
 			Tap("StatusBar/Settings");
 			Tap(settings + "/AchievementsButton");
-		} finally {
-			Debug.quiet = true;
-			System.Console.SetOut(console);
-		}
-		Assert.Contains("Play Games: leaderboard ", printed.ToString());
-		Assert.Contains("Play Games: achievements unlocked", printed.ToString());
+		});
+		Assert.Contains("Play Games: leaderboard ", printed);
+		Assert.Contains("Play Games: achievements unlocked", printed);
 		Assert.Empty(Debug.errors);
 	}
 

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using LocalyticsUnity;
 using UnityEngine;
@@ -155,14 +154,11 @@ public class TutorialTests
 		Game.Wait(590);
 		Assert.DoesNotContain("WindowRateUs", Game.Screen());
 		Game.Wait(15);
-		var console = new StringWriter();
-		var stdout = System.Console.Out;
-		System.Console.SetOut(console);
-		var clicked = Game.Click("Windows/WindowRateUs(Clone)/RateUsButton");
-		System.Console.SetOut(stdout);
+		string clicked = null;
+		var printed = Game.Printed(() => clicked = Game.Click("Windows/WindowRateUs(Clone)/RateUsButton"));
 		Assert.StartsWith("clicked", clicked);
 		Game.Wait(1.5f);
-		Assert.Contains("OpenURL: market://details?id=", console.ToString());
+		Assert.Contains("OpenURL: market://details?id=", printed);
 		Assert.DoesNotContain("WindowRateUs", Game.Screen());
 		Assert.Equal(4, Game.player.rateUsNotifyCount.Value);
 

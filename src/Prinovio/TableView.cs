@@ -48,11 +48,7 @@ namespace Prinovio {
 
         void Update()
         {
-            if (requiresReload) {
-                ReloadData();
-            } else {
-                RefreshVisibleRows();
-            }
+            UpdateRows();
         }
 
         public void ReloadData()
@@ -89,13 +85,18 @@ namespace Prinovio {
         /// </summary>
         public TableViewCell GetCellAtRow(int row)
         {
+            UpdateRows();
+            TableViewCell cell;
+            return visibleCells.TryGetValue(row, out cell) ? cell : null;
+        }
+
+        void UpdateRows()
+        {
             if (requiresReload) {
                 ReloadData();
             } else {
                 RefreshVisibleRows();
             }
-            TableViewCell cell;
-            return visibleCells.TryGetValue(row, out cell) ? cell : null;
         }
 
         void Scroll(float y)

@@ -1,5 +1,6 @@
 // Stand-in for the Unity player (and the editor's catalogue export): starts the game, runs the frame loop, reads typed commands.
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -69,11 +70,17 @@ public static class Program
 	{
 		var d = ReadCatalogue(file);
 		GameDataLoader.saveGameData(d);
-		var cats = new[] { d.healthCat, d.joyCat, d.knowledgeCat, d.businessCat, d.moneyCat, d.clothes, d.vehicles, d.girls, d.gadgets, d.premiumShop };
 		return string.Format("wrote Assets/Resources/gd.bytes ({0} bytes) from {1}: {2} operations, {3} events, {4} market items, {5} levels, {6} achievements",
 			new FileInfo("Assets/Resources/gd.bytes").Length, file,
-			cats.Sum(c => c.subcategories.Sum(s => s.operations.Count)), d.events.Count,
+			CategoryOperations(d).Count(), d.events.Count,
 			d.market.Sum(c => c.marketitems.Count), d.levels.Count, d.achievements.Count);
+	}
+
+	/// <summary>The operations of every main category's subcategories (events and backgrounds aside).</summary>
+	public static IEnumerable<Operation> CategoryOperations(GameData d)
+	{
+		var cats = new[] { d.healthCat, d.joyCat, d.knowledgeCat, d.businessCat, d.moneyCat, d.clothes, d.vehicles, d.girls, d.gadgets, d.premiumShop };
+		return cats.SelectMany(c => c.subcategories).SelectMany(s => s.operations);
 	}
 
 	public static GameData ReadCatalogue(string file)

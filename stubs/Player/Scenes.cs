@@ -300,8 +300,7 @@ public static class Scenes
 		var names = new List<string> { "transparent", "char1", "char2", "1_5_1" };
 		var d = GameDataLoader.getGameData();
 		if (d != null) {
-			var cats = new[] { d.healthCat, d.joyCat, d.knowledgeCat, d.businessCat, d.moneyCat, d.clothes, d.vehicles, d.girls, d.gadgets, d.premiumShop };
-			var ops = cats.SelectMany(c => c.subcategories).SelectMany(s => s.operations).Concat(d.events).Concat(d.backgroundsProgressDescription);
+			var ops = Program.CategoryOperations(d).Concat(d.events).Concat(d.backgroundsProgressDescription);
 			names.AddRange(ops.SelectMany(o => new[] { o.icon, o.largeImage }));
 			names.AddRange(d.market.SelectMany(c => c.marketitems).Select(m => m.icon));
 		}
