@@ -41,7 +41,12 @@ static class Game
 		Start(false);
 	}
 
-	public static void Wait(float seconds) => Commands.Run("wait " + seconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
+	/// <summary>That many seconds of frames, back to back: the wall clock does not wait for them.</summary>
+	public static void Wait(float seconds)
+	{
+		for (int i = (int)System.Math.Round(seconds * 30); i > 0; i--)
+			Engine.Frame(1 / 30f);
+	}
 
 	/// <summary>What the game prints, logs included, while act runs.</summary>
 	public static string Printed(System.Action act)

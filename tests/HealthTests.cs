@@ -25,10 +25,13 @@ public class HealthTests
 		Assert.Contains("NearDeath(Clone) [window_bg]\n      Title \"" + I18n.Get("heart_broke").Value, screen);
 		Assert.Contains("Turns \"5\"", screen);
 		Assert.Contains("RestoreButton [item_bg] <button>", screen);
+		// The near-death window is modal: it is closed by a tap beside it before each turn.
 		for (var left = 4; left > 0; left--) {
+			Tap("PopupLayer");
 			Tap(flyers);
 			Assert.Contains("Turns \"" + left + "\"", Game.Screen());
 		}
+		Tap("PopupLayer");
 		Tap(flyers);
 		screen = Game.Screen();
 		Assert.Contains("DeathWindow(Clone) [window_bg]\n      Title \"" + I18n.Get("heart_broke").Value, screen);
@@ -63,8 +66,11 @@ public class HealthTests
 
 		// Joy at rock bottom (as an event can leave it) for six turns.
 		Game.player.joy.Value = 1;
-		for (var i = 0; i < 6; i++)
+		Tap(flyers);
+		for (var i = 1; i < 6; i++) {
+			Tap("PopupLayer");
 			Tap(flyers);
+		}
 		Assert.Contains("DeathWindow(Clone) [window_bg]\n      Title \"" + I18n.Get("depression_die").Value, Game.Screen());
 		Tap("RebornButton");
 		var screen = Game.Screen();
@@ -159,7 +165,8 @@ public class HealthTests
 		Assert.Equal(3, Social.scores[board]);
 		Assert.Empty(Social.achievements);
 
-		// The 50th time looking after health.
+		// The 50th time looking after health, once the level-up window is closed.
+		Tap("PopupLayer");
 		Game.Click("TabBar/Health");
 		Game.Wait(0.5f);
 		Tap("Cells/ActionView(Clone)");

@@ -63,7 +63,11 @@ public class ModelTests
 		Assert.Equal((50L, GoldGain.Free, "gift"), (goldGains[0].ammount, goldGains[0].type, goldGains[0].name));
 		Assert.Equal((20L, GoldSpend.SpeedUp, "cl_shirt", ResourceType.Clothes), (goldSpends[0].ammount, goldSpends[0].type, goldSpends[0].name, goldSpends[0].cat));
 
-		// Handing out flyers pays 50 rubles as a job.
+		// Handing out flyers pays 50 rubles as a job (the tutorial points at it after its three hints).
+		for (var i = 0; i < 3; i++) {
+			Game.Click("Tutorial/Hint");
+			Game.Wait(1.5f);
+		}
 		Assert.StartsWith("clicked", Game.Click("Cells/ActionView(Clone)"));
 		var flyers = Game.gc.gameStatic.moneyCat.subcategories[0].operations[0];
 		Assert.Equal((50L, RubleGain.Job, flyers.name), (rubleGains[0].amount, rubleGains[0].type, rubleGains[0].name));
@@ -83,7 +87,7 @@ public class ModelTests
 	[Fact]
 	public void BoughtItemCountsDownAndIsDelivered()
 	{
-		Game.Start();
+		Game.StartReturning(videoOfferSeen: true);
 		var p = Game.player;
 		p.GainRubles(150, RubleGain.Job, "test");
 		Game.Click("TabBar/Clothes");
@@ -148,9 +152,8 @@ public class ModelTests
 	[Fact]
 	public void SavedPlayerIsReadBackOnNextStart()
 	{
-		Game.Start();
+		Game.StartReturning(videoOfferSeen: true);
 		var p = Game.player;
-		p.persistent.firstTime = false; // as after the first-run tutorial
 		Game.Click("Cells/ActionView(Clone)");
 		p.GainGold(7, GoldGain.Free);
 		Commands.Run("pause");

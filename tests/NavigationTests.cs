@@ -151,6 +151,9 @@ public class NavigationTests
 		Assert.Equal((400, 0L, 1), (Game.player.turns.Value, Game.player.money.Value, Game.player.level.Value));
 		Assert.DoesNotContain(Paths(), l => l.StartsWith(settings));
 		Assert.Contains("Canvas/StatusBar/Rubles/Value \"0\"", Paths());
+		// The video offer greets the new game.
+		Game.Wait(3);
+		Tap("MovieWindow(Clone)/CloseButton");
 
 		var printed = Game.Printed(() => {
 			Tap("StatusBar/Settings");

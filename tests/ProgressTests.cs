@@ -147,6 +147,7 @@ public class ProgressTests
 		Game.gc.MoneyPlus(); // debug call: 1000 gold
 		ReturningPlayer.Tap("TabBar/PremiumShop");
 		ReturningPlayer.Tap(ReturningPlayer.Row("Limousine"));
+		ReturningPlayer.TapIn("LevelUpWindow");
 		ReturningPlayer.Tap("TabBar/Shop");
 		ReturningPlayer.Tap(ReturningPlayer.Row("Wad of rubles"));
 		Assert.Equal(5500, Game.player.money.Value);

@@ -126,7 +126,8 @@ public class ServiceTests : System.IDisposable
 		// Joining the group pays 10 once.
 		Tap("VKView(Clone)#3/Button", "PopupLayer");
 		Assert.Equal(70, Game.player.hardMoney.Value);
-		Tap("VKView(Clone)#3/Button");
+		// The row is dimmed once joined: the dimming takes the tap.
+		Assert.EndsWith("was taken by Canvas/Content/Market/Items/VKView(Clone)#3/Dimming", Game.Click("VKView(Clone)#3/Button"));
 		Assert.DoesNotContain("WindowReward", Game.Screen());
 		Assert.Equal(70, Game.player.hardMoney.Value);
 
@@ -147,6 +148,7 @@ public class ServiceTests : System.IDisposable
 	{
 		Assert.Equal(new[] { "Session start", "install" }, Tagged(() => Game.Start()));
 		Assert.Equal(new[] { "Tutorial" }, Tagged(() => Tap("Tutorial/Hint", "Tutorial/Hint")));
+		Game.StartReturning(videoOfferSeen: true);
 		Tap("TabBar/Shop");
 		Assert.Equal(new[] { "Advertisment", "Gold inc" }, Tagged(() => Tap("Items/MarketBuyHardWithReal(Clone)#6", "PopupLayer")));
 		Store.testAnswersPaid = true;
@@ -155,11 +157,15 @@ public class ServiceTests : System.IDisposable
 		Tap("TabBar/Clothes");
 		Assert.Equal(new[] { "Rub dec" }, Tagged(() => Tap("Cells/ItemView(Clone)")));
 		Assert.Equal(new[] { "Level up" }, Tagged(() => Game.gc.IncrementLevel()));
+		Game.Wait(1);
 		Tap("PopupLayer", "TabBar/Money");
 
 		// Health has run out: six more turns and the student dies.
 		Game.player.health.Value = 0;
-		var died = Tagged(() => { for (int i = 0; i < 6; i++) Tap("Cells/ActionView(Clone)"); });
+		var died = Tagged(() => {
+			Tap("Cells/ActionView(Clone)");
+			for (int i = 1; i < 6; i++) Tap("PopupLayer", "Cells/ActionView(Clone)"); // past the near-death window
+		});
 		Assert.Equal(new[] { "Death" }, died);
 		// A new game drops the level: the session ends with the job earnings flushed, a new one starts.
 		Assert.Equal(new[] { "Rub inc", "Session end", "Session start" }, Tagged(() => Tap("DeathWindow(Clone)/ButtonsPanel/DeathButton")));

@@ -73,6 +73,7 @@ public class ShopTests
 		Assert.Equal(Game.player.joyMax.Value, Game.player.joy.Value);
 
 		Game.player.deathDoor.Value = 2; // two turns spent near death, as SetupDeathConditions counts them
+		ReturningPlayer.TapIn("NearDeath");
 		ReturningPlayer.Tap(ReturningPlayer.Row("Come back to life"));
 		Assert.Equal(0, Game.player.deathDoor.Value);
 		Assert.Equal(1000 - 10 - 10 - 10 - 30, Game.player.hardMoney.Value);
@@ -210,7 +211,12 @@ public class ShopTests
 		var turns = new List<int>();
 		Game.player.eventOccured.Subscribe(_ => turns.Add(Game.player.turns.Value));
 		ReturningPlayer.Tap("TabBar/Health");
-		ReturningPlayer.Tap(ReturningPlayer.Row("Sleep"), 200);
+		var sleep = ReturningPlayer.Row("Sleep");
+		for (var i = 0; i < 200; i++) {
+			// The event and level-up windows are closed by a tap beside them.
+			if (Game.Screen().Contains("(Clone) [window_bg]")) ReturningPlayer.Tap("PopupLayer");
+			ReturningPlayer.Tap(sleep);
+		}
 
 		Assert.True(turns.Count >= 3, "events: " + turns.Count);
 		for (var i = 1; i < turns.Count; i++) Assert.True(turns[i - 1] - turns[i] >= 4, string.Join(",", turns));

@@ -1,9 +1,13 @@
-// Stand-in for the phone's screen and finger: typed commands that print the active objects, tap buttons and let time pass.
+// Stand-in for the phone's screen and finger: typed commands that print the active objects, tap the screen, let time pass,
+// and call into the game from outside the screen.
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static class Commands
@@ -23,17 +27,55 @@ public static class Commands
 				case "pause": Engine.ApplicationPause(true); return "paused";
 				case "resume": Engine.ApplicationPause(false); return "resumed";
 				case "quit": Engine.ApplicationQuit(); quit = true; return "";
+				case "call": return Call(arg);
 			}
 		} catch (System.Exception e) {
-			return "error: " + e.Message;
+			return "error: " + (e.InnerException ?? e).Message;
 		}
-		return "commands: screen | click PATH | wait SECONDS | pause | resume | quit";
+		return "commands: screen | click PATH | wait SECONDS | pause | resume | call PATH METHOD [ARG] | quit";
 	}
 
-	static string Wait(float seconds)
+	/// <summary>Frames in real time, about 30 a second, until that many seconds have passed on the wall clock.</summary>
+	static string Wait(double seconds)
 	{
-		for (int i = (int)System.Math.Round(seconds * 30); i > 0; i--) Engine.Frame(1 / 30f);
+		var clock = Stopwatch.StartNew();
+		var last = 0.0;
+		while (last < seconds) {
+			Thread.Sleep((int)System.Math.Max(0, (last + 1 / 30.0 - clock.Elapsed.TotalSeconds) * 1000));
+			var now = clock.Elapsed.TotalSeconds;
+			Engine.Frame((float)(now - last));
+			last = now;
+		}
 		return "";
+	}
+
+	/// <summary>
+	/// What calls into the game from outside the screen (the scene's debug buttons, the DS SDK): a public method of the
+	/// object at PATH (inactive ones too) or of one of its components, with ARG as its one argument when given.
+	/// </summary>
+	static string Call(string arg)
+	{
+		var parts = arg.Split(' ', 3, System.StringSplitOptions.RemoveEmptyEntries);
+		if (parts.Length < 2) return "call PATH METHOD [ARG]";
+		var all = new List<(string path, GameObject go)>();
+		foreach (var root in Engine.RootObjects()) Everything(root, root.name, all);
+		var hits = all.Where(n => n.path == parts[0] || n.path.EndsWith("/" + parts[0])).ToList();
+		if (hits.Count != 1) return hits.Count == 0 ? "no object at " + parts[0] : "ambiguous: " + string.Join(", ", hits.Take(6).Select(h => h.path));
+		var args = parts.Length > 2 ? 1 : 0;
+		foreach (var target in new Object[] { hits[0].go }.Concat(hits[0].go.GetComponents<Component>())) {
+			var method = target.GetType().GetMethods().FirstOrDefault(m => m.Name == parts[1] && m.GetParameters().Length == args);
+			if (method == null) continue;
+			var values = method.GetParameters().Select(p => System.Convert.ChangeType(parts[2], p.ParameterType, CultureInfo.InvariantCulture)).ToArray();
+			method.Invoke(target, values);
+			return "called " + hits[0].path + ": " + target.GetType().Name + "." + method.Name + "(" + (args > 0 ? parts[2] : "") + ")";
+		}
+		return "no public " + parts[1] + " with " + args + " argument(s) at " + hits[0].path;
+	}
+
+	static void Everything(GameObject go, string path, List<(string, GameObject)> all)
+	{
+		all.Add((path, go));
+		foreach (var child in Children(go)) Everything(child, path + "/" + child.name, all);
 	}
 
 	/// <summary>Active objects on the canvas with their paths; same-named siblings get #2, #3... as in `screen`.</summary>
@@ -102,6 +144,7 @@ public static class Commands
 		var text = go.GetComponent<Text>();
 		if (text != null && !string.IsNullOrEmpty(text.text)) s.Append(" \"").Append(text.text.Replace("\n", "\\n")).Append('"');
 		var image = go.GetComponent<Image>();
+		if (image != null && image.color.a == 0) image = null;
 		if (image != null && image.sprite != null) s.Append(" [").Append(image.sprite.name).Append(']');
 		if (image != null && (image.fillAmount < 1 || Scenes.bars.Contains(image))) s.Append(" fill ").Append(image.fillAmount.ToString("0.00", CultureInfo.InvariantCulture));
 		var button = go.GetComponent<Button>();
@@ -122,12 +165,24 @@ public static class Commands
 		if (hits.Count == 0) hits = all.Where(n => n.path.EndsWith("/" + path)).ToList();
 		if (hits.Count == 0) return "no active object at " + path;
 		if (hits.Count > 1) return "ambiguous: " + string.Join(", ", hits.Take(6).Select(h => h.path));
-		var go = hits[0].go;
-		var button = go.GetComponent<Button>() ?? go.GetComponentInChildren<Button>();
-		var toggle = go.GetComponent<Toggle>() ?? go.GetComponentInChildren<Toggle>();
-		if (button == null && toggle == null) return "nothing to tap at " + hits[0].path;
-		if (button != null && !button.interactable || button == null && !toggle.interactable) return hits[0].path + " is disabled";
-		if (button != null) button.Press(); else toggle.Press();
-		return "clicked " + hits[0].path;
+		var (target, go) = hits[0];
+		var (hit, control, pressed) = EventSystem.Tap(go);
+		if (hit == null) return "nothing takes a tap at " + target;
+		var own = go.GetComponent<Button>() != null || go.GetComponent<Toggle>() != null;
+		var ours = control != null && (Under(control.transform, go.transform) || !own && Under(go.transform, control.transform));
+		if (!ours && Under(hit.transform, go.transform)) return target + " took the tap: nothing there to press";
+		if (ours) return pressed ? "clicked " + target : target + " is disabled";
+		return "the tap on " + target + " was taken by " + PathOf(hit, all) + (control == null ? "" : pressed ? ", pressing " + PathOf(control.gameObject, all) : " (disabled)");
+	}
+
+	static bool Under(Transform t, Transform ancestor)
+	{
+		for (; t != null; t = t.parent) if (t == ancestor) return true;
+		return false;
+	}
+
+	static string PathOf(GameObject go, List<(string path, GameObject go)> all)
+	{
+		return all.FirstOrDefault(n => n.go == go).path ?? go.name;
 	}
 }

@@ -71,39 +71,49 @@ public static class Scenes
 		scene.mainCanvas = canvas.AddComponent<Canvas>();
 		scene.studentView = Student(canvas);
 
-		var content = Node(canvas, "Content");
+		// Bands of the canvas from the bottom: ads 0-100, tab bar 100-250, the list 250-1300, sub-tabs 1300-1400,
+		// the student 1400-1720, the status bar 1720-1920; windows and the tutorial cover it all.
+		Band(scene.studentView.gameObject, 1400, 1720);
+		var content = Band(Node(canvas, "Content"), 250, 1300);
 		scene.contentNode = content;
-		var actions = Node(content, "Actions");
+		var actions = Stretch(Node(content, "Actions"));
 		var tableGo = Node(actions, "Table");
-		// No height: the table lays out all its rows (the text player has no scrolling).
-		Rect(tableGo).sizeDelta = Vector2.zero;
-		Add<ScrollRect>(tableGo, s => s.content = Rect(Node(tableGo, "Cells")));
+		// No height: the table lays out all its rows from the top of the list (the text player has no scrolling).
+		Top(tableGo, 0);
+		Add<ScrollRect>(tableGo, s => s.content = Top(Node(tableGo, "Cells"), 0));
 		var table = tableGo.AddComponent<TableView>();
 		scene.actionsView = Add<ActionListView>(actions, a => { a.table = table; a.particles = Particles(actions, "Particles"); });
 		Add<ActionListLayoutProxy>(content, p => p.view = Rect(actions));
-		var marketGo = Node(content, "Market", false);
-		var marketScroll = Add<ScrollRect>(marketGo, s => s.content = Rect(Node(marketGo, "Items")));
+		var marketGo = Stretch(Node(content, "Market", false));
+		var items = Node(marketGo, "Items");
+		items.AddComponent<VerticalLayoutGroup>();
+		var marketScroll = Add<ScrollRect>(marketGo, s => s.content = Top(items, 0));
 		var panel = Add<MarketContentView>(marketGo, m => { m.scroll = marketScroll; m.content = marketScroll.content; });
 
 		scene.statusBar = StatusBar(canvas);
 
-		var subTabs = Node(canvas, "SubTabs");
+		var subTabs = Band(Node(canvas, "SubTabs"), 1300, 1400);
 		scene.subTabBar = Add<ReactiveToggleGroup>(subTabs, g => g.buttons = Enumerable.Range(1, 4).Select(i => SubTab(subTabs, "Sub" + i)).ToList());
 		Sound(subTabs);
+		Row(subTabs);
 
-		var tabBar = Node(canvas, "TabBar");
+		var tabBar = Band(Node(canvas, "TabBar"), 100, 250);
 		Add<ReactiveToggleGroup>(tabBar, g => g.buttons = tabs.Select(t => Tab(tabBar, t)).ToList());
 		scene.tabBar = tabBar.AddComponent<BottomTabBar>();
 		Sound(tabBar);
+		Row(tabBar);
 
-		var bottomAds = Node(canvas, "BottomAds");
+		var bottomAds = Band(Node(canvas, "BottomAds"), 0, 100);
 		bottomAds.AddComponent<LayoutElement>();
 		bottomAds.AddComponent<DynamicHeightNode>();
 		bottomAds.AddComponent<AdsView>();
 
 		var windows = Node(canvas, "Windows");
+		Stretch(windows);
 		scene.windowsNode = Rect(windows);
 		var layer = Node(windows, "PopupLayer", false);
+		Stretch(layer);
+		Add<Image>(layer, i => i.color = new Color(0, 0, 0, 0.5f));
 		layer.AddComponent<CanvasGroup>();
 		var popupLayer = layer.AddComponent<PopupLayer>();
 		layer.AddComponent<Button>().onClick.AddListener(popupLayer.Click);
@@ -111,9 +121,13 @@ public static class Scenes
 
 		var tutorialGo = Node(canvas, "Tutorial", false);
 		Stretch(tutorialGo);
-		// Slides between x -539.5 (shown) and 540.5 (hidden, past the canvas' right edge) from the bottom-right corner.
+		// The overlay that takes the taps the tutorial does not let through; clear.
+		Add<Image>(tutorialGo, i => i.color = new Color(0, 0, 0, 0));
+		// Slides between x -539.5 (shown) and 540.5 (hidden, past the canvas' right edge) from the middle of the right
+		// edge; its top at y 959 above it is the canvas' top, so it hangs over the status bar and the student.
 		var hint = Node(tutorialGo, "Hint");
-		Rect(hint).anchorMin = Rect(hint).anchorMax = new Vector2(1, 0);
+		Rect(hint).anchorMin = Rect(hint).anchorMax = new Vector2(1, 0.5f);
+		Rect(hint).pivot = new Vector2(0.5f, 1);
 		Rect(hint).sizeDelta = new Vector2(1000, 400);
 		Rect(hint).anchoredPosition = new Vector2(540.5f, 959);
 		scene.tutorial = Add<TutorialPlayer>(tutorialGo, t => {
@@ -184,21 +198,26 @@ public static class Scenes
 		v.salaryControl = Add<SalaryControl>(salary, s => s.counter = Count(salary, "Value"));
 
 		var offer = Node(go, "Offer");
+		Rect(offer).anchoredPosition = new Vector2(440, 0);
 		Add<Image>(offer, i => i.sprite = Spr("Textures/ui/offer"));
 		v.mmmIcon = Add<MmmIcon>(offer, m => { m.button = offer.AddComponent<Button>(); m.Text = Txt(offer, "Time"); });
 
 		var dssdk = Node(go, "DssdkWindow", false);
+		Rect(dssdk).sizeDelta = new Vector2(800, 300);
 		v.DssdkWindow = Add<DSSDKQuation>(dssdk, q => {
 			q.text = Txt(dssdk, "Text");
 			q.yes = Btn(dssdk, "Yes", out q.yesText);
 			q.later = Btn(dssdk, "Later", out q.laterText);
 		});
+		Rect(v.DssdkWindow.text.gameObject).anchoredPosition = new Vector2(0, 60);
+		Rect(v.DssdkWindow.yes.gameObject).anchoredPosition = new Vector2(-200, -90);
+		Rect(v.DssdkWindow.later.gameObject).anchoredPosition = new Vector2(200, -90);
 		return v;
 	}
 
 	static TopPanelControl StatusBar(GameObject parent)
 	{
-		var go = Node(parent, "StatusBar");
+		var go = Band(Node(parent, "StatusBar"), 1720, 1920);
 		var top = go.AddComponent<TopPanelControl>();
 		top.healthBar = Stat(go, "Health", out top.healthIcon);
 		top.joyBar = Stat(go, "Joy", out top.joyIcon);
@@ -214,6 +233,7 @@ public static class Scenes
 		top.hardMoneyCoutner = Count(gold, "Value");
 		top.plusHard = Btn(gold, "Plus", out _);
 		top.settings = Btn(go, "Settings", out _);
+		Row(go);
 		return top;
 	}
 
@@ -232,6 +252,7 @@ public static class Scenes
 	static ReactiveToggle Tab(GameObject parent, ResourceType type)
 	{
 		var go = Node(parent, type.ToString());
+		go.AddComponent<Image>();
 		go.AddComponent<Toggle>();
 		Add<NavigationTag>(go, n => n.navTag = type);
 		var sign = Img(go, "Alert", "Textures/ui/alert", false);
@@ -331,11 +352,43 @@ public static class Scenes
 		return c;
 	}
 
-	static void Stretch(GameObject go)
+	/// <summary>Spans the parent's width between bottom and top, in canvas pixels (the canvas is 1920 high).</summary>
+	static GameObject Band(GameObject go, float bottom, float top)
+	{
+		Rect(go).anchorMin = new Vector2(0, bottom / 1920);
+		Rect(go).anchorMax = new Vector2(1, top / 1920);
+		Rect(go).sizeDelta = Vector2.zero;
+		return go;
+	}
+
+	/// <summary>Spans the parent's width from its top down, height high, as a scroll view's content is pinned.</summary>
+	static RectTransform Top(GameObject go, float height)
+	{
+		var rect = Rect(go);
+		rect.anchorMin = new Vector2(0, 1);
+		rect.anchorMax = Vector2.one;
+		rect.pivot = new Vector2(0.5f, 1);
+		rect.sizeDelta = new Vector2(0, height);
+		return rect;
+	}
+
+	/// <summary>Puts the children side by side across the parent, in equal parts, as a horizontal layout does.</summary>
+	static void Row(GameObject parent)
+	{
+		var children = parent.transform.Cast<Transform>().Select(t => Rect(t.gameObject)).ToList();
+		for (int i = 0; i < children.Count; i++) {
+			children[i].anchorMin = new Vector2((float)i / children.Count, 0);
+			children[i].anchorMax = new Vector2((float)(i + 1) / children.Count, 1);
+			children[i].sizeDelta = Vector2.zero;
+		}
+	}
+
+	static GameObject Stretch(GameObject go)
 	{
 		Rect(go).anchorMin = Vector2.zero;
 		Rect(go).anchorMax = Vector2.one;
 		Rect(go).sizeDelta = Vector2.zero;
+		return go;
 	}
 
 	static RectTransform Rect(GameObject go)

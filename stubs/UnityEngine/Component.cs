@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -104,7 +105,7 @@ namespace UnityEngine
 		public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 anchoredPosition { get; set; }
 		public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
-		static readonly Vector2 pivot = new Vector2(0.5f, 0.5f);
+		public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
 
 		public Vector2 offsetMin
 		{
@@ -142,6 +143,15 @@ namespace UnityEngine
 			var p = _parent is RectTransform prt ? prt.ScreenRect() : new Rect(0, 0, Screen.width, Screen.height);
 			float w = sizeDelta.x + (anchorMax.x - anchorMin.x) * p.width;
 			float h = sizeDelta.y + (anchorMax.y - anchorMin.y) * p.height;
+			// A child of a VerticalLayoutGroup sits below its active elder siblings, centred across.
+			var group = _parent?.gameObject.GetComponent<UI.VerticalLayoutGroup>();
+			if (group != null && group.enabled) {
+				float above = 0;
+				foreach (var s in _parent.children.TakeWhile(s => s != this))
+					if (s.gameObject.activeSelf && s is RectTransform r)
+						above += r.sizeDelta.y;
+				return new Rect(p.x + (p.width - w) / 2, p.y + p.height - above - h, w, h);
+			}
 			float px = p.x + (anchorMin.x + (anchorMax.x - anchorMin.x) * pivot.x) * p.width + anchoredPosition.x;
 			float py = p.y + (anchorMin.y + (anchorMax.y - anchorMin.y) * pivot.y) * p.height + anchoredPosition.y;
 			return new Rect(px - pivot.x * w, py - pivot.y * h, w, h);

@@ -21,6 +21,12 @@ namespace UnityEngine
 
 		public static event Action frame;
 
+		/// <summary>In the background (OnApplicationPause(true)): the app gets no frames until it comes back.</summary>
+		public static bool paused { get; private set; }
+
+		// A tap is a touch for Input until the end of the next frame.
+		internal static bool touching;
+
 		public static Action<int> sceneLoader;
 
 		public static Dictionary<string, int> wwwHosts = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
@@ -54,6 +60,8 @@ namespace UnityEngine
 
 		public static void Frame(float deltaTime)
 		{
+			if (paused)
+				return;
 			Time.deltaTime = deltaTime;
 			Time.time += deltaTime;
 			Time.frameCount++;
@@ -85,6 +93,7 @@ namespace UnityEngine
 						Debug.LogException(e);
 					}
 			ProcessDestroys();
+			touching = false;
 		}
 
 		public static Coroutine StartCoroutine(IEnumerator routine)
@@ -98,6 +107,7 @@ namespace UnityEngine
 
 		public static void ApplicationPause(bool paused)
 		{
+			Engine.paused = paused;
 			foreach (var b in behaviours.ToArray())
 				if (b.running && !b.destroyed) {
 					b.Send("OnApplicationPause", paused);
@@ -129,6 +139,7 @@ namespace UnityEngine
 			kept.Clear();
 			host = null;
 			frame = null;
+			paused = touching = false;
 			Time.deltaTime = Time.time = 0;
 			Time.frameCount = 0;
 			lock (Debug.errors)

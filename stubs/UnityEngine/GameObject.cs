@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.GameObject (Unity engine): components, activation, lookup by name, SendMessage.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -53,6 +54,8 @@ namespace UnityEngine
 			var all = GetComponentsInChildren<T>(includeInactive);
 			return all.Length > 0 ? all[0] : default;
 		}
+
+		public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
 
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false)
 		{

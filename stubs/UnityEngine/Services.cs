@@ -75,9 +75,9 @@ namespace UnityEngine
 
 	public static class Input
 	{
-		public static int touchCount => 0;
+		public static int touchCount => Engine.touching ? 1 : 0;
 		public static bool multiTouchEnabled { get; set; }
-		public static bool GetMouseButton(int button) => false;
+		public static bool GetMouseButton(int button) => button == 0 && Engine.touching;
 	}
 
 	// Kept in PlayerPrefs.txt under persistentDataPath, one `key=value` a line, written on every change.

@@ -154,6 +154,9 @@ namespace UnityEngine.UI
 		}
 	}
 
+	/// <summary>Stacks its active children from its top, each at its own height (RectTransform.ScreenRect).</summary>
+	public class VerticalLayoutGroup : UIBehaviour { }
+
 	public class LayoutElement : UIBehaviour
 	{
 		public float minHeight { get; set; } = -1;
