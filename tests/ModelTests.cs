@@ -303,28 +303,32 @@ public class ModelTests
 	{
 		Game.Start();
 		var gc = Game.gc;
-		gc.MoneyPlus();
+		// The scene's debug buttons, called from outside the screen.
+		void Call(string method) => Assert.StartsWith("called GameController", Commands.Run("call GameController " + method));
+		Call("MoneyPlus");
 		Assert.Equal(1000, Game.player.hardMoney.Value);
-		gc.ReplenishTurns();
+		Game.Wait(1);
+		Assert.Contains("Gold\n      Icon [gold]\n      Value \"1 000\"", Game.Screen());
+		Call("ReplenishTurns");
 		Assert.Equal(GameController.playerTurnsMax, Game.player.turns.Value);
-		gc.IncrementLevel();
+		Call("IncrementLevel");
 		Assert.Equal((2, gc.gameStatic.levels[2].healthMax), (Game.player.level.Value, Game.player.healthMax.Value));
-		gc.DecrementLevel();
+		Call("DecrementLevel");
 		Assert.Equal((1, gc.gameStatic.levels[1].healthMax), (Game.player.level.Value, Game.player.healthMax.Value));
 		Game.player.health.Value = 10;
-		gc.RestoreCharacter();
+		Call("RestoreCharacter");
 		Assert.Equal(Game.player.healthMax.Value, Game.player.health.Value);
 		Assert.Equal(Game.player.joyMax.Value, Game.player.joy.Value);
 
 		var old = Game.player;
 		var persistent = old.persistent;
-		gc.Restart();
+		Call("Restart");
 		Assert.NotSame(old, Game.player);
 		Assert.Same(persistent, Game.player.persistent);
 		Assert.Equal((1, 400, 0L, 0L), (Game.player.level.Value, Game.player.turns.Value, Game.player.money.Value, Game.player.hardMoney.Value));
 
 		Game.player.persistent.moneyGain.Value = 500;
-		gc.FullReload();
+		Call("FullReload");
 		Assert.NotSame(persistent, Game.player.persistent);
 		Assert.Equal(0, Game.player.persistent.moneyGain.Value);
 		Assert.True(Game.player.persistent.firstTime);

@@ -29,16 +29,11 @@ public class ServiceTests : System.IDisposable
 
 	static float BannerHeight => GameObject.Find("BottomAds").GetComponent<DynamicHeightNode>().height;
 
-	static void LogOutOfVk()
-	{
-		new AndroidJavaClass("com.example.vksuspiciousactivity.VkTokenActivity").CallStatic("Logout");
-	}
-
 	public void Dispose()
 	{
 		Store.testAnswersPaid = false;
 		Engine.wwwHosts.Remove("garraren.com");
-		LogOutOfVk();
+		Engine.wwwHosts.Remove(PhotoServer.host);
 	}
 
 	[Fact]
@@ -94,10 +89,9 @@ public class ServiceTests : System.IDisposable
 	[Fact]
 	public void VkLogInProfileFriendsGroupAndLogOut()
 	{
-		// The VK activity keeps its login across games: start logged out.
-		LogOutOfVk();
-		// Online, as the player is (it maps the time server's host).
+		// Online, as the player is (it maps the time server's and the photo host).
 		Engine.wwwHosts["garraren.com"] = TimeServer.Start();
+		Engine.wwwHosts[PhotoServer.host] = PhotoServer.Start();
 		StartReturning(p => { });
 		Tap("MovieWindow(Clone)/CloseButton", "TabBar/Shop");
 		Assert.Contains("Name \"" + I18n.Get("vk_login").Value + "\"", Game.Screen());
@@ -141,6 +135,13 @@ public class ServiceTests : System.IDisposable
 		Assert.Contains("Артём Соколов", Game.Screen());
 		Assert.DoesNotContain("WindowReward", Game.Screen());
 		Assert.Equal(70, Game.player.hardMoney.Value);
+
+		// The login is kept on the phone: the next start is still logged in.
+		Commands.Run("pause");
+		Game.Start(false);
+		Tap("TabBar/Shop");
+		Assert.Contains("Артём Соколов", Game.Screen());
+		Assert.Empty(Debug.errors);
 	}
 
 	[Fact]

@@ -28,8 +28,6 @@ public class TutorialTests
 	[Fact]
 	public void FirstRunTutorialGuidesThroughItsStepsToTheEnd()
 	{
-		// Logged out of VK (the activity keeps its login across games), so no avatar is fetched.
-		new AndroidJavaClass("com.example.vksuspiciousactivity.VkTokenActivity").CallStatic("Logout");
 		var tagged = Localytics.taggedEvents.Count;
 		Game.Start();
 		AssertHint("tutor1");
@@ -173,9 +171,8 @@ public class TutorialTests
 	{
 		StartReturning(p => { });
 		Tap("MovieWindow(Clone)/CloseButton");
-		var window = Game.gc.scene.studentView.DssdkWindow;
 		// Nothing in the game opens it (the offer SDK's part); it is opened as that SDK would.
-		window.gameObject.SetActive(true);
+		Assert.StartsWith("called", Commands.Run("call DssdkWindow SetActive true"));
 		var screen = Game.Screen();
 		foreach (var key in new[] { "dssdkQuastion", "dssdkYes", "dssdkLater" }) {
 			Assert.NotEqual(key, I18n.Get(key).Value);
@@ -184,7 +181,7 @@ public class TutorialTests
 		Tap("DssdkWindow/Later");
 		Assert.DoesNotContain("DssdkWindow", Game.Screen());
 
-		window.gameObject.SetActive(true);
+		Commands.Run("call DssdkWindow SetActive true");
 		Tap("TabBar/Health");
 		Assert.DoesNotContain("DssdkWindow", Game.Screen());
 	}

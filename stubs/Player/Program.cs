@@ -30,6 +30,7 @@ public static class Program
 		}
 		Screen.SetResolution(width, height, false);
 		Engine.wwwHosts["garraren.com"] = TimeServer.Start();
+		Engine.wwwHosts[PhotoServer.host] = PhotoServer.Start();
 		Scenes.BuildLoader();
 
 		var lines = new BlockingCollection<string>();

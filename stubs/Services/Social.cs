@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Social and UnityEngine.SocialPlatforms: sign-in succeeds on this machine; reported achievements and scores are kept and printed.
+// Stand-in for UnityEngine.Social and UnityEngine.SocialPlatforms: sign-in succeeds on this machine; reported achievements and scores are kept (a leaderboard keeps the best) and printed.
 using System;
 using System.Collections.Generic;
 
@@ -44,7 +44,7 @@ namespace UnityEngine
 		// A new start of the app (Engine.Reset) is signed out.
 		internal static void SignOut() => localUser = new LocalUser();
 
-		/// <summary>Reported progress by achievement id, and the latest score by leaderboard id.</summary>
+		/// <summary>Reported progress by achievement id, and the best score by leaderboard id.</summary>
 		public static readonly Dictionary<string, double> achievements = new Dictionary<string, double>();
 		public static readonly Dictionary<string, long> scores = new Dictionary<string, long>();
 
@@ -57,7 +57,8 @@ namespace UnityEngine
 
 		public static void ReportScore(long score, string board, Action<bool> callback)
 		{
-			scores[board] = score;
+			if (!scores.TryGetValue(board, out var best) || score > best)
+				scores[board] = score;
 			Debug.Log("Social: score " + score + " on " + board);
 			callback(true);
 		}

@@ -1,4 +1,4 @@
-// Stand-in for the Android activity com.example.vksuspiciousactivity.VkTokenActivity (VK login, profile, friends): answers the SuspiciousVKWrapper object by UnitySendMessage, with the data of vk.json.
+// Stand-in for the Android activity com.example.vksuspiciousactivity.VkTokenActivity (VK login, profile, friends): answers the SuspiciousVKWrapper object by UnitySendMessage, with the data of vk.json; the login is kept on the phone (a token file under persistentDataPath) until log out.
 using System;
 using System.IO;
 using System.Text.Json;
@@ -11,8 +11,21 @@ namespace UnityEngine
 		const string receiver = "SuspiciousVKWrapper";
 		const string notAuthorized = "{\"error\":{\"error_code\":5,\"error_msg\":\"User authorization failed\"}}";
 
-		static bool loggedIn;
 		static JsonElement data;
+
+		static string TokenFile => Path.Combine(Application.persistentDataPath, "vk_token");
+
+		static bool loggedIn
+		{
+			get => File.Exists(TokenFile);
+			set
+			{
+				if (value)
+					File.WriteAllText(TokenFile, "logged in");
+				else
+					File.Delete(TokenFile);
+			}
+		}
 
 		internal static object CallStatic(string method, object[] args)
 		{
