@@ -123,6 +123,8 @@ public class AdsManager : MonoBehaviour {
 		}
 		
 		StartCoroutine(ShowInterstellarBanner());
+		ShowBottomBanner();
+		StartCoroutine(ShowInterstitial());
 	}
 
 	void Update() {

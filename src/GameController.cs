@@ -320,6 +320,7 @@ public class GameController : MonoBehaviour
 				});	
 			}
 		});
+		scene.statusBar.needMoneyClicked.Subscribe(_ => { scene.GoNav(new NavInfo(ResourceType.Shop, 0)); });
 		scene.statusBar.settingsClicked.Subscribe(_1 =>
 		{
 			var popup = scene.GetWindow<SettingsWindow>("SettingsWindow", (SettingsWindow w) => {
@@ -1804,8 +1805,10 @@ public class GameController : MonoBehaviour
 						{
 							// First contact with the server: set the remote anchor so that it
 							// stands as far behind the remote time as lastTurnTick stands behind
-							// the local clock.
+							// the local clock, then advance it by the cycles granted, as
+							// lastTurnTick advances below.
 							player.lastTurnTickServer = -(int)(DateTime.Now - player.lastTurnTick).TotalSeconds + newData;
+							player.lastTurnTickServer += (int)turnRestoreInterval * cycles;
 						}
 					}
 					catch (Exception e) 

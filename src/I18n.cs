@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using System.Globalization;
 using UniRx;
+using UnityEngine;
 
 /// <summary>
 /// Texts of the catalogue (GameData.ruI18n / enI18n) by key; English unless the system language is
@@ -15,7 +15,7 @@ public static class I18n
 
 	public static void Load(GameData gd)
 	{
-		useEn = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName != "ru";
+		useEn = Application.systemLanguage != SystemLanguage.Russian;
 		texts = useEn ? gd.enI18n : gd.ruI18n;
 		foreach (var pair in cache)
 		{

@@ -19,9 +19,11 @@ public class MarketView : MonoBehaviour
 	/// </summary>
 	public void Init(MarketItem item, int deliveryPrice)
 	{
-		itemName.text = item.Name;
+		itemName.text = string.IsNullOrEmpty(item.Name) ? item.name : item.Name;
 		description.text = item.Desc;
-		iconImage.sprite = ActionViewBase.FindIcon(item.icon);
+		if (!string.IsNullOrEmpty(item.icon)) {
+			iconImage.sprite = ActionViewBase.FindIcon(item.icon);
+		}
 		priceText.text = Utils.GetNumberRepresentation(item.price + deliveryPrice);
 		if (item.isGoldGiving) {
 			SetIncome(item.income);

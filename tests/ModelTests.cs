@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using UniRx;
@@ -249,32 +248,32 @@ public class ModelTests
 	[Fact]
 	public void TextsComeInRussianOrEnglish()
 	{
-		var culture = CultureInfo.CurrentUICulture;
+		var language = System.Environment.GetEnvironmentVariable("LC_ALL");
 		try {
-			CultureInfo.CurrentUICulture = new CultureInfo("ru-RU");
+			System.Environment.SetEnvironmentVariable("LC_ALL", "ru_RU.UTF-8");
 			Game.Start();
 			Assert.False(I18n.useEn);
 			var screen = Game.Screen();
 			Assert.Contains("Раздавать листовки", screen);
 			Assert.Contains("Привет! Я студент", screen);
 
-			CultureInfo.CurrentUICulture = new CultureInfo("en-US");
+			System.Environment.SetEnvironmentVariable("LC_ALL", "en_US.UTF-8");
 			Game.Start();
 			Assert.True(I18n.useEn);
 			screen = Game.Screen();
 			Assert.Contains("Hand out flyers", screen);
 			Assert.Contains("Hi! I'm a student", screen);
 		} finally {
-			CultureInfo.CurrentUICulture = culture;
+			System.Environment.SetEnvironmentVariable("LC_ALL", language);
 		}
 	}
 
 	[Fact]
 	public void TextsFollowTheLanguageAndAMissingKeyShowsItself()
 	{
-		var culture = CultureInfo.CurrentUICulture;
+		var language = System.Environment.GetEnvironmentVariable("LC_ALL");
 		try {
-			CultureInfo.CurrentUICulture = new CultureInfo("en-US");
+			System.Environment.SetEnvironmentVariable("LC_ALL", "en_US.UTF-8");
 			var gd = GameDataLoader.getGameData();
 			I18n.Load(gd);
 			var free = I18n.Get("free");
@@ -283,14 +282,14 @@ public class ModelTests
 			Assert.Equal(("Shirt", "Clean and ironed."), (shirt.Name, shirt.Description));
 			Assert.Equal("no_such_key", I18n.Get("no_such_key").Value);
 
-			CultureInfo.CurrentUICulture = new CultureInfo("ru-RU");
+			System.Environment.SetEnvironmentVariable("LC_ALL", "ru_RU.UTF-8");
 			I18n.Load(gd);
 			Assert.Equal("Бесплатно", free.Value);
 			Assert.Equal(("Рубашка", "Чистая и выглаженная."), (shirt.Name, shirt.Description));
 			Assert.Equal("no_such_key", I18n.Get("no_such_key").Value);
 			Assert.Null(I18n.Get(null).Value);
 		} finally {
-			CultureInfo.CurrentUICulture = culture;
+			System.Environment.SetEnvironmentVariable("LC_ALL", language);
 			I18n.Load(GameDataLoader.getGameData());
 		}
 	}

@@ -136,6 +136,8 @@ public class ProgressTests
 		Assert.Contains("Name \"Shirt delivered!\"", ReturningPlayer.Window("WindowDelivery"));
 		Assert.Equal("big_cl_shirt", ReturningPlayer.Picture("Clothes"));
 		Assert.Contains("SelectedIcon [selected]", Game.Screen());
+		ReturningPlayer.TapIn("WindowDelivery", "OkButton");
+		Assert.Null(ReturningPlayer.Window("WindowDelivery"));
 		Assert.Empty(Debug.errors);
 	}
 
@@ -179,7 +181,7 @@ public class ProgressTests
 		Assert.Contains("ImageSoft [ruble]", window);
 		Assert.DoesNotContain("LevelNode", window);
 		// 150 rubles at 100 a gold cost 2 gold, plus 1 to speed up the delivery.
-		Assert.Matches("FastBuyNow\\(Clone\\).*\n(.*\n)*.*Price \"3\"", window);
+		Assert.Matches("FastBuyNow\\(Clone\\).*\n *Image \\[buy_now\\]\n *Name \"Buy now\"\n(.*\n)*.*Price \"3\"", window);
 
 		ReturningPlayer.Tap("ShopNode/FastBuyNow(Clone)");
 		Game.Wait(1);

@@ -55,14 +55,11 @@ public class ServiceTests : System.IDisposable
 		});
 		Assert.Equal(5, Game.player.hardMoney.Value);
 		Assert.Equal(2, ads.Count(e => e == "Advertisment"));
-
-		// Nothing in the game asks for the banner; asked for, it takes its height at the bottom.
-		Game.gc.ads.ShowBottomBanner();
-		Game.Wait(2);
+		// The banner takes its height at the bottom.
 		Assert.Equal(150, BannerHeight);
 
-		Game.gc.ShowAidsWindow();
-		Game.Wait(1);
+		// 40 s of play bring a round of interstitials, then the tired-of-ads window.
+		Assert.Contains("Advertisment", Tagged(() => Game.Wait(40)));
 		Tap("WindowTiredOfAids(Clone)/ShopButton");
 		var screen = Game.Screen();
 		Assert.DoesNotContain("WindowTiredOfAids", screen);
@@ -83,11 +80,10 @@ public class ServiceTests : System.IDisposable
 		var events = Tagged(() => {
 			StartReturning(p => p.persistent.goodCustomer.Value = true);
 			Tap("MovieWindow(Clone)/CloseButton");
-			Game.Wait(10);
+			Game.Wait(50);
 		});
 		Assert.DoesNotContain("Advertisment", events);
-		Game.gc.ads.ShowBottomBanner();
-		Game.Wait(1);
+		Assert.DoesNotContain("WindowTiredOfAids", Game.Screen());
 		Assert.True(BannerHeight <= 0);
 	}
 

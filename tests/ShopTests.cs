@@ -20,8 +20,10 @@ public class ShopTests
 	{
 		ReturningPlayer.Start();
 		ReturningPlayer.AnswerVideoOffer(false);
-		ReturningPlayer.Tap("TabBar/Shop");
+		// The gold "+" on the status bar opens the shop.
+		ReturningPlayer.Tap("StatusBar/Gold/Plus");
 		var screen = Game.Screen();
+		Assert.Contains("Shop <on", screen);
 		foreach (var text in new[] { "Gold", "Rubles", "Help", "Handful of gold", "Treasury", "Watch a video", "Free gold", "Some rubles", "Restore stats", "Come back to life" })
 			Assert.Contains("\"" + text + "\"", screen);
 		Assert.Contains("Price \"75 RUB\"", screen);

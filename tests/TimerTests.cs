@@ -39,6 +39,10 @@ public class TimerTests
 			Assert.Equal(150, Game.player.turns.Value);
 			// The time server was asked: its clock now anchors the count.
 			Assert.InRange(DateTimeOffset.UtcNow.ToUnixTimeSeconds() - Game.player.lastTurnTickServer, 0, 40);
+			// The next interval brings one turn, not the first one again.
+			Elapse(30);
+			WaitFor(() => Game.player.turns.Value != 150);
+			Assert.Equal(151, Game.player.turns.Value);
 			Assert.Empty(Debug.errors);
 		} finally {
 			Engine.wwwHosts.Remove("garraren.com");

@@ -135,7 +135,8 @@ public class TutorialTests
 	[Fact]
 	public void RateUsPromptFromLevel10UpToFourTimes()
 	{
-		StartReturning(p => { p.level.Value = 9; p.stockFirstRun.Value = false; });
+		// A paying player: no tired-of-ads window queues before the prompt.
+		StartReturning(p => { p.level.Value = 9; p.stockFirstRun.Value = false; p.persistent.goodCustomer.Value = true; });
 		Tap("MovieWindow(Clone)/CloseButton");
 		Game.Wait(3);
 		Assert.DoesNotContain("WindowRateUs", Game.Screen());

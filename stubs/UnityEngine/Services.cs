@@ -47,11 +47,23 @@ namespace UnityEngine
 
 	public enum ScreenOrientation { LandscapeRight }
 
+	public enum SystemLanguage { English = 10, Russian = 30, Unknown = 42 }
+
 	public static class Application
 	{
 		public static bool isEditor => false;
 		public static RuntimePlatform platform => RuntimePlatform.Android;
 		public static string persistentDataPath => Engine.persistentDataPath;
+		// This machine's UI language, as POSIX picks it: the first of LC_ALL, LC_MESSAGES, LANG set and non-empty.
+		public static SystemLanguage systemLanguage
+		{
+			get
+			{
+				var locale = new[] { "LC_ALL", "LC_MESSAGES", "LANG" }.Select(Environment.GetEnvironmentVariable).FirstOrDefault(v => !string.IsNullOrEmpty(v)) ?? "";
+				var language = locale.Split('_', '.', '@')[0];
+				return language == "ru" ? SystemLanguage.Russian : language == "en" ? SystemLanguage.English : SystemLanguage.Unknown;
+			}
+		}
 		public static NetworkReachability internetReachability =>
 			Engine.wwwHosts.Count == 0 ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static void OpenURL(string url) => Console.WriteLine("OpenURL: " + url);
