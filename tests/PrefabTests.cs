@@ -8,7 +8,7 @@ using Xunit;
 public class PrefabTests
 {
 	/// <summary>
-	/// Each prefab the code loads (gaps/unity.md, "Resources.Load paths" and the window list) with the components its
+	/// Each prefab the code loads (its Resources.Load paths and SceneController's windows) with the components its
 	/// caller asks for; windows come through SceneController.GetWindow, which also reads PopupWindow and RectTransform.
 	/// Text stands for the caption child that MarketController reads with GetComponentInChildren. Only Awake runs
 	/// (at Instantiate): Start and the rest follow each caller's own setup.

@@ -41,7 +41,11 @@ public class ServiceTests : System.IDisposable
 	{
 		var ads = Tagged(() => {
 			StartReturning(p => { });
-			// A video is ready: the movie offer window is up.
+			// A video is ready: the movie offer window is up, and a tap on the list beneath does nothing.
+			var (money, turns) = (Game.player.money.Value, Game.player.turns.Value);
+			Assert.Contains("was taken by Canvas/Windows/", Game.Click("Cells/ActionView(Clone)"));
+			Game.Wait(1);
+			Assert.Equal((money, turns), (Game.player.money.Value, Game.player.turns.Value));
 			Tap("MovieWindow(Clone)/WatchButton");
 			Assert.Contains("RewardText \"5\"", Game.Screen());
 			Tap("PopupLayer");

@@ -31,6 +31,11 @@ public class TutorialTests
 		var tagged = Localytics.taggedEvents.Count;
 		Game.Start();
 		AssertHint("tutor1");
+		// The overlay takes a tap anywhere but on the hint.
+		var before = Game.Screen();
+		Assert.EndsWith("was taken by Canvas/Tutorial", Game.Click(Flyers + "#2"));
+		Game.Wait(1);
+		Assert.Equal(before, Game.Screen());
 		Tap(Hint, Hint, Hint, Flyers, Flyers);
 		AssertHint("tutor4");
 		Tap(Hint, Flyers, Flyers, Flyers, Flyers);
