@@ -29,9 +29,12 @@ static class Game
 	/// gives a returning player, so no later scenario starts; videoOfferSeen: he closed the video offer just before
 	/// (its 5-minute lock). Set up further by setup, saved on pause and read back by the next start, as the game does.
 	/// </summary>
-	public static void StartReturning(System.Action<PlayerData> setup = null, bool videoOfferSeen = false)
+	public static void StartReturning(System.Action<PlayerData> setup = null, bool videoOfferSeen = false, int level = 1)
 	{
 		Start();
+		// Levels reached with the debug call, which also raises the stat maxima.
+		for (var l = 1; l < level; l++)
+			gc.IncrementLevel();
 		player.persistent.firstTime = false;
 		player.persistent.tutorialStep.Value = 5;
 		if (videoOfferSeen)
@@ -67,6 +70,15 @@ static class Game
 	public static string Screen() => Commands.Run("screen");
 
 	public static string Click(string path) => Commands.Run("click " + path);
+
+	/// <summary>Taps each path as the player does (the tap must reach it), letting 1.5 s pass after each.</summary>
+	public static void Tap(params string[] paths)
+	{
+		foreach (var path in paths) {
+			Assert.StartsWith("clicked", Click(path));
+			Wait(1.5f);
+		}
+	}
 
 	public static GameController gc => GameController.instance;
 

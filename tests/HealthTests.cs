@@ -5,34 +5,25 @@ using Xunit;
 
 public class HealthTests
 {
-	static void StartReturningPlayer(Action<PlayerData> setup) => Game.StartReturning(setup, videoOfferSeen: true);
-
-	/// <summary>Taps the cell and lets its half-second cool-down pass.</summary>
-	static void Tap(string path)
-	{
-		Assert.StartsWith("clicked", Game.Click(path));
-		Game.Wait(0.6f);
-	}
-
 	const string flyers = "Cells/ActionView(Clone)";
 
 	[Fact]
 	public void SixBadTurnsEndInDeathAndANewGameStartsOver()
 	{
-		StartReturningPlayer(p => p.health.Value = 2);
-		Tap(flyers);
+		Game.StartReturning(p => p.health.Value = 2, videoOfferSeen: true);
+		Game.Tap(flyers);
 		var screen = Game.Screen();
 		Assert.Contains("NearDeath(Clone) [window_bg]\n      Title \"" + I18n.Get("heart_broke").Value, screen);
 		Assert.Contains("Turns \"5\"", screen);
 		Assert.Contains("RestoreButton [item_bg] <button>", screen);
 		// The near-death window is modal: it is closed by a tap beside it before each turn.
 		for (var left = 4; left > 0; left--) {
-			Tap("PopupLayer");
-			Tap(flyers);
+			Game.Tap("PopupLayer");
+			Game.Tap(flyers);
 			Assert.Contains("Turns \"" + left + "\"", Game.Screen());
 		}
-		Tap("PopupLayer");
-		Tap(flyers);
+		Game.Tap("PopupLayer");
+		Game.Tap(flyers);
 		screen = Game.Screen();
 		Assert.Contains("DeathWindow(Clone) [window_bg]\n      Title \"" + I18n.Get("heart_broke").Value, screen);
 		Assert.Contains("RebornButton [item_bg] <button>", screen);
@@ -40,7 +31,7 @@ public class HealthTests
 		Assert.Contains("DeathButton [button_red] <button>", screen);
 		Assert.False(Game.gc.isPlayerAlive);
 
-		Tap("DeathButton");
+		Game.Tap("DeathButton");
 		Game.Wait(1);
 		Assert.True(Game.gc.isPlayerAlive);
 		Assert.Equal(1, Game.player.level.Value);
@@ -55,24 +46,24 @@ public class HealthTests
 	[Fact]
 	public void RestoreInTimeEndsTheDangerAndResurrectNeedsGold()
 	{
-		StartReturningPlayer(p => { p.health.Value = 2; p.hardMoney.Value = 10; });
-		Tap(flyers);
-		Tap("RestoreButton");
+		Game.StartReturning(p => { p.health.Value = 2; p.hardMoney.Value = 10; }, videoOfferSeen: true);
+		Game.Tap(flyers);
+		Game.Tap("RestoreButton");
 		Assert.Equal(0, Game.player.hardMoney.Value);
 		Assert.Equal(100, Game.player.health.Value);
 		Assert.DoesNotContain("NearDeath(Clone)", Game.Screen());
-		Tap(flyers);
+		Game.Tap(flyers);
 		Assert.Equal(0, Game.player.deathDoor.Value);
 
 		// Joy at rock bottom (as an event can leave it) for six turns.
 		Game.player.joy.Value = 1;
-		Tap(flyers);
+		Game.Tap(flyers);
 		for (var i = 1; i < 6; i++) {
-			Tap("PopupLayer");
-			Tap(flyers);
+			Game.Tap("PopupLayer");
+			Game.Tap(flyers);
 		}
 		Assert.Contains("DeathWindow(Clone) [window_bg]\n      Title \"" + I18n.Get("depression_die").Value, Game.Screen());
-		Tap("RebornButton");
+		Game.Tap("RebornButton");
 		var screen = Game.Screen();
 		Assert.Contains("RestrictionWindow(Clone)", screen);
 		Assert.Contains("MoneyText \"30\"", screen);
@@ -82,35 +73,35 @@ public class HealthTests
 	[Fact]
 	public void StudentsFaceFollowsTheStats()
 	{
-		StartReturningPlayer(p => p.joy.Value = 22);
+		Game.StartReturning(p => p.joy.Value = 22, videoOfferSeen: true);
 		var screen = Game.Screen();
 		Assert.DoesNotContain("GoodEmotion", screen);
 		Assert.DoesNotContain("BadEmotion", screen);
 
-		Tap(flyers);
+		Game.Tap(flyers);
 		Assert.Contains("BadEmotion [bad]", Game.Screen());
 
 		Game.Click("TabBar/Joy");
 		Game.Wait(0.5f);
-		Tap("Cells/ActionView(Clone)");
+		Game.Tap("Cells/ActionView(Clone)");
 		screen = Game.Screen();
 		Assert.DoesNotContain("BadEmotion", screen);
 		Assert.DoesNotContain("GoodEmotion", screen);
 		// Four more walks: joy 69, every stat at 60% or more.
 		for (var i = 0; i < 4; i++)
-			Tap("Cells/ActionView(Clone)");
+			Game.Tap("Cells/ActionView(Clone)");
 		Assert.Contains("GoodEmotion [good]", Game.Screen());
 	}
 
 	[Fact]
 	public void StudentAndGirlBlinkAndARisingStatPulsesItsIcon()
 	{
-		StartReturningPlayer(p => {
+		Game.StartReturning(p => {
 			p.joy.Value = 50;
 			p.items["g_classmate"].bought.Value = true;
 			p.items["g_classmate"].delivered.Value = true;
 			p.selectedItems[ResourceType.Girls].Value = "g_classmate";
-		});
+		}, videoOfferSeen: true);
 		// Ten seconds of frames: each blinks once or twice, a few frames each time.
 		int studentEyes = 0, girlEyes = 0;
 		for (var i = 0; i < 300; i++) {
@@ -141,7 +132,7 @@ public class HealthTests
 		return Game.Printed(() => {
 			Game.Click("StatusBar/Settings");
 			Game.Wait(0.5f);
-			Tap("SettingsWindow(Clone)/" + button);
+			Game.Tap("SettingsWindow(Clone)/" + button);
 			Game.Wait(0.5f);
 		});
 	}
@@ -151,25 +142,25 @@ public class HealthTests
 	{
 		Social.achievements.Clear();
 		Social.scores.Clear();
-		StartReturningPlayer(p => {
+		Game.StartReturning(p => {
 			p.level.Value = 2;
 			p.exp.Value = 30;
 			p.persistent.restoreClicks[ResourceType.Health].Value = 49;
-		});
+		}, videoOfferSeen: true);
 		Game.Wait(10);
 		Assert.Empty(Social.scores);
 
-		Tap(flyers);
+		Game.Tap(flyers);
 		Assert.Equal(3, Game.player.level.Value);
 		Game.Wait(10);
 		Assert.Equal(3, Social.scores[board]);
 		Assert.Empty(Social.achievements);
 
 		// The 50th time looking after health, once the level-up window is closed.
-		Tap("PopupLayer");
+		Game.Tap("PopupLayer");
 		Game.Click("TabBar/Health");
 		Game.Wait(0.5f);
-		Tap("Cells/ActionView(Clone)");
+		Game.Tap("Cells/ActionView(Clone)");
 		Assert.Equal(100, Social.achievements["ach_health_50"]);
 		Assert.Equal(new[] { "ach_health_50" }, Social.achievements.Keys.ToArray());
 

@@ -12,23 +12,23 @@ public class NavigationTests
 	[Fact]
 	public void TabsAndSubTabsShowTheChosenSubcategory()
 	{
-		StartReturningPlayer();
+		Game.StartReturning(videoOfferSeen: true);
 		var d = Game.gc.gameStatic;
 
-		Tap("TabBar/Health");
+		Game.Tap("TabBar/Health");
 		AssertSubTabs(d.healthCat);
 		AssertListShows(d.healthCat.subcategories[0]);
-		Tap("SubTabs/Sub2");
+		Game.Tap("SubTabs/Sub2");
 		AssertListShows(d.healthCat.subcategories[1]);
 
-		Tap("TabBar/Gadgets");
+		Game.Tap("TabBar/Gadgets");
 		AssertSubTabs(d.gadgets);
 		AssertListShows(d.gadgets.subcategories[0]);
 		// Back on a category: its last sub-tab again.
-		Tap("TabBar/Health");
+		Game.Tap("TabBar/Health");
 		AssertListShows(d.healthCat.subcategories[1]);
 
-		Tap("TabBar/Shop");
+		Game.Tap("TabBar/Shop");
 		var screen = Screen();
 		Assert.DoesNotContain(screen, e => e.path.StartsWith("Canvas/SubTabs") || e.path.StartsWith("Canvas/Content/Actions"));
 		var titles = screen.Where(e => Regex.IsMatch(e.path, @"^Canvas/Content/Market/Items/MarketCat\(Clone\)(#\d+)?/Title$")).Select(e => TextOf(e.show));
@@ -39,20 +39,20 @@ public class NavigationTests
 	[Fact]
 	public void ScrollPositionIsKeptPerList()
 	{
-		StartReturningPlayer();
+		Game.StartReturning(videoOfferSeen: true);
 		var table = Game.gc.scene.actionsView.table;
 		var rest = Game.gc.gameStatic.healthCat.subcategories[0].operations;
-		Tap("TabBar/Health");
+		Game.Tap("TabBar/Health");
 		// The player drags the list up by one row.
 		table.scrollY = table.GetCellAtRow(0).GetComponent<RectTransform>().rect.height;
 		Game.Wait(0.1f);
 		Assert.Equal(rest[1].Name, FirstCellName());
 
-		Tap("SubTabs/Sub2");
+		Game.Tap("SubTabs/Sub2");
 		Assert.Equal(0, table.scrollY);
-		Tap("SubTabs/Sub1");
+		Game.Tap("SubTabs/Sub1");
 		Assert.Equal(rest[1].Name, FirstCellName());
-		Tap("TabBar/Money");
+		Game.Tap("TabBar/Money");
 		Assert.Equal(0, table.scrollY);
 	}
 
@@ -60,7 +60,7 @@ public class NavigationTests
 	public void ActivityChangesStatsWithinItsSpreadAndSpendsATurn()
 	{
 		// Level 2, where the spread applies; an event a turn ago, so none comes now.
-		StartReturningPlayer(p => { p.level.Value = 2; p.eventCooldown = 10; });
+		Game.StartReturning(p => { p.level.Value = 2; p.eventCooldown = 10; }, videoOfferSeen: true);
 		var p0 = Game.player;
 		var op = Game.gc.gameStatic.moneyCat.subcategories[0].operations[0];
 		var (health, joy, knowledge, exp, money, turns) = (p0.health.Value, p0.joy.Value, p0.knowledge.Value, p0.exp.Value, p0.money.Value, p0.turns.Value);
@@ -87,7 +87,7 @@ public class NavigationTests
 	[Fact]
 	public void UnmetLevelMoneyOrItemOpensRestrictionWindowInstead()
 	{
-		StartReturningPlayer(p => p.level.Value = 2);
+		Game.StartReturning(p => p.level.Value = 2, videoOfferSeen: true);
 		var d = Game.gc.gameStatic;
 		var p0 = Game.player;
 		var (exp, money, turns) = (p0.exp.Value, p0.money.Value, p0.turns.Value);
@@ -104,7 +104,7 @@ public class NavigationTests
 		Assert.Equal(d.reqInfos["cl_shirt"].Name, TextOf(at[window + "/AvailableList/Content/ShortActionView(Clone)/Name"]));
 
 		// 30 rubles needed, with a shop offer for them.
-		Tap("TabBar/Health");
+		Game.Tap("TabBar/Health");
 		at = Restricted(d.healthCat.subcategories[0].operations[1].Name);
 		Assert.Equal("30", TextOf(at[window + "/MoneyNode/MoneyText"]));
 		Assert.Contains(window + "/MoneyNode/ImageSoft", at.Keys);
@@ -117,19 +117,19 @@ public class NavigationTests
 	[Fact]
 	public void SettingsSoundOffIsKeptAcrossRestarts()
 	{
-		StartReturningPlayer();
-		Tap("StatusBar/Settings");
+		Game.StartReturning(videoOfferSeen: true);
+		Game.Tap("StatusBar/Settings");
 		Assert.True(SoundShownOn());
 		Assert.False(AudioListener.pause);
 
-		Tap("Canvas/Windows/SettingsWindow(Clone)/Sound/SoundToggle");
+		Game.Tap("Canvas/Windows/SettingsWindow(Clone)/Sound/SoundToggle");
 		Assert.False(SoundShownOn());
 		Assert.Equal(0, PlayerPrefs.GetInt("sound"));
 		Assert.True(AudioListener.pause);
 
 		Game.Start(false);
 		Assert.True(AudioListener.pause);
-		Tap("StatusBar/Settings");
+		Game.Tap("StatusBar/Settings");
 		Assert.False(SoundShownOn());
 		Assert.Equal(0, PlayerPrefs.GetInt("sound"));
 		Assert.True(AudioListener.pause);
@@ -139,34 +139,32 @@ public class NavigationTests
 	[Fact]
 	public void SettingsButtonsStartANewGameAndOpenTheBoards()
 	{
-		StartReturningPlayer();
-		Tap(CellOf(Game.gc.gameStatic.moneyCat.subcategories[0].operations[0].Name));
+		Game.StartReturning(videoOfferSeen: true);
+		Game.Tap(CellOf(Game.gc.gameStatic.moneyCat.subcategories[0].operations[0].Name));
 		var old = Game.player;
 		Assert.NotEqual(0, old.money.Value);
 
 		const string settings = "Canvas/Windows/SettingsWindow(Clone)";
-		Tap("StatusBar/Settings");
-		Tap(settings + "/NewGameButton");
+		Game.Tap("StatusBar/Settings");
+		Game.Tap(settings + "/NewGameButton");
 		Assert.NotSame(old, Game.player);
 		Assert.Equal((400, 0L, 1), (Game.player.turns.Value, Game.player.money.Value, Game.player.level.Value));
 		Assert.DoesNotContain(Paths(), l => l.StartsWith(settings));
 		Assert.Contains("Canvas/StatusBar/Rubles/Value \"0\"", Paths());
 		// The video offer greets the new game.
 		Game.Wait(3);
-		Tap("MovieWindow(Clone)/CloseButton");
+		Game.Tap("MovieWindow(Clone)/CloseButton");
 
 		var printed = Game.Printed(() => {
-			Tap("StatusBar/Settings");
-			Tap(settings + "/LeaderboardsButton");
-			Tap("StatusBar/Settings");
-			Tap(settings + "/AchievementsButton");
+			Game.Tap("StatusBar/Settings");
+			Game.Tap(settings + "/LeaderboardsButton");
+			Game.Tap("StatusBar/Settings");
+			Game.Tap(settings + "/AchievementsButton");
 		});
 		Assert.Contains("Play Games: leaderboard ", printed);
 		Assert.Contains("Play Games: achievements unlocked", printed);
 		Assert.Empty(Debug.errors);
 	}
-
-	static void StartReturningPlayer(System.Action<PlayerData> setup = null) => Game.StartReturning(setup, videoOfferSeen: true);
 
 	/// <summary>The settings window's sound switch as `screen` shows it (a toggle's state or its checkmark).</summary>
 	static bool SoundShownOn()
@@ -178,18 +176,12 @@ public class NavigationTests
 		return at.TryGetValue(toggle + "/Checkmark", out var mark) && mark == " [toggle_on]";
 	}
 
-	static void Tap(string path)
-	{
-		Assert.StartsWith("clicked", Game.Click(path));
-		Game.Wait(1);
-	}
-
 	static Dictionary<string, string> Restricted(string name)
 	{
-		Tap(CellOf(name));
+		Game.Tap(CellOf(name));
 		var at = Screen().ToDictionary(e => e.path, e => e.show);
 		Assert.Contains("Canvas/Windows/RestrictionWindow(Clone)", at.Keys);
-		Tap("Canvas/Windows/PopupLayer");
+		Game.Tap("Canvas/Windows/PopupLayer");
 		Assert.DoesNotContain(Paths(), l => l.StartsWith("Canvas/Windows/RestrictionWindow(Clone)"));
 		return at;
 	}

@@ -6,12 +6,6 @@ using Xunit;
 /// <summary>What a returning player does on the screen (used by ProgressTests and ShopTests).</summary>
 static class ReturningPlayer
 {
-	/// <summary>Game.StartReturning at a level reached with the debug call; the video offer that greets him is left to the test.</summary>
-	public static void Start(int level = 1)
-	{
-		Game.StartReturning(p => { for (var l = 1; l < level; l++) Game.gc.IncrementLevel(); });
-	}
-
 	/// <summary>Watches the offered video (5 gold, granted when the reward window is closed) or closes the offer.</summary>
 	public static void AnswerVideoOffer(bool watch)
 	{
@@ -26,15 +20,7 @@ static class ReturningPlayer
 	{
 		for (var i = 0; i < 50 && Window(window) == null; i++) Game.Wait(0.1f);
 		Game.Wait(0.5f);
-		Tap(button == null ? "PopupLayer" : window + "(Clone)/" + button);
-	}
-
-	public static void Tap(string path, int times = 1)
-	{
-		for (var i = 0; i < times; i++) {
-			Assert.StartsWith("clicked", Game.Click(path));
-			Game.Wait(0.6f);
-		}
+		Game.Tap(button == null ? "PopupLayer" : window + "(Clone)/" + button);
 	}
 
 	/// <summary>Path of the object on the screen that holds a child with this text (a list row by its name).</summary>
@@ -76,9 +62,9 @@ public class ProgressTests
 	[Fact]
 	public void ExpOverTheThresholdRaisesTheLevelAndListsWhatOpened()
 	{
-		ReturningPlayer.Start();
+		Game.StartReturning();
 		ReturningPlayer.AnswerVideoOffer(false);
-		ReturningPlayer.Tap(ReturningPlayer.Row("Hand out flyers"), 11);
+		Game.Tap(Enumerable.Repeat(ReturningPlayer.Row("Hand out flyers"), 11).ToArray());
 
 		var next = Game.gc.gameStatic.levels[2];
 		Assert.Equal(2, Game.player.level.Value);
@@ -96,7 +82,7 @@ public class ProgressTests
 	[Fact]
 	public void ExpAtTheThresholdKeepsTheLevelAndAJumpOverTwoKeepsTheRest()
 	{
-		ReturningPlayer.Start();
+		Game.StartReturning();
 		ReturningPlayer.AnswerVideoOffer(false);
 		Game.player.exp.Value = 10;
 		Assert.Equal(1, Game.player.level.Value);
@@ -116,12 +102,12 @@ public class ProgressTests
 	[Fact]
 	public void BoughtItemIsDeliveredSpedUpForGoldAndWornByTheStudent()
 	{
-		ReturningPlayer.Start();
+		Game.StartReturning();
 		ReturningPlayer.AnswerVideoOffer(true);
-		ReturningPlayer.Tap(ReturningPlayer.Row("Hand out flyers"), 3);
-		ReturningPlayer.Tap("TabBar/Clothes");
+		Game.Tap(Enumerable.Repeat(ReturningPlayer.Row("Hand out flyers"), 3).ToArray());
+		Game.Tap("TabBar/Clothes");
 		var shirt = ReturningPlayer.Row("Shirt");
-		ReturningPlayer.Tap(shirt);
+		Game.Tap(shirt);
 
 		Assert.Equal(0, Game.player.money.Value);
 		Assert.True(Game.player.items["cl_shirt"].bought.Value);
@@ -129,7 +115,7 @@ public class ProgressTests
 		Assert.Matches("Timer \"00:(10|09)\"", screen);
 		Assert.Matches("SpeedUpButton .*<button>\n.*\n *Price \"1\"", screen.Replace("\r", ""));
 
-		ReturningPlayer.Tap(shirt + "/SpeedUpButton");
+		Game.Tap(shirt + "/SpeedUpButton");
 
 		Assert.Equal(4, Game.player.hardMoney.Value);
 		Assert.True(Game.player.items["cl_shirt"].delivered.Value);
@@ -144,26 +130,26 @@ public class ProgressTests
 	[Fact]
 	public void OwnedItemIsPickedByATapWhileAPremiumOneKeepsItsPlace()
 	{
-		ReturningPlayer.Start();
+		Game.StartReturning();
 		ReturningPlayer.AnswerVideoOffer(false);
 		Game.gc.MoneyPlus(); // debug call: 1000 gold
-		ReturningPlayer.Tap("TabBar/PremiumShop");
-		ReturningPlayer.Tap(ReturningPlayer.Row("Limousine"));
+		Game.Tap("TabBar/PremiumShop");
+		Game.Tap(ReturningPlayer.Row("Limousine"));
 		ReturningPlayer.TapIn("LevelUpWindow");
-		ReturningPlayer.Tap("TabBar/Shop");
-		ReturningPlayer.Tap(ReturningPlayer.Row("Wad of rubles"));
+		Game.Tap("TabBar/Shop");
+		Game.Tap(ReturningPlayer.Row("Wad of rubles"));
 		Assert.Equal(5500, Game.player.money.Value);
 
-		ReturningPlayer.Tap("TabBar/Cars");
-		ReturningPlayer.Tap(ReturningPlayer.Row("Bicycle"));
+		Game.Tap("TabBar/Cars");
+		Game.Tap(ReturningPlayer.Row("Bicycle"));
 		Assert.True(Game.player.items["car_bike"].delivered.Value);
 		Assert.Equal("big_vehicles_premium", ReturningPlayer.Picture("Car"));
-		ReturningPlayer.Tap(ReturningPlayer.Row("Bicycle"));
+		Game.Tap(ReturningPlayer.Row("Bicycle"));
 		Assert.Equal("big_car_bike", ReturningPlayer.Picture("Car"));
 
-		ReturningPlayer.Tap("TabBar/Gadgets");
-		ReturningPlayer.Tap("SubTabs/Sub2");
-		ReturningPlayer.Tap(ReturningPlayer.Row("Dorm bed"));
+		Game.Tap("TabBar/Gadgets");
+		Game.Tap("SubTabs/Sub2");
+		Game.Tap(ReturningPlayer.Row("Dorm bed"));
 		Assert.Equal("big_ap_dorm", ReturningPlayer.Picture("Background"));
 		Assert.Equal(5500 - 1000 - 500, Game.player.money.Value);
 		Assert.Empty(Debug.errors);
@@ -172,10 +158,10 @@ public class ProgressTests
 	[Fact]
 	public void RestrictionWindowSellsTheMissingRublesForGoldAndBuysTheItem()
 	{
-		ReturningPlayer.Start();
+		Game.StartReturning();
 		ReturningPlayer.AnswerVideoOffer(true);
-		ReturningPlayer.Tap("TabBar/Clothes");
-		ReturningPlayer.Tap(ReturningPlayer.Row("Shirt"));
+		Game.Tap("TabBar/Clothes");
+		Game.Tap(ReturningPlayer.Row("Shirt"));
 
 		var window = ReturningPlayer.Window("RestrictionWindow");
 		Assert.Contains("MoneyText \"150\"", window);
@@ -184,7 +170,7 @@ public class ProgressTests
 		// 150 rubles at 100 a gold cost 2 gold, plus 1 to speed up the delivery.
 		Assert.Matches("FastBuyNow\\(Clone\\).*\n *Image \\[buy_now\\]\n *Name \"Buy now\"\n(.*\n)*.*Price \"3\"", window);
 
-		ReturningPlayer.Tap("ShopNode/FastBuyNow(Clone)");
+		Game.Tap("ShopNode/FastBuyNow(Clone)");
 		Game.Wait(1);
 
 		Assert.Null(ReturningPlayer.Window("RestrictionWindow"));
@@ -198,9 +184,9 @@ public class ProgressTests
 	[Fact]
 	public void RestrictionWindowShowsTheMissingLevelAndItemsAndLeadsToThem()
 	{
-		ReturningPlayer.Start();
+		Game.StartReturning();
 		ReturningPlayer.AnswerVideoOffer(false);
-		ReturningPlayer.Tap(ReturningPlayer.Row("Wait tables"));
+		Game.Tap(ReturningPlayer.Row("Wait tables"));
 		var window = ReturningPlayer.Window("RestrictionWindow");
 		Assert.Contains("LevelText \"2\"", window);
 		Assert.DoesNotContain("MoneyNode", window);
@@ -208,12 +194,12 @@ public class ProgressTests
 
 		Game.gc.IncrementLevel(); // debug call
 		ReturningPlayer.TapIn("LevelUpWindow");
-		ReturningPlayer.Tap(ReturningPlayer.Row("Wait tables"));
+		Game.Tap(ReturningPlayer.Row("Wait tables"));
 		window = ReturningPlayer.Window("RestrictionWindow");
 		Assert.DoesNotContain("LevelNode", window);
 		Assert.Contains("Name \"Shirt\"", window);
 
-		ReturningPlayer.Tap(ReturningPlayer.Row("Shirt"));
+		Game.Tap(ReturningPlayer.Row("Shirt"));
 		Assert.Null(ReturningPlayer.Window("RestrictionWindow"));
 		Assert.Contains("Clothes <on", Game.Screen());
 		Assert.Contains("Description \"Clean and ironed.\"", Game.Screen());
@@ -222,33 +208,33 @@ public class ProgressTests
 	[Fact]
 	public void RestrictionWithoutGoldGoesToTheStoreAndClosesWhenTheNeedIsMet()
 	{
-		ReturningPlayer.Start();
+		Game.StartReturning();
 		ReturningPlayer.AnswerVideoOffer(false);
-		ReturningPlayer.Tap("TabBar/Clothes");
-		ReturningPlayer.Tap(ReturningPlayer.Row("Shirt"));
-		ReturningPlayer.Tap("ShopNode/FastBuyNow(Clone)");
+		Game.Tap("TabBar/Clothes");
+		Game.Tap(ReturningPlayer.Row("Shirt"));
+		Game.Tap("ShopNode/FastBuyNow(Clone)");
 		Assert.Contains("Handful of gold", ReturningPlayer.Window("MarketWindow"));
 		Assert.Equal(0, Game.player.money.Value);
 		try {
 			UnityEngine.Purchasing.Store.testAnswersPaid = true;
-			ReturningPlayer.Tap(ReturningPlayer.Row("Handful of gold"));
+			Game.Tap(ReturningPlayer.Row("Handful of gold"));
 			Game.Wait(0.5f);
 			Assert.Equal(100, Game.player.hardMoney.Value);
 			Assert.Null(ReturningPlayer.Window("MarketWindow"));
-			ReturningPlayer.Tap("ShopNode/FastBuyNow(Clone)");
+			Game.Tap("ShopNode/FastBuyNow(Clone)");
 			Game.Wait(0.5f);
 			Assert.True(Game.player.items["cl_shirt"].delivered.Value);
 			Assert.Equal(97, Game.player.hardMoney.Value);
 			ReturningPlayer.TapIn("WindowDelivery");
 
 			// Gold missing: the smallest gold pack that covers it is offered; the window only closes.
-			ReturningPlayer.Tap("TabBar/PremiumShop");
-			ReturningPlayer.Tap(ReturningPlayer.Row("Limousine"));
+			Game.Tap("TabBar/PremiumShop");
+			Game.Tap(ReturningPlayer.Row("Limousine"));
 			var window = ReturningPlayer.Window("RestrictionWindow");
 			Assert.Contains("ImageHard [gold]", window);
 			Assert.Contains("MoneyText \"23\"", window);
 			Assert.Contains("Name \"Handful of gold\"", window);
-			ReturningPlayer.Tap(ReturningPlayer.Row("Handful of gold"));
+			Game.Tap(ReturningPlayer.Row("Handful of gold"));
 			Game.Wait(0.5f);
 			Assert.Null(ReturningPlayer.Window("RestrictionWindow"));
 			Assert.Equal(197, Game.player.hardMoney.Value);

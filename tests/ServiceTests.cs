@@ -7,18 +7,6 @@ using Xunit;
 
 public class ServiceTests : System.IDisposable
 {
-	/// <summary>A returning player at tutorial step 4 (past the roliki scenario), set up further by setup.</summary>
-	static void StartReturning(System.Action<PlayerData> setup) => Game.StartReturning(p => { p.persistent.tutorialStep.Value = 4; setup(p); });
-
-	/// <summary>Taps each path as the player does, letting 1.5 s pass after each tap.</summary>
-	static void Tap(params string[] paths)
-	{
-		foreach (var path in paths) {
-			Assert.StartsWith("clicked", Game.Click(path));
-			Game.Wait(1.5f);
-		}
-	}
-
 	/// <summary>The names of the events tagged while act runs.</summary>
 	static List<string> Tagged(System.Action act)
 	{
@@ -40,15 +28,15 @@ public class ServiceTests : System.IDisposable
 	public void AdsForANonPayingPlayerLeadToTheShop()
 	{
 		var ads = Tagged(() => {
-			StartReturning(p => { });
+			Game.StartReturning(p => { });
 			// A video is ready: the movie offer window is up, and a tap on the list beneath does nothing.
 			var (money, turns) = (Game.player.money.Value, Game.player.turns.Value);
 			Assert.Contains("was taken by Canvas/Windows/", Game.Click("Cells/ActionView(Clone)"));
 			Game.Wait(1);
 			Assert.Equal((money, turns), (Game.player.money.Value, Game.player.turns.Value));
-			Tap("MovieWindow(Clone)/WatchButton");
+			Game.Tap("MovieWindow(Clone)/WatchButton");
 			Assert.Contains("RewardText \"5\"", Game.Screen());
-			Tap("PopupLayer");
+			Game.Tap("PopupLayer");
 			// The AdMob interstitial follows once the player has not touched the screen for 5 s.
 			Game.Wait(6);
 		});
@@ -59,7 +47,7 @@ public class ServiceTests : System.IDisposable
 
 		// 40 s of play bring a round of interstitials, then the tired-of-ads window.
 		Assert.Contains("Advertisment", Tagged(() => Game.Wait(40)));
-		Tap("WindowTiredOfAids(Clone)/ShopButton");
+		Game.Tap("WindowTiredOfAids(Clone)/ShopButton");
 		var screen = Game.Screen();
 		Assert.DoesNotContain("WindowTiredOfAids", screen);
 		Assert.Contains("Shop <on", screen);
@@ -67,7 +55,7 @@ public class ServiceTests : System.IDisposable
 
 		// A purchase makes a paying player: the banner goes.
 		Store.testAnswersPaid = true;
-		Tap("Items/MarketBuyHardWithReal(Clone)");
+		Game.Tap("Items/MarketBuyHardWithReal(Clone)");
 		Game.Wait(1);
 		Assert.True(Game.player.persistent.goodCustomer.Value);
 		Assert.Equal(0, BannerHeight);
@@ -77,8 +65,8 @@ public class ServiceTests : System.IDisposable
 	public void PayingPlayerGetsNoInterstitialNorBanner()
 	{
 		var events = Tagged(() => {
-			StartReturning(p => p.persistent.goodCustomer.Value = true);
-			Tap("MovieWindow(Clone)/CloseButton");
+			Game.StartReturning(p => p.persistent.goodCustomer.Value = true);
+			Game.Tap("MovieWindow(Clone)/CloseButton");
 			Game.Wait(50);
 		});
 		Assert.DoesNotContain("Advertisment", events);
@@ -92,46 +80,46 @@ public class ServiceTests : System.IDisposable
 		// Online, as the player is (it maps the time server's and the photo host).
 		Engine.wwwHosts["garraren.com"] = TimeServer.Start();
 		Engine.wwwHosts[PhotoServer.host] = PhotoServer.Start();
-		StartReturning(p => { });
-		Tap("MovieWindow(Clone)/CloseButton", "TabBar/Shop");
+		Game.StartReturning(p => { });
+		Game.Tap("MovieWindow(Clone)/CloseButton", "TabBar/Shop");
 		Assert.Contains("Name \"" + I18n.Get("vk_login").Value + "\"", Game.Screen());
 
-		Tap("VKView(Clone)/Button");
+		Game.Tap("VKView(Clone)/Button");
 		Assert.Contains("RewardText \"50\"", Game.Screen());
-		Tap("PopupLayer");
+		Game.Tap("PopupLayer");
 		Assert.Equal(50, Game.player.hardMoney.Value);
 		var screen = Game.Screen();
 		Assert.Contains("Name \"Артём Соколов\"", screen);
 		Assert.Contains("Label \"" + I18n.Get("vk_quit").Value + "\"", screen);
 
 		// Friends who already play are not offered; an invite pays 10 and takes the friend off the list.
-		Tap("VKView(Clone)#2/Button");
+		Game.Tap("VKView(Clone)#2/Button");
 		screen = Game.Screen();
 		Assert.Contains("Мария Ковалёва", screen);
 		Assert.DoesNotContain("Дмитрий Орлов", screen);
-		Tap("FriendView(Clone)/InviteButton");
+		Game.Tap("FriendView(Clone)/InviteButton");
 		Assert.Contains("RewardText \"10\"", Game.Screen());
-		Tap("PopupLayer");
+		Game.Tap("PopupLayer");
 		Assert.Equal(60, Game.player.hardMoney.Value);
 		Assert.DoesNotContain("Мария Ковалёва", Game.Screen());
 		Assert.Equal(new[] { "187420113" }, Game.player.vkData.invitedFriends);
-		Tap("PopupLayer");
+		Game.Tap("PopupLayer");
 
 		// Joining the group pays 10 once.
-		Tap("VKView(Clone)#3/Button", "PopupLayer");
+		Game.Tap("VKView(Clone)#3/Button", "PopupLayer");
 		Assert.Equal(70, Game.player.hardMoney.Value);
 		// The row is dimmed once joined: the dimming takes the tap.
 		Assert.EndsWith("was taken by Canvas/Content/Market/Items/VKView(Clone)#3/Dimming", Game.Click("VKView(Clone)#3/Button"));
 		Assert.DoesNotContain("WindowReward", Game.Screen());
 		Assert.Equal(70, Game.player.hardMoney.Value);
 
-		Tap("VKView(Clone)/Button");
+		Game.Tap("VKView(Clone)/Button");
 		screen = Game.Screen();
 		Assert.DoesNotContain("Артём Соколов", screen);
 		Assert.Contains("Label \"" + I18n.Get("vk_login_short").Value + "\"", screen);
 
 		// Logging in again brings the profile back without a second reward.
-		Tap("VKView(Clone)/Button");
+		Game.Tap("VKView(Clone)/Button");
 		Assert.Contains("Артём Соколов", Game.Screen());
 		Assert.DoesNotContain("WindowReward", Game.Screen());
 		Assert.Equal(70, Game.player.hardMoney.Value);
@@ -139,7 +127,7 @@ public class ServiceTests : System.IDisposable
 		// The login is kept on the phone: the next start is still logged in.
 		Commands.Run("pause");
 		Game.Start(false);
-		Tap("TabBar/Shop");
+		Game.Tap("TabBar/Shop");
 		Assert.Contains("Артём Соколов", Game.Screen());
 		Assert.Empty(Debug.errors);
 	}
@@ -148,36 +136,36 @@ public class ServiceTests : System.IDisposable
 	public void AnalyticsEventsReachLocalytics()
 	{
 		Assert.Equal(new[] { "Session start", "install" }, Tagged(() => Game.Start()));
-		Assert.Equal(new[] { "Tutorial" }, Tagged(() => Tap("Tutorial/Hint", "Tutorial/Hint")));
+		Assert.Equal(new[] { "Tutorial" }, Tagged(() => Game.Tap("Tutorial/Hint", "Tutorial/Hint")));
 		Game.StartReturning(videoOfferSeen: true);
-		Tap("TabBar/Shop");
-		Assert.Equal(new[] { "Advertisment", "Gold inc" }, Tagged(() => Tap("Items/MarketBuyHardWithReal(Clone)#6", "PopupLayer")));
+		Game.Tap("TabBar/Shop");
+		Assert.Equal(new[] { "Advertisment", "Gold inc" }, Tagged(() => Game.Tap("Items/MarketBuyHardWithReal(Clone)#6", "PopupLayer")));
 		Store.testAnswersPaid = true;
-		Assert.Equal(new[] { "Gold inc", "Revenue" }, Tagged(() => Tap("Items/MarketBuyHardWithReal(Clone)")));
-		Assert.Equal(new[] { "Gold dec", "Rub inc" }, Tagged(() => Tap("Items/MarketBuySoft(Clone)")));
-		Tap("TabBar/Clothes");
-		Assert.Equal(new[] { "Rub dec" }, Tagged(() => Tap("Cells/ItemView(Clone)")));
+		Assert.Equal(new[] { "Gold inc", "Revenue" }, Tagged(() => Game.Tap("Items/MarketBuyHardWithReal(Clone)")));
+		Assert.Equal(new[] { "Gold dec", "Rub inc" }, Tagged(() => Game.Tap("Items/MarketBuySoft(Clone)")));
+		Game.Tap("TabBar/Clothes");
+		Assert.Equal(new[] { "Rub dec" }, Tagged(() => Game.Tap("Cells/ItemView(Clone)")));
 		Assert.Equal(new[] { "Level up" }, Tagged(() => Game.gc.IncrementLevel()));
 		Game.Wait(1);
-		Tap("PopupLayer", "TabBar/Money");
+		Game.Tap("PopupLayer", "TabBar/Money");
 
 		// Health has run out: six more turns and the student dies.
 		Game.player.health.Value = 0;
 		var died = Tagged(() => {
-			Tap("Cells/ActionView(Clone)");
-			for (int i = 1; i < 6; i++) Tap("PopupLayer", "Cells/ActionView(Clone)"); // past the near-death window
+			Game.Tap("Cells/ActionView(Clone)");
+			for (int i = 1; i < 6; i++) Game.Tap("PopupLayer", "Cells/ActionView(Clone)"); // past the near-death window
 		});
 		Assert.Equal(new[] { "Death" }, died);
 		// A new game drops the level: the session ends with the job earnings flushed, a new one starts.
-		Assert.Equal(new[] { "Rub inc", "Session end", "Session start" }, Tagged(() => Tap("DeathWindow(Clone)/ButtonsPanel/DeathButton")));
+		Assert.Equal(new[] { "Rub inc", "Session end", "Session start" }, Tagged(() => Game.Tap("DeathWindow(Clone)/ButtonsPanel/DeathButton")));
 	}
 
 	[Fact]
 	public void PauseSchedulesNotificationsAndResumeCancelsThem()
 	{
-		StartReturning(p => { p.level.Value = 10; p.money.Value = 1000; p.rateUsNotifyCount.Value = 4; });
+		Game.StartReturning(p => { p.level.Value = 10; p.money.Value = 1000; p.rateUsNotifyCount.Value = 4; });
 		// Level 10 starts the discount offer (3 h).
-		Tap("MovieWindow(Clone)/CloseButton", "MmmWindow(Clone)/CloseButton", "TabBar/Clothes", "Cells/ItemView(Clone)");
+		Game.Tap("MovieWindow(Clone)/CloseButton", "MmmWindow(Clone)/CloseButton", "TabBar/Clothes", "Cells/ItemView(Clone)");
 		Commands.Run("pause");
 		var notifications = Game.gc.GetComponent<NotificationManager>().scheduled;
 		var hours = notifications.ToDictionary(n => n.id, n => (n.fireTime - System.DateTime.Now).TotalHours);

@@ -18,10 +18,10 @@ public class ShopTests
 	[Fact]
 	public void ShopTabListsTheMarketAndBuysGoldOnlyWhenTheStorePays()
 	{
-		ReturningPlayer.Start();
+		Game.StartReturning();
 		ReturningPlayer.AnswerVideoOffer(false);
 		// The gold "+" on the status bar opens the shop.
-		ReturningPlayer.Tap("StatusBar/Gold/Plus");
+		Game.Tap("StatusBar/Gold/Plus");
 		var screen = Game.Screen();
 		Assert.Contains("Shop <on", screen);
 		foreach (var text in new[] { "Gold", "Rubles", "Help", "Handful of gold", "Treasury", "Watch a video", "Free gold", "Some rubles", "Restore stats", "Come back to life" })
@@ -29,12 +29,12 @@ public class ShopTests
 		Assert.Contains("Price \"75 RUB\"", screen);
 		var errors = StoreErrors();
 
-		ReturningPlayer.Tap(ReturningPlayer.Row("Handful of gold"));
+		Game.Tap(ReturningPlayer.Row("Handful of gold"));
 		Assert.Equal(0, Game.player.hardMoney.Value);
 		Assert.Contains("purchase failed: gold1 PaymentDeclined", errors);
 		try {
 			Store.testAnswersPaid = true;
-			ReturningPlayer.Tap(ReturningPlayer.Row("Handful of gold"));
+			Game.Tap(ReturningPlayer.Row("Handful of gold"));
 			Assert.Equal(100, Game.player.hardMoney.Value);
 			Assert.Contains("Value \"100\"", Game.Screen());
 
@@ -51,11 +51,11 @@ public class ShopTests
 	[Fact]
 	public void GoldBuysRublesAtTheLevelRateAndRestoresOrResurrects()
 	{
-		ReturningPlayer.Start();
+		Game.StartReturning();
 		ReturningPlayer.AnswerVideoOffer(false);
 		Game.gc.MoneyPlus(); // debug call: 1000 gold
-		ReturningPlayer.Tap("TabBar/Shop");
-		ReturningPlayer.Tap(ReturningPlayer.Row("Some rubles"));
+		Game.Tap("TabBar/Shop");
+		Game.Tap(ReturningPlayer.Row("Some rubles"));
 		Assert.Equal(1000, Game.player.money.Value);
 
 		Game.gc.IncrementLevel(); // debug calls: level 3, 120 rubles a gold
@@ -63,20 +63,20 @@ public class ShopTests
 		ReturningPlayer.TapIn("LevelUpWindow");
 		ReturningPlayer.TapIn("LevelUpWindow");
 		Assert.Contains("Income \"1 200\"", Game.Screen());
-		ReturningPlayer.Tap(ReturningPlayer.Row("Some rubles"));
+		Game.Tap(ReturningPlayer.Row("Some rubles"));
 		Assert.Equal(2200, Game.player.money.Value);
 
-		ReturningPlayer.Tap("TabBar/Money");
-		ReturningPlayer.Tap(ReturningPlayer.Row("Hand out flyers"));
+		Game.Tap("TabBar/Money");
+		Game.Tap(ReturningPlayer.Row("Hand out flyers"));
 		Assert.True(Game.player.health.Value < Game.player.healthMax.Value);
-		ReturningPlayer.Tap("TabBar/Shop");
-		ReturningPlayer.Tap(ReturningPlayer.Row("Restore stats"));
+		Game.Tap("TabBar/Shop");
+		Game.Tap(ReturningPlayer.Row("Restore stats"));
 		Assert.Equal(Game.player.healthMax.Value, Game.player.health.Value);
 		Assert.Equal(Game.player.joyMax.Value, Game.player.joy.Value);
 
 		Game.player.deathDoor.Value = 2; // two turns spent near death, as SetupDeathConditions counts them
 		ReturningPlayer.TapIn("NearDeath");
-		ReturningPlayer.Tap(ReturningPlayer.Row("Come back to life"));
+		Game.Tap(ReturningPlayer.Row("Come back to life"));
 		Assert.Equal(0, Game.player.deathDoor.Value);
 		Assert.Equal(1000 - 10 - 10 - 10 - 30, Game.player.hardMoney.Value);
 	}
@@ -84,21 +84,21 @@ public class ShopTests
 	[Fact]
 	public void FreeGoldOnceVideoForFiveGoldLockedFiveMinutesAndTheOfferWall()
 	{
-		ReturningPlayer.Start();
+		Game.StartReturning();
 		ReturningPlayer.AnswerVideoOffer(false);
 		// The roliki tutorial offers the free gold once the jacket is bought; set as it sets it.
 		Game.gc.GetComponent<MarketController>().freeGoldPurchase.Value = true;
-		ReturningPlayer.Tap("TabBar/Shop");
+		Game.Tap("TabBar/Shop");
 		var free = ReturningPlayer.Row("Pick up gold");
 		Assert.Contains("Price \"Free\"", Game.Screen());
-		ReturningPlayer.Tap(free);
+		Game.Tap(free);
 		Assert.Equal(150, Game.player.hardMoney.Value);
 		Assert.Contains("Clothes <on", Game.Screen());
-		ReturningPlayer.Tap("TabBar/Shop");
+		Game.Tap("TabBar/Shop");
 		Assert.DoesNotContain("Pick up gold", Game.Screen());
 
 		var video = ReturningPlayer.Row("Watch a video");
-		ReturningPlayer.Tap(video);
+		Game.Tap(video);
 		Game.Wait(1);
 		Assert.Contains("RewardText \"5\"", ReturningPlayer.Window("WindowReward"));
 		ReturningPlayer.TapIn("WindowReward");
@@ -110,7 +110,7 @@ public class ShopTests
 		Action<string> opened = wall.Add;
 		SponsorPayPluginMonoBehaviour.PluginInstance.OnOfferWallResultReceived += opened;
 		try {
-			ReturningPlayer.Tap(ReturningPlayer.Row("Free gold"));
+			Game.Tap(ReturningPlayer.Row("Free gold"));
 		} finally {
 			SponsorPayPluginMonoBehaviour.PluginInstance.OnOfferWallResultReceived -= opened;
 		}
@@ -121,7 +121,7 @@ public class ShopTests
 	[Fact]
 	public void DiscountOfferStartsAtLevel10AfterTheTutorialAndIsBoughtInTheStore()
 	{
-		ReturningPlayer.Start(10);
+		Game.StartReturning(level: 10);
 		ReturningPlayer.AnswerVideoOffer(false);
 		Game.Wait(0.5f);
 		Assert.Matches("Offer \\[offer\\] <button>\n *Time \"02:59:5\\d\"", Game.Screen().Replace("\r", ""));
@@ -139,7 +139,7 @@ public class ShopTests
 		ReturningPlayer.TapIn("WindowRateUs", "CloseButton");
 		try {
 			Store.testAnswersPaid = true;
-			ReturningPlayer.Tap("Student/Offer");
+			Game.Tap("Student/Offer");
 			ReturningPlayer.TapIn("MmmWindow", "BuyButton");
 		} finally {
 			Store.testAnswersPaid = false;
@@ -153,7 +153,7 @@ public class ShopTests
 	[Fact]
 	public void ExpiredOfferMovesToTheNextOneThatALongDeliveryStarts()
 	{
-		ReturningPlayer.Start(10);
+		Game.StartReturning(level: 10);
 		ReturningPlayer.AnswerVideoOffer(false);
 		ReturningPlayer.TapIn("MmmWindow", "CloseButton");
 		ReturningPlayer.TapIn("WindowRateUs", "CloseButton");
@@ -166,11 +166,11 @@ public class ShopTests
 
 		Game.player.stockTimer.Value = DateTime.Now.AddSeconds(-1); // and the day after
 		Game.gc.MoneyPlus(); // debug call: 1000 gold, 6000 rubles for 10 at level 10
-		ReturningPlayer.Tap("TabBar/Shop");
-		ReturningPlayer.Tap(ReturningPlayer.Row("Some rubles"));
-		ReturningPlayer.Tap("TabBar/Clothes");
-		ReturningPlayer.Tap("SubTabs/Sub2");
-		ReturningPlayer.Tap(ReturningPlayer.Row("Suit"));
+		Game.Tap("TabBar/Shop");
+		Game.Tap(ReturningPlayer.Row("Some rubles"));
+		Game.Tap("TabBar/Clothes");
+		Game.Tap("SubTabs/Sub2");
+		Game.Tap(ReturningPlayer.Row("Suit"));
 		Game.Wait(1);
 
 		Assert.True(Game.player.stockActive.Value);
@@ -183,16 +183,16 @@ public class ShopTests
 	[Fact]
 	public void SpentTurnsBringAnAvailableEventShownInTheEventWindow()
 	{
-		ReturningPlayer.Start(3);
+		Game.StartReturning(level: 3);
 		ReturningPlayer.AnswerVideoOffer(false);
 		UnityEngine.Random.InitState(9);
 		Operation occured = null;
 		var applied = new List<Operation>();
 		Game.player.opApplyied.Subscribe(applied.Add);
 		Game.player.eventOccured.Subscribe(e => occured = e);
-		ReturningPlayer.Tap("TabBar/Health");
+		Game.Tap("TabBar/Health");
 		var sleep = ReturningPlayer.Row("Sleep");
-		for (var i = 0; i < 200 && occured == null; i++) ReturningPlayer.Tap(sleep);
+		for (var i = 0; i < 200 && occured == null; i++) Game.Tap(sleep);
 
 		Assert.NotNull(occured);
 		Assert.Contains(occured, applied);
@@ -207,17 +207,17 @@ public class ShopTests
 	[Fact]
 	public void EventsComeAtLeastFourTurnsApart()
 	{
-		ReturningPlayer.Start(3);
+		Game.StartReturning(level: 3);
 		ReturningPlayer.AnswerVideoOffer(false);
 		UnityEngine.Random.InitState(4);
 		var turns = new List<int>();
 		Game.player.eventOccured.Subscribe(_ => turns.Add(Game.player.turns.Value));
-		ReturningPlayer.Tap("TabBar/Health");
+		Game.Tap("TabBar/Health");
 		var sleep = ReturningPlayer.Row("Sleep");
 		for (var i = 0; i < 200; i++) {
 			// The event and level-up windows are closed by a tap beside them.
-			if (Game.Screen().Contains("(Clone) [window_bg]")) ReturningPlayer.Tap("PopupLayer");
-			ReturningPlayer.Tap(sleep);
+			if (Game.Screen().Contains("(Clone) [window_bg]")) Game.Tap("PopupLayer");
+			Game.Tap(sleep);
 		}
 
 		Assert.True(turns.Count >= 3, "events: " + turns.Count);

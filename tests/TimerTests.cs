@@ -5,8 +5,6 @@ using Xunit;
 
 public class TimerTests
 {
-	static void StartReturningPlayer(Action<PlayerData> setup) => Game.StartReturning(setup, videoOfferSeen: true);
-
 	/// <summary>The time server answers over the loopback in real time: frames run until its answer is used.</summary>
 	static void WaitFor(Func<bool> done)
 	{
@@ -30,7 +28,7 @@ public class TimerTests
 	{
 		Engine.wwwHosts["garraren.com"] = TimeServer.Start();
 		try {
-			StartReturningPlayer(p => p.turns.Value = 150);
+			Game.StartReturning(p => p.turns.Value = 150, videoOfferSeen: true);
 			Game.Click("Cells/ActionView(Clone)");
 			Assert.Equal(149, Game.player.turns.Value);
 
@@ -52,7 +50,7 @@ public class TimerTests
 	[Fact]
 	public void StatsRiseOverTimeOnTheStatusBar()
 	{
-		StartReturningPlayer(p => { p.health.Value = 20; p.joy.Value = 50; });
+		Game.StartReturning(p => { p.health.Value = 20; p.joy.Value = 50; }, videoOfferSeen: true);
 		Assert.Contains("Health\n      Icon [health]\n      Bar\n        Fill fill 0.20", Game.Screen());
 
 		// 12 minutes away: a full bar fills in 2 hours, so a tenth of it comes back.
@@ -68,7 +66,7 @@ public class TimerTests
 	[Fact]
 	public void StatsRestoreOnlyToThreeQuartersAndNotWhileDead()
 	{
-		StartReturningPlayer(p => { p.health.Value = 70; p.joy.Value = 0; p.knowledge.Value = 90; });
+		Game.StartReturning(p => { p.health.Value = 70; p.joy.Value = 0; p.knowledge.Value = 90; }, videoOfferSeen: true);
 		Game.player.lastStatTick -= TimeSpan.FromHours(1);
 		Game.Wait(2.5f);
 		Assert.Equal(75, Game.player.health.Value, 2);
@@ -90,7 +88,7 @@ public class TimerTests
 	public void JobAndBusinessPaySalaryEveryTurn()
 	{
 		// A recent event: none comes with the turn and changes the rubles.
-		StartReturningPlayer(p => { p.level.Value = 6; p.money.Value = 5000; p.eventCooldown = 10; });
+		Game.StartReturning(p => { p.level.Value = 6; p.money.Value = 5000; p.eventCooldown = 10; }, videoOfferSeen: true);
 		Assert.DoesNotContain("Salary\n      Value", Game.Screen());
 
 		Game.Click("TabBar/Business");
@@ -117,13 +115,13 @@ public class TimerTests
 	[Fact]
 	public void SalaryGetsTheGoldenPhoneBonusAndOnlyForSpentTurns()
 	{
-		StartReturningPlayer(p => {
+		Game.StartReturning(p => {
 			p.level.Value = 3;
 			p.turns.Value = 150;
 			p.eventCooldown = 10;
 			p.items["gadgets_premium"].bought.Value = true;
 			p.items["gadgets_premium"].delivered.Value = true;
-		});
+		}, videoOfferSeen: true);
 		Game.Click("TabBar/Business");
 		Game.Wait(0.5f);
 		Game.Click("Cells/ItemView(Clone)");

@@ -8,18 +8,6 @@ public class TutorialTests
 	const string Hint = "Tutorial/Hint";
 	const string Flyers = "Cells/ActionView(Clone)";
 
-	/// <summary>A returning player at tutorial step 4 (past the roliki scenario), set up further by setup.</summary>
-	static void StartReturning(System.Action<PlayerData> setup) => Game.StartReturning(p => { p.persistent.tutorialStep.Value = 4; setup(p); });
-
-	/// <summary>Taps each path as the player does, letting 1.5 s pass after each tap (hints slide, cells cool down).</summary>
-	static void Tap(params string[] paths)
-	{
-		foreach (var path in paths) {
-			Assert.StartsWith("clicked", Game.Click(path));
-			Game.Wait(1.5f);
-		}
-	}
-
 	static void AssertHint(string key)
 	{
 		Assert.Contains("Text \"" + I18n.Get(key).Value + "\"", Game.Screen());
@@ -36,18 +24,18 @@ public class TutorialTests
 		Assert.EndsWith("was taken by Canvas/Tutorial", Game.Click(Flyers + "#2"));
 		Game.Wait(1);
 		Assert.Equal(before, Game.Screen());
-		Tap(Hint, Hint, Hint, Flyers, Flyers);
+		Game.Tap(Hint, Hint, Hint, Flyers, Flyers);
 		AssertHint("tutor4");
-		Tap(Hint, Flyers, Flyers, Flyers, Flyers);
+		Game.Tap(Hint, Flyers, Flyers, Flyers, Flyers);
 		AssertHint("tutor5");
-		Tap(Hint, "TabBar/Health", Flyers, Flyers);
+		Game.Tap(Hint, "TabBar/Health", Flyers, Flyers);
 		AssertHint("tutor6");
-		Tap(Hint, "TabBar/Joy", Flyers, Flyers, Flyers);
+		Game.Tap(Hint, "TabBar/Joy", Flyers, Flyers, Flyers);
 		AssertHint("tutor7");
 		Assert.Equal(2, Game.player.level.Value);
-		Tap(Hint, "LevelUpWindow(Clone)/AvailableList/Content/ShortActionView(Clone)", "Cells/ActionView(Clone)#2");
+		Game.Tap(Hint, "LevelUpWindow(Clone)/AvailableList/Content/ShortActionView(Clone)", "Cells/ActionView(Clone)#2");
 		AssertHint("tutor8");
-		Tap(Hint, "RestrictionWindow(Clone)/AvailableList/Content/ShortActionView(Clone)", "Cells/ItemView(Clone)");
+		Game.Tap(Hint, "RestrictionWindow(Clone)/AvailableList/Content/ShortActionView(Clone)", "Cells/ItemView(Clone)");
 		AssertHint("tutor9");
 		// The shirt is delivered on the clock (10 s); the step ends when the delivery window opens.
 		var until = System.DateTime.Now.AddSeconds(15);
@@ -56,17 +44,17 @@ public class TutorialTests
 			Game.Wait(0.1f);
 		}
 		Game.Wait(1);
-		Tap("PopupLayer");
+		Game.Tap("PopupLayer");
 		AssertHint("tutor10");
-		Tap(Hint, "TabBar/Money", "Cells/ActionView(Clone)#2");
+		Game.Tap(Hint, "TabBar/Money", "Cells/ActionView(Clone)#2");
 		AssertHint("tutor11");
-		Tap(Hint, "TabBar/Girls", "Cells/ItemView(Clone)");
+		Game.Tap(Hint, "TabBar/Girls", "Cells/ItemView(Clone)");
 		AssertHint("tutor12");
-		Tap(Hint, "ShopNode/FastBuyNow(Clone)");
+		Game.Tap(Hint, "ShopNode/FastBuyNow(Clone)");
 		AssertHint("tutor13");
-		Tap(Hint, "TabBar/Cars");
+		Game.Tap(Hint, "TabBar/Cars");
 		AssertHint("tutor14");
-		Tap(Hint, "TabBar/Money");
+		Game.Tap(Hint, "TabBar/Money");
 
 		var screen = Game.Screen();
 		Assert.DoesNotContain("Tutorial", screen);
@@ -84,35 +72,35 @@ public class TutorialTests
 	[Fact]
 	public void Level3AndRolikiTutorialsFollowTheirConditions()
 	{
-		StartReturning(p => { p.persistent.tutorialStep.Value = 1; p.level.Value = 2; p.money.Value = 1000; });
-		Tap("MovieWindow(Clone)/CloseButton");
+		Game.StartReturning(p => { p.persistent.tutorialStep.Value = 1; p.level.Value = 2; p.money.Value = 1000; });
+		Game.Tap("MovieWindow(Clone)/CloseButton");
 		Assert.DoesNotContain("Tutorial", Game.Screen());
 
 		// Level 3 without the promoter job: the hint waits for the level-up window to close.
 		Game.gc.IncrementLevel();
 		Game.Wait(1.5f);
 		Assert.DoesNotContain("Tutorial", Game.Screen());
-		Tap("PopupLayer");
+		Game.Tap("PopupLayer");
 		AssertHint("tutor15");
-		Tap(Hint);
+		Game.Tap(Hint);
 		AssertHint("tutor16");
-		Tap(Hint, "TabBar/Business", "Cells/ItemView(Clone)");
+		Game.Tap(Hint, "TabBar/Business", "Cells/ItemView(Clone)");
 		AssertHint("tutor17");
-		Tap(Hint);
+		Game.Tap(Hint);
 		Assert.Equal(2, Game.player.persistent.tutorialStep.Value);
 		Assert.True(Game.gc.ownedItem("work_01").Value);
 
 		// Buying the vintage jacket starts the shop part: free gold, then back to clothes to speed the jacket up.
-		Tap("TabBar/Clothes", "Cells/ItemView(Clone)#2");
+		Game.Tap("TabBar/Clothes", "Cells/ItemView(Clone)#2");
 		AssertHint("tutor18");
-		Tap(Hint, "TabBar/Shop");
+		Game.Tap(Hint, "TabBar/Shop");
 		AssertHint("tutor19");
-		Tap(Hint, "Items/MarketBuyHardWithReal(Clone)");
+		Game.Tap(Hint, "Items/MarketBuyHardWithReal(Clone)");
 		Assert.Equal(150, Game.player.hardMoney.Value);
 		Assert.Equal(3, Game.player.persistent.tutorialStep.Value);
 		Assert.Contains("Clothes <on", Game.Screen());
 		AssertHint("tutor20");
-		Tap(Hint, "ItemView(Clone)#2/SpeedUpButton");
+		Game.Tap(Hint, "ItemView(Clone)#2/SpeedUpButton");
 		Assert.True(Game.gc.ownedItem("oldfashion").Value);
 		Assert.Equal(145, Game.player.hardMoney.Value);
 		Assert.Equal(4, Game.player.persistent.tutorialStep.Value);
@@ -122,13 +110,13 @@ public class TutorialTests
 	[Fact]
 	public void Level3TutorialIsSkippedWhenThePromoterJobIsOwned()
 	{
-		StartReturning(p => {
+		Game.StartReturning(p => {
 			p.persistent.tutorialStep.Value = 1;
 			p.level.Value = 3;
 			Game.gc.boughtItem("work_01").Value = true;
 			Game.gc.ownedItem("work_01").Value = true;
 		});
-		Tap("MovieWindow(Clone)/CloseButton");
+		Game.Tap("MovieWindow(Clone)/CloseButton");
 		Game.Wait(3);
 		Assert.False(Game.gc.scene.tutorial.IsTutorialActive);
 		Assert.DoesNotContain("Tutorial", Game.Screen());
@@ -139,8 +127,8 @@ public class TutorialTests
 	public void RateUsPromptFromLevel10UpToFourTimes()
 	{
 		// A paying player: no tired-of-ads window queues before the prompt.
-		StartReturning(p => { p.level.Value = 9; p.stockFirstRun.Value = false; p.persistent.goodCustomer.Value = true; });
-		Tap("MovieWindow(Clone)/CloseButton");
+		Game.StartReturning(p => { p.level.Value = 9; p.stockFirstRun.Value = false; p.persistent.goodCustomer.Value = true; });
+		Game.Tap("MovieWindow(Clone)/CloseButton");
 		Game.Wait(3);
 		Assert.DoesNotContain("WindowRateUs", Game.Screen());
 
@@ -148,7 +136,7 @@ public class TutorialTests
 		Game.gc.IncrementLevel();
 		Commands.Run("pause");
 		Game.Start(false);
-		Tap("Windows/WindowRateUs(Clone)/CloseButton");
+		Game.Tap("Windows/WindowRateUs(Clone)/CloseButton");
 		Assert.DoesNotContain("WindowRateUs", Game.Screen());
 		Assert.Equal(1, Game.player.rateUsNotifyCount.Value);
 
@@ -175,8 +163,8 @@ public class TutorialTests
 	[Fact]
 	public void OfferQuestionShowsCatalogueTextsAndCloses()
 	{
-		StartReturning(p => { });
-		Tap("MovieWindow(Clone)/CloseButton");
+		Game.StartReturning(p => { });
+		Game.Tap("MovieWindow(Clone)/CloseButton");
 		// Nothing in the game opens it (the offer SDK's part); it is opened as that SDK would.
 		Assert.StartsWith("called", Commands.Run("call DssdkWindow SetActive true"));
 		var screen = Game.Screen();
@@ -184,11 +172,11 @@ public class TutorialTests
 			Assert.NotEqual(key, I18n.Get(key).Value);
 			Assert.Contains("\"" + I18n.Get(key).Value + "\"", screen);
 		}
-		Tap("DssdkWindow/Later");
+		Game.Tap("DssdkWindow/Later");
 		Assert.DoesNotContain("DssdkWindow", Game.Screen());
 
 		Commands.Run("call DssdkWindow SetActive true");
-		Tap("TabBar/Health");
+		Game.Tap("TabBar/Health");
 		Assert.DoesNotContain("DssdkWindow", Game.Screen());
 	}
 }
