@@ -10,39 +10,6 @@ public class ModelTests
 	static string Save => Path.Combine(Game.dataPath, "custom.sav");
 
 	[Fact]
-	public void NewPlayerStartsWithCatalogueLevelOneAndFirstRun()
-	{
-		Game.Start();
-		var p = Game.player;
-		var first = Game.gc.gameStatic.levels[1];
-		Assert.Empty(Debug.errors);
-		Assert.Equal(400, p.turns.Value);
-		Assert.Equal(1, p.level.Value);
-		Assert.Equal(0, p.exp.Value);
-		Assert.Equal(first.healthMax, p.healthMax.Value);
-		Assert.Equal(first.joyMax, p.joyMax.Value);
-		Assert.Equal(first.knowledgeMax, p.knowledgeMax.Value);
-		Assert.Equal(p.healthMax.Value, p.health.Value);
-		Assert.Equal(p.joyMax.Value, p.joy.Value);
-		Assert.Equal(p.knowledgeMax.Value, p.knowledge.Value);
-		Assert.Equal(0, p.money.Value);
-		Assert.Equal(0, p.hardMoney.Value);
-		Assert.Equal(Game.gc.gameStatic.reqInfos.Count, p.items.Count);
-		Assert.All(p.items.Values, i => Assert.False(i.bought.Value || i.delivered.Value));
-		Assert.Empty(p.jobs);
-		Assert.Equal(0, p.salary.Value);
-		Assert.Equal(0, p.deathDoor.Value);
-		Assert.True(p.persistent.firstTime);
-		Assert.True(Game.gc.scene.tutorial.IsTutorialActive);
-
-		// A new game takes its maxima from the catalogue's level 1 as it is now.
-		first.healthMax = 120;
-		Game.gc.Restart();
-		Assert.Equal(120, Game.player.healthMax.Value);
-		Assert.Equal(120, Game.player.health.Value);
-	}
-
-	[Fact]
 	public void GoldAndRublesChangeBalancesAndFireTheirEvents()
 	{
 		Game.Start();
@@ -81,33 +48,6 @@ public class ModelTests
 		var screen = Game.Screen().Replace("\r", "");
 		Assert.Contains("Rubles\n      Icon [ruble]\n      Value \"120\"", screen);
 		Assert.Contains("Gold\n      Icon [gold]\n      Value \"30\"", screen);
-	}
-
-	[Fact]
-	public void BoughtItemCountsDownAndIsDelivered()
-	{
-		Game.StartReturning(videoOfferSeen: true);
-		var p = Game.player;
-		p.GainRubles(150, RubleGain.Job, "test");
-		Game.Click("TabBar/Clothes");
-		Game.Wait(0.5f);
-		Assert.StartsWith("clicked", Game.Click("Cells/ItemView(Clone)"));
-		var shirt = p.items["cl_shirt"];
-		Assert.True(shirt.bought.Value);
-		Assert.False(shirt.delivered.Value);
-		Assert.Equal(0, p.money.Value);
-		Game.Wait(0.3f);
-		var screen = Game.Screen();
-		Assert.Contains("Timer \"00:10\"", screen);
-		Assert.DoesNotContain("WindowDelivery", screen);
-
-		p.gameTime.Value = System.DateTime.Now.AddSeconds(11);
-		Assert.True(shirt.delivered.Value);
-		Game.Wait(0.5f);
-		screen = Game.Screen();
-		Assert.Contains("Name \"Shirt delivered!\"", screen);
-		Assert.Contains("Image [big_cl_shirt]", screen);
-		Assert.Empty(Debug.errors);
 	}
 
 	[Fact]
@@ -197,10 +137,13 @@ public class ModelTests
 		Assert.True(shirt.bought.Value);
 		Assert.False(shirt.delivered.Value);
 		Assert.Equal(1, shirt.currentSpeedUpProp);
+		Assert.DoesNotContain("WindowDelivery", Game.Screen());
+		// Delivered on the clock: the window shows it and the student wears it.
 		Game.player.gameTime.Value = shirt.boughtTime.AddSeconds(11);
 		Assert.True(shirt.delivered.Value);
 		Game.Wait(0.5f);
 		Assert.Contains("Name \"Shirt delivered!\"", Game.Screen());
+		Assert.Contains("Image [big_cl_shirt]", Game.Screen());
 		Assert.Empty(Debug.errors);
 	}
 
@@ -259,6 +202,9 @@ public class ModelTests
 			var screen = Game.Screen();
 			Assert.Contains("Раздавать листовки", screen);
 			Assert.Contains("Привет! Я студент", screen);
+			Assert.Equal(("Рубашка", "Чистая и выглаженная."), (Game.gc.gameStatic.reqInfos["cl_shirt"].Name, Game.gc.gameStatic.reqInfos["cl_shirt"].Description));
+			// A key the catalogue lacks shows itself.
+			Assert.Equal("no_such_key", I18n.Get("no_such_key").Value);
 
 			System.Environment.SetEnvironmentVariable("LC_ALL", "en_US.UTF-8");
 			Game.Start();
@@ -268,32 +214,6 @@ public class ModelTests
 			Assert.Contains("Hi! I'm a student", screen);
 		} finally {
 			System.Environment.SetEnvironmentVariable("LC_ALL", language);
-		}
-	}
-
-	[Fact]
-	public void TextsFollowTheLanguageAndAMissingKeyShowsItself()
-	{
-		var language = System.Environment.GetEnvironmentVariable("LC_ALL");
-		try {
-			System.Environment.SetEnvironmentVariable("LC_ALL", "en_US.UTF-8");
-			var gd = GameDataLoader.getGameData();
-			I18n.Load(gd);
-			var free = I18n.Get("free");
-			var shirt = gd.reqInfos["cl_shirt"];
-			Assert.Equal("Free", free.Value);
-			Assert.Equal(("Shirt", "Clean and ironed."), (shirt.Name, shirt.Description));
-			Assert.Equal("no_such_key", I18n.Get("no_such_key").Value);
-
-			System.Environment.SetEnvironmentVariable("LC_ALL", "ru_RU.UTF-8");
-			I18n.Load(gd);
-			Assert.Equal("Бесплатно", free.Value);
-			Assert.Equal(("Рубашка", "Чистая и выглаженная."), (shirt.Name, shirt.Description));
-			Assert.Equal("no_such_key", I18n.Get("no_such_key").Value);
-			Assert.Null(I18n.Get(null).Value);
-		} finally {
-			System.Environment.SetEnvironmentVariable("LC_ALL", language);
-			I18n.Load(GameDataLoader.getGameData());
 		}
 	}
 

@@ -98,19 +98,25 @@ public class NavigationTests
 		Assert.Equal("4", TextOf(at[window + "/LevelNode/LevelText"]));
 		Assert.False(at.ContainsKey(window + "/MoneyNode"));
 
-		// A shirt needed: the window lists it.
-		at = Restricted(d.moneyCat.subcategories[0].operations[1].Name);
-		Assert.False(at.ContainsKey(window + "/LevelNode"));
-		Assert.Equal(d.reqInfos["cl_shirt"].Name, TextOf(at[window + "/AvailableList/Content/ShortActionView(Clone)/Name"]));
-
 		// 30 rubles needed, with a shop offer for them.
 		Game.Tap("TabBar/Health");
 		at = Restricted(d.healthCat.subcategories[0].operations[1].Name);
 		Assert.Equal("30", TextOf(at[window + "/MoneyNode/MoneyText"]));
 		Assert.Contains(window + "/MoneyNode/ImageSoft", at.Keys);
 		Assert.Contains(at.Keys, k => k.StartsWith(window + "/ShopNode/"));
-
 		Assert.Equal((exp, money, turns), (p0.exp.Value, p0.money.Value, p0.turns.Value));
+
+		// A shirt needed: the window lists it, and its row leads to it.
+		Game.Tap("TabBar/Money");
+		Game.Tap(CellOf(d.moneyCat.subcategories[0].operations[1].Name));
+		at = Screen().ToDictionary(e => e.path, e => e.show);
+		Assert.False(at.ContainsKey(window + "/LevelNode"));
+		Assert.Equal(d.reqInfos["cl_shirt"].Name, TextOf(at[window + "/AvailableList/Content/ShortActionView(Clone)/Name"]));
+		Game.Tap(window + "/AvailableList/Content/ShortActionView(Clone)");
+		var screen = Game.Screen();
+		Assert.DoesNotContain("RestrictionWindow", screen);
+		Assert.Contains("Clothes <on", screen);
+		Assert.Contains("Description \"" + d.reqInfos["cl_shirt"].Description + "\"", screen);
 		Assert.Empty(Debug.errors);
 	}
 

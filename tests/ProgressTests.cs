@@ -182,30 +182,6 @@ public class ProgressTests
 	}
 
 	[Fact]
-	public void RestrictionWindowShowsTheMissingLevelAndItemsAndLeadsToThem()
-	{
-		Game.StartReturning();
-		ReturningPlayer.AnswerVideoOffer(false);
-		Game.Tap(ReturningPlayer.Row("Wait tables"));
-		var window = ReturningPlayer.Window("RestrictionWindow");
-		Assert.Contains("LevelText \"2\"", window);
-		Assert.DoesNotContain("MoneyNode", window);
-		ReturningPlayer.TapIn("RestrictionWindow");
-
-		Game.gc.IncrementLevel(); // debug call
-		ReturningPlayer.TapIn("LevelUpWindow");
-		Game.Tap(ReturningPlayer.Row("Wait tables"));
-		window = ReturningPlayer.Window("RestrictionWindow");
-		Assert.DoesNotContain("LevelNode", window);
-		Assert.Contains("Name \"Shirt\"", window);
-
-		Game.Tap(ReturningPlayer.Row("Shirt"));
-		Assert.Null(ReturningPlayer.Window("RestrictionWindow"));
-		Assert.Contains("Clothes <on", Game.Screen());
-		Assert.Contains("Description \"Clean and ironed.\"", Game.Screen());
-	}
-
-	[Fact]
 	public void RestrictionWithoutGoldGoesToTheStoreAndClosesWhenTheNeedIsMet()
 	{
 		Game.StartReturning();

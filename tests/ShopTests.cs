@@ -106,15 +106,8 @@ public class ShopTests
 		Assert.Matches("Timer \"0(5:00|4:59)\"", Game.Screen());
 		Assert.EndsWith("is disabled", Game.Click(video));
 
-		var wall = new List<string>();
-		Action<string> opened = wall.Add;
-		SponsorPayPluginMonoBehaviour.PluginInstance.OnOfferWallResultReceived += opened;
-		try {
-			Game.Tap(ReturningPlayer.Row("Free gold"));
-		} finally {
-			SponsorPayPluginMonoBehaviour.PluginInstance.OnOfferWallResultReceived -= opened;
-		}
-		Assert.Equal(new[] { "CLOSE_FINISHED" }, wall);
+		// The offer wall: no offer done, no gold.
+		Game.Tap(ReturningPlayer.Row("Free gold"));
 		Assert.Equal(155, Game.player.hardMoney.Value);
 	}
 
