@@ -144,7 +144,7 @@ public static class Commands
 		var text = go.GetComponent<Text>();
 		if (text != null && !string.IsNullOrEmpty(text.text)) s.Append(" \"").Append(text.text.Replace("\n", "\\n")).Append('"');
 		var image = go.GetComponent<Image>();
-		if (image != null && image.color.a == 0) image = null;
+		if (image != null && image.color.a <= 0) image = null;
 		if (image != null && image.sprite != null) s.Append(" [").Append(image.sprite.name).Append(']');
 		if (image != null && (image.fillAmount < 1 || Scenes.bars.Contains(image))) s.Append(" fill ").Append(image.fillAmount.ToString("0.00", CultureInfo.InvariantCulture));
 		var button = go.GetComponent<Button>();
