@@ -166,19 +166,10 @@ public static class Commands
 		if (hits.Count == 0) return "no active object at " + path;
 		if (hits.Count > 1) return "ambiguous: " + string.Join(", ", hits.Take(6).Select(h => h.path));
 		var (target, go) = hits[0];
-		var (hit, control, pressed) = EventSystem.Tap(go);
+		var (hit, control, pressed, reached) = EventSystem.Tap(go);
 		if (hit == null) return "nothing takes a tap at " + target;
-		var own = go.GetComponent<Button>() != null || go.GetComponent<Toggle>() != null;
-		var ours = control != null && (Under(control.transform, go.transform) || !own && Under(go.transform, control.transform));
-		if (!ours && Under(hit.transform, go.transform)) return target + " took the tap: nothing there to press";
-		if (ours) return pressed ? "clicked " + target : target + " is disabled";
+		if (reached) return control == null ? target + " took the tap: nothing there to press" : pressed ? "clicked " + target : target + " is disabled";
 		return "the tap on " + target + " was taken by " + PathOf(hit, all) + (control == null ? "" : pressed ? ", pressing " + PathOf(control.gameObject, all) : " (disabled)");
-	}
-
-	static bool Under(Transform t, Transform ancestor)
-	{
-		for (; t != null; t = t.parent) if (t == ancestor) return true;
-		return false;
 	}
 
 	static string PathOf(GameObject go, List<(string path, GameObject go)> all)

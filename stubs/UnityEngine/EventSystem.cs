@@ -11,26 +11,32 @@ namespace UnityEngine.EventSystems
 	{
 		/// <summary>
 		/// Taps target where it shows: the centre of its rect, or else the first of eight points around the centre
-		/// at which the raycast reaches target (or the control it lies in). The object hit (null when nothing is) and
-		/// the Button or Toggle that took the tap, and whether it could act on it (interactable).
+		/// at which the raycast reaches it. The object hit (null when nothing is), the Button or Toggle that took the
+		/// tap, whether it could act on it (interactable), and whether the tap reached target: its own control, the
+		/// control it lies in when it has none, or target itself when no control is there.
 		/// </summary>
-		public static (GameObject hit, Selectable control, bool pressed) Tap(GameObject target)
+		public static (GameObject hit, Selectable control, bool pressed, bool reached) Tap(GameObject target)
 		{
 			var rect = target.GetComponent<RectTransform>()?.ScreenRect() ?? default;
+			var drawn = new List<Graphic>();
+			foreach (var root in Engine.RootObjects().Where(o => o.activeSelf && o.GetComponent<Canvas>() != null))
+				Collect(root.transform, drawn);
+			var own = target.GetComponent<Button>() != null || target.GetComponent<Toggle>() != null;
 			GameObject hit = null;
 			Selectable control = null;
+			var reached = false;
 			foreach (var (fx, fy) in new[] { (0.5f, 0.5f), (0.1f, 0.5f), (0.9f, 0.5f), (0.5f, 0.9f), (0.5f, 0.1f), (0.1f, 0.9f), (0.9f, 0.9f), (0.1f, 0.1f), (0.9f, 0.1f) }) {
-				var at = Raycast(new Vector2(rect.x + rect.width * fx, rect.y + rect.height * fy));
+				var at = Raycast(drawn, new Vector2(rect.x + rect.width * fx, rect.y + rect.height * fy));
 				var by = at == null ? null : Handler(at.transform);
-				if (hit == null && control == null) {
+				reached = at != null && (by != null
+					? Under(by.transform, target.transform) || !own && Under(target.transform, by.transform)
+					: Under(at.transform, target.transform));
+				if (reached || hit == null && control == null) {
 					hit = at;
 					control = by;
 				}
-				if (at != null && (Under(at.transform, target.transform) || by != null && Under(target.transform, by.transform))) {
-					hit = at;
-					control = by;
+				if (reached)
 					break;
-				}
 			}
 			Engine.touching = true;
 			var pressed = control != null && control.Pressable;
@@ -38,7 +44,7 @@ namespace UnityEngine.EventSystems
 				button.Press();
 			else if (control is Toggle toggle)
 				toggle.Press();
-			return (hit, control, pressed);
+			return (hit, control, pressed, reached);
 		}
 
 		static bool Under(Transform t, Transform ancestor)
@@ -49,11 +55,8 @@ namespace UnityEngine.EventSystems
 			return false;
 		}
 
-		static GameObject Raycast(Vector2 point)
+		static GameObject Raycast(List<Graphic> drawn, Vector2 point)
 		{
-			var drawn = new List<Graphic>();
-			foreach (var root in Engine.RootObjects().Where(o => o.activeSelf && o.GetComponent<Canvas>() != null))
-				Collect(root.transform, drawn);
 			for (int i = drawn.Count - 1; i >= 0; i--)
 				if (drawn[i].rectTransform.ScreenRect().Contains(point) && Valid(drawn[i].transform, point))
 					return drawn[i].gameObject;
