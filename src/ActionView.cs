@@ -119,7 +119,8 @@ public class ActionView : ActionViewBase
         if (_locked != val)
         {
             _locked = val;
-            UpdateState();
+            // While dimming, DisableCoroutine applies the new state when it ends.
+            if (!wasDisabled) UpdateState();
         }
     }
 

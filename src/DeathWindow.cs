@@ -49,16 +49,15 @@ public class DeathWindow : MonoBehaviour
         {
             case PlayerState.LowHealth:
                 top_text.text = I18n.Get("heart_broke").Value;
-                // The loaded sprite is not assigned anywhere, so img is left as it was.
-                Resources.Load<Sprite>("Textures/Window/ambulance");
+                img.sprite = Resources.Load<Sprite>("Textures/Window/ambulance");
                 break;
             case PlayerState.LowJoy:
                 top_text.text = I18n.Get("depression_die").Value;
-                Resources.Load<Sprite>("Textures/Window/sorrow");
+                img.sprite = Resources.Load<Sprite>("Textures/Window/sorrow");
                 break;
             case PlayerState.LowKnowledge:
                 top_text.text = I18n.Get("eliminated").Value;
-                Resources.Load<Sprite>("Textures/Window/studies");
+                img.sprite = Resources.Load<Sprite>("Textures/Window/studies");
                 break;
         }
     }

@@ -243,7 +243,7 @@ public class GameController : MonoBehaviour
 			nm.NotifyGetBackToGame();
 			nm.NotifyMovie();
 			var firstDelivery = player.items
-				.OrderBy(val => DateTime.Now - val.Value.boughtTime)
+				.OrderBy(val => val.Value.SecondsLeft(player.gameTime.Value))
 				.FirstOrDefault(item => item.Value.bought.Value 
 				                     && !item.Value.delivered.Value
 				                     && gameStatic.reqInfos.ContainsKey(item.Key));
@@ -523,8 +523,8 @@ public class GameController : MonoBehaviour
 		});
 
 		var newNav = mainWithoutMarket
-			.SelectMany(
-				(ResourceType main) => scene.subTabBar.indexSelected,
+			.CombineLatest(
+				scene.subTabBar.indexSelected,
 				(main, sub) => 
 			{
 				return new NavInfo(main, sub);
@@ -912,16 +912,16 @@ public class GameController : MonoBehaviour
 	void ConnectPlayerDataToStatusBar()
 	{
 		var statusBar = scene.statusBar;
-		// Recomputed on every value and every max change; SelectMany keeps the latest max
-		// subscription per value, giving a 0..1 fraction.
+		// Recomputed on every value and every max change from the latest of both, giving a 0..1
+		// fraction.
 		var healthRelativeValue = player.health
-			.SelectMany(val => player.healthMax,
+			.CombineLatest(player.healthMax,
 				(val, valMax) => { return val / valMax; });
 		var joyRelativeValue = player.joy
-			.SelectMany(val => player.joyMax,
+			.CombineLatest(player.joyMax,
 				(val, valMax) => { return val / valMax; });
 		var knowledgeRelativeValue = player.knowledge
-			.SelectMany(val => player.knowledgeMax,
+			.CombineLatest(player.knowledgeMax,
 				(val, valMax) => { return val / valMax; });
 		healthRelativeValue.Subscribe((val) => { statusBar.health = val; });
 		joyRelativeValue.Subscribe((val) => { statusBar.joy = val; });
@@ -965,8 +965,8 @@ public class GameController : MonoBehaviour
 			var anyLevelUpHappened = false;
 			// Strict comparison: exp exactly equal to the threshold does not level up. The loop
 			// may level several times; e.g. exp 250 with thresholds 100, 100 leaves level +2 and
-			// exp 50.
-			while (e > expForNextLevel)
+			// exp 50. It stops at the catalogue's last level.
+			while (e > expForNextLevel && gameStatic.levels.ContainsKey(player.level.Value + 1))
 			{
 				anyLevelUpHappened = true;
 				e -= expForNextLevel;
@@ -1004,8 +1004,7 @@ public class GameController : MonoBehaviour
 
 		playerConnections.add = player.level.SubscribeUpdates((l) =>
 		{
-			// levels is indexed by the new level value, so a level equal to levels.Count is out of
-			// range here.
+			// levels is indexed by the new level value.
 			var updated = gameStatic.levels[l];
 			player.health.Value = CalculateLevelUpStat(
 				player.health.Value, player.healthMax.Value, updated.healthMax
@@ -1754,10 +1753,13 @@ public class GameController : MonoBehaviour
 
 	void SetupStatRestorWithTime()
 	{
-		StartCoroutine(CheckStatTimer());
+		if (currentStatRestore != null)
+			StopCoroutine(currentStatRestore);
+		currentStatRestore = StartCoroutine(CheckStatTimer());
 	}
 
 	Coroutine currentTurnCounting;
+	Coroutine currentStatRestore;
 	private IObservable<int> turnsSpent;
 
 	IEnumerator CheckTurnsTimer()
@@ -1826,12 +1828,11 @@ public class GameController : MonoBehaviour
 
 				player.lastTurnTick += TimeSpan.FromSeconds (cycles * turnRestoreInterval);
 				var newVal = player.turns.Value + cycles;
-				// Turns above the cap are dropped rather than clamped; when newVal would reach
-				// playerTurnsMax, turns stay unchanged even though lastTurnTick has already
-				// advanced.
-				if (newVal < playerTurnsMax)
+				// Turns come back up to playerTurnsMax; turns already above it (a new player's 400)
+				// stay as they are.
+				if (player.turns.Value < playerTurnsMax)
 				{
-					player.turns.Value = newVal;
+					player.turns.Value = Math.Min(newVal, playerTurnsMax);
 				}
 			}
 			yield return new WaitForSeconds (0.2f);

@@ -30,7 +30,7 @@ public class GameInitializer : MonoBehaviour
             startTime = DateTime.Now;
             Screen.autorotateToPortrait = true;
             Screen.autorotateToPortraitUpsideDown = true;
-            Screen.orientation = ScreenOrientation.LandscapeRight;
+            Screen.orientation = ScreenOrientation.AutoRotation;
             StartCoroutine(ProgressCoroutine());
         }
         catch (Exception ex)
@@ -54,7 +54,7 @@ public class GameInitializer : MonoBehaviour
             loading = SceneManager.LoadSceneAsync(useIpad ? 2 : 1);
             loading.allowSceneActivation = true;
             Input.multiTouchEnabled = false;
-            loading.AsAsyncOperationObservable().DoOnCompleted(StopAllCoroutines);
+            loading.AsAsyncOperationObservable().DoOnCompleted(StopAllCoroutines).Subscribe();
         }
         catch (Exception ex)
         {

@@ -63,7 +63,7 @@ public class ItemData
 		delivered.Value = false;
 	}
 
-	int SecondsLeft(DateTime now)
+	public int SecondsLeft(DateTime now)
 	{
 		var left = deliveryTime - (now - boughtTime).TotalSeconds;
 		return left <= 0 ? 0 : (int)Math.Ceiling(left);

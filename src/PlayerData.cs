@@ -101,6 +101,11 @@ public class PlayerData
 		{
 			deathDoor = new ReactiveProperty<int>();
 		}
+		// A save from before VK has none.
+		if (vkData == null)
+		{
+			vkData = new VKData();
+		}
 		CreateUnsaved();
 	}
 

@@ -48,6 +48,7 @@ public class StatProgressBar : MonoBehaviour
 			rect = darkImg.GetComponent<RectTransform>();
 			rect.anchorMin = new Vector2(amount, 0);
 			rect.anchorMax = new Vector2(prevFill, 1);
+			darkImg.fillAmount = 1;
 		}
 
 

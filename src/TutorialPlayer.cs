@@ -133,6 +133,10 @@ public class TutorialPlayer: MonoBehaviour, ICanvasRaycastFilter
                     yield return StartCoroutine(WaitForMoneyChange());
                     break;
             }
+
+            // ForceFinish during a wait above ends the scenario too.
+            if (currentTask == null)
+                break;
         }
 
         currentTask = null;
@@ -210,6 +214,7 @@ public class TutorialPlayer: MonoBehaviour, ICanvasRaycastFilter
         // ends on the next change only.
         yield return game.player.hardMoney.Skip(1).First().StartAsCoroutine();
         HideArrow();
+        viewToHit = null;
     }
 
     IEnumerator WaitForRestrictionShop()

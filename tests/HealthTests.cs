@@ -62,7 +62,9 @@ public class HealthTests
 			Game.Tap("PopupLayer");
 			Game.Tap(flyers);
 		}
-		Assert.Contains("DeathWindow(Clone) [window_bg]\n      Title \"" + I18n.Get("depression_die").Value, Game.Screen());
+		var died = Game.Screen();
+		Assert.Contains("DeathWindow(Clone) [window_bg]\n      Title \"" + I18n.Get("depression_die").Value, died);
+		Assert.Contains("Picture [sorrow]", died);
 		Game.Tap("RebornButton");
 		var screen = Game.Screen();
 		Assert.Contains("RestrictionWindow(Clone)", screen);

@@ -173,11 +173,16 @@ public class ModelTests
 		legacy.persistent.firstTime = false;
 		legacy.level.Value = 4;
 		legacy.money.Value = 1234;
+		// Saved before VK: no VK data. The video offer was just closed.
+		legacy.vkData = null;
+		legacy.lastAdsVideoWindowUse.Value = System.DateTime.Now;
 		using (var file = File.Create(Path.Combine(Game.dataPath, "player.dat")))
 			new BinaryFormatter().Serialize(file, legacy);
 
 		Game.Start(freshData: false);
 		Assert.Equal((4, 1234L), (Game.player.level.Value, Game.player.money.Value));
+		Game.Tap("TabBar/Shop");
+		Assert.Contains("Name \"" + I18n.Get("vk_login").Value + "\"", Game.Screen());
 		Assert.Empty(Debug.errors);
 
 		// A "custom" save wins over player.dat; an unreadable one falls back to it.

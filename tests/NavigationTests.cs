@@ -85,6 +85,22 @@ public class NavigationTests
 	}
 
 	[Fact]
+	public void ACellLockedWhileCoolingDownStaysOffUntilTheCoolDownEnds()
+	{
+		Game.StartReturning(p => p.eventCooldown = 10, videoOfferSeen: true, level: 3);
+		Game.Tap("TabBar/Health", "SubTabs/Sub2");
+		var cell = CellOf(Game.gc.gameStatic.healthCat.subcategories[1].operations[0].Name);
+		Assert.StartsWith("clicked", Game.Click(cell));
+		// Back to level 2 (the debug call) in the middle of the cool-down: "Go for a run", a level 3 activity, locks.
+		Commands.Run("call GameController DecrementLevel");
+		Assert.Contains(cell + " [action_bg] <button, disabled>", Paths());
+		Game.Wait(1);
+		var paths = Paths();
+		Assert.Contains(cell + " [action_bg] <button>", paths);
+		Assert.Contains(paths, e => e.StartsWith(cell + "/DisableDim"));
+	}
+
+	[Fact]
 	public void UnmetLevelMoneyOrItemOpensRestrictionWindowInstead()
 	{
 		Game.StartReturning(p => p.level.Value = 2, videoOfferSeen: true);

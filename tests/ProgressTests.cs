@@ -97,6 +97,12 @@ public class ProgressTests
 		Assert.Equal(102, Game.player.health.Value, 1);
 		Assert.Equal(120, Game.player.healthMax.Value);
 		Assert.Contains("LevelText \"3\"", ReturningPlayer.Window("LevelUpWindow"));
+
+		// The catalogue's last level is as far as exp goes.
+		var last = Game.gc.gameStatic.levels.Count - 1;
+		Game.player.level.Value = last;
+		Game.player.exp.Value = Game.gc.gameStatic.levels[last].exp + 1;
+		Assert.Equal(last, Game.player.level.Value);
 	}
 
 	[Fact]

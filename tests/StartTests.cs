@@ -11,6 +11,8 @@ public class StartTests
 		var first = Game.gc.gameStatic.levels[1];
 		var screen = Game.Screen().Replace("\r", "");
 		Assert.Empty(Debug.errors);
+		// The phone is held upright: the loader picks the phone's scene.
+		Assert.True(Screen.width < Screen.height);
 		Assert.Contains("Level\n      Value \"1\"", screen);
 		Assert.Contains("Rubles\n      Icon [ruble]\n      Value \"0\"", screen);
 		Assert.Contains("Gold\n      Icon [gold]\n      Value \"0\"", screen);

@@ -41,6 +41,11 @@ public class TimerTests
 			Elapse(30);
 			WaitFor(() => Game.player.turns.Value != 150);
 			Assert.Equal(151, Game.player.turns.Value);
+			// Two intervals one turn short of the cap fill it.
+			Game.player.turns.Value = GameController.playerTurnsMax - 1;
+			Elapse(60);
+			WaitFor(TickDone);
+			Assert.Equal(GameController.playerTurnsMax, Game.player.turns.Value);
 			Assert.Empty(Debug.errors);
 		} finally {
 			Engine.wwwHosts.Remove("garraren.com");

@@ -70,6 +70,17 @@ public class TutorialTests
 	}
 
 	[Fact]
+	public void AForcedFinishWhileAStepWaitsForTapsEndsTheTutorial()
+	{
+		Game.Start();
+		Game.Tap(Hint, Hint, Hint, Flyers);
+		Game.gc.scene.tutorial.ForceFinish();
+		Game.Wait(2);
+		Assert.DoesNotContain("Tutorial", Game.Screen());
+		Assert.False(Game.gc.scene.tutorial.IsTutorialActive);
+	}
+
+	[Fact]
 	public void Level3AndRolikiTutorialsFollowTheirConditions()
 	{
 		Game.StartReturning(p => { p.persistent.tutorialStep.Value = 1; p.level.Value = 2; p.money.Value = 1000; });

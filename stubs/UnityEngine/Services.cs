@@ -45,7 +45,7 @@ namespace UnityEngine
 
 	public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
 
-	public enum ScreenOrientation { LandscapeRight }
+	public enum ScreenOrientation { Portrait = 1, LandscapeRight = 4, AutoRotation = 5 }
 
 	public enum SystemLanguage { English = 10, Russian = 30, Unknown = 42 }
 
@@ -76,7 +76,18 @@ namespace UnityEngine
 		public static float dpi => 320;
 		public static bool autorotateToPortrait { get; set; }
 		public static bool autorotateToPortraitUpsideDown { get; set; }
-		public static ScreenOrientation orientation { get; set; }
+		static ScreenOrientation _orientation = ScreenOrientation.Portrait;
+		// The phone is held upright: a fixed landscape turns the screen, putting the longer side across.
+		public static ScreenOrientation orientation
+		{
+			get => _orientation;
+			set
+			{
+				_orientation = value;
+				int shorter = Math.Min(width, height), longer = Math.Max(width, height);
+				(width, height) = value == ScreenOrientation.LandscapeRight ? (longer, shorter) : (shorter, longer);
+			}
+		}
 
 		public static void SetResolution(int width, int height, bool fullscreen)
 		{
