@@ -148,17 +148,18 @@ public class AdsManager : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Runs only for players who are not good customers. It waits for a loaded interstitial and for
-	/// 5 seconds without input, then shows the ad and returns once it has opened, closed or left
-	/// the app.
+	/// Runs only for players who are not good customers. It waits out the tutorial, requests an
+	/// interstitial, waits for it to load and for 5 seconds without input, then shows the ad and
+	/// returns once it has opened, closed or left the app; a failed load returns at once.
 	/// </summary>
 	IEnumerator ShowInterstellarBanner() {
 		if (!gc.player.persistent.goodCustomer.Value) {
 			yield return new WaitForSeconds(1);
-			if (!gc.scene.tutorial.IsTutorialActive) {
-				CreateAdmobRequest();
+			while (gc.scene.tutorial.IsTutorialActive) {
+				yield return null;
 			}
-			while (interstellar == null || !interstellar.IsLoaded() || clickTimeout < 5) {
+			CreateAdmobRequest();
+			while (interstellar != null && (!interstellar.IsLoaded() || clickTimeout < 5)) {
 				yield return 0;
 			}
 			if (interstellar != null) {
@@ -217,7 +218,7 @@ public class AdsManager : MonoBehaviour {
 
 	/// <summary>
 	/// The previous interstitial is destroyed before it is replaced. On load failure the field is
-	/// cleared, so the show loop keeps waiting. Failed is reported only when the network is
+	/// cleared, which ends the show loop's wait. Failed is reported only when the network is
 	/// reachable.
 	/// </summary>
 	private void CreateAdmobRequest() {

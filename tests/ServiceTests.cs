@@ -20,6 +20,7 @@ public class ServiceTests : System.IDisposable
 	public void Dispose()
 	{
 		Store.testAnswersPaid = false;
+		GoogleMobileAds.Api.InterstitialAd.testFailsToLoad = false;
 		Engine.wwwHosts.Remove("garraren.com");
 		Engine.wwwHosts.Remove(PhotoServer.host);
 	}
@@ -59,6 +60,15 @@ public class ServiceTests : System.IDisposable
 		Game.Wait(1);
 		Assert.True(Game.player.persistent.goodCustomer.Value);
 		Assert.Equal(0, BannerHeight);
+	}
+
+	[Fact]
+	public void AnInterstitialThatFailsToLoadEndsItsTurnInTheAdRound()
+	{
+		GoogleMobileAds.Api.InterstitialAd.testFailsToLoad = true;
+		Game.StartReturning(videoOfferSeen: true);
+		Game.Wait(45);
+		Assert.Contains("WindowTiredOfAids", Game.Screen());
 	}
 
 	[Fact]

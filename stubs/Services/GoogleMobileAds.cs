@@ -1,4 +1,4 @@
-// Stand-in for AdMob (GoogleMobileAds.Api): requests always fill; a banner loads and shows, an interstitial loads, opens and closes, events on later frames.
+// Stand-in for AdMob (GoogleMobileAds.Api): requests fill unless a test sets InterstitialAd.testFailsToLoad; a banner loads and shows, an interstitial loads, opens and closes, events on later frames.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -88,6 +88,9 @@ namespace GoogleMobileAds.Api
 		public event EventHandler<EventArgs> AdLeftApplication;
 		public event EventHandler<AdFailedToLoadEventArgs> AdFailedToLoad;
 
+		/// <summary>A test sets it: every interstitial request fails to load (no fill).</summary>
+		public static bool testFailsToLoad;
+
 		readonly string adUnitId;
 		bool loaded;
 		bool destroyed;
@@ -100,7 +103,10 @@ namespace GoogleMobileAds.Api
 		public void LoadAd(AdRequest request)
 		{
 			Debug.Log("AdMob: interstitial " + adUnitId + " loading");
-			Later.Run(() => loaded = !destroyed);
+			if (testFailsToLoad)
+				Later.Run(() => AdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs { Message = "No fill" }));
+			else
+				Later.Run(() => loaded = !destroyed);
 		}
 
 		public bool IsLoaded()
