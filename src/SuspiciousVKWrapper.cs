@@ -204,13 +204,14 @@ public class SuspiciousVKWrapper : MonoBehaviour
     string profileResponse;
 
     /// <summary>
-    /// On error or timeout, loginResponse stays null, so LogInCo keeps waiting while GetUserProfile
-    /// is retried after 4 s. Invoke finds it by name, so renaming it breaks the retry.
+    /// On error or timeout, LogInCo ends with a failure and GetUserProfile is retried after 4 s.
+    /// Invoke finds it by name, so renaming it breaks the retry.
     /// </summary>
     public void LogInResponse (string response)
     {
         if (response.StartsWith ("error") || response.StartsWith ("timeout")) {
             Invoke ("GetUserProfile", 4f);
+            loginResponse = response;
         } else {
             loginResponse = response;   
         }
@@ -295,11 +296,11 @@ public class SuspiciousVKWrapper : MonoBehaviour
 
             Debug.Log ("LogIn response: " + loginResponse);
 
-            // Success means the reply contains no "error". The callback runs before the profile
-            // fetch starts.
-            callback (!loginResponse.Contains ("error"));
+            // Success means the reply contains neither "error" nor "timeout". The callback runs
+            // before the profile fetch starts.
+            callback (!loginResponse.Contains ("error") && !loginResponse.Contains ("timeout"));
 
-            if (!loginResponse.Contains ("error")) {
+            if (!loginResponse.Contains ("error") && !loginResponse.Contains ("timeout")) {
                 GetProfileInfo ();
             }
 

@@ -21,6 +21,7 @@ public class ServiceTests : System.IDisposable
 	{
 		Store.testAnswersPaid = false;
 		GoogleMobileAds.Api.InterstitialAd.testFailsToLoad = false;
+		VkTokenActivity.testAnswers.Clear();
 		Engine.wwwHosts.Remove("garraren.com");
 		Engine.wwwHosts.Remove(PhotoServer.host);
 	}
@@ -140,6 +141,19 @@ public class ServiceTests : System.IDisposable
 		Game.Tap("TabBar/Shop");
 		Assert.Contains("Артём Соколов", Game.Screen());
 		Assert.Empty(Debug.errors);
+	}
+
+	[Fact]
+	public void VkLogInThatErrsOrTimesOutAnswersFailed()
+	{
+		Game.StartReturning(videoOfferSeen: true);
+		var answers = new List<bool>();
+		foreach (var reply in new[] { "error: canceled", "timeout" }) {
+			VkTokenActivity.testAnswers["LogInResponse"] = reply;
+			SuspiciousVKWrapper.instance.LogIn(answers.Add);
+			Game.Wait(1);
+		}
+		Assert.Equal(new[] { false, false }, answers);
 	}
 
 	[Fact]

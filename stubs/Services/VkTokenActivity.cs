@@ -1,12 +1,16 @@
-// Stand-in for the Android activity com.example.vksuspiciousactivity.VkTokenActivity (VK login, profile, friends): answers the SuspiciousVKWrapper object by UnitySendMessage, with the data of vk.json; the login is kept on the phone (a token file under persistentDataPath) until log out.
+// Stand-in for the Android activity com.example.vksuspiciousactivity.VkTokenActivity (VK login, profile, friends): answers the SuspiciousVKWrapper object by UnitySendMessage, with the data of vk.json (or a test's answer); the login is kept on the phone (a token file under persistentDataPath) until log out.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
 
 namespace UnityEngine
 {
-	internal static class VkTokenActivity
+	public static class VkTokenActivity
 	{
+		/// <summary>A test sets them: the answer to send by the wrapper's method name; a login answered so logs nobody in.</summary>
+		public static readonly Dictionary<string, string> testAnswers = new Dictionary<string, string>();
+
 		internal const string className = "com.example.vksuspiciousactivity.VkTokenActivity";
 		const string receiver = "SuspiciousVKWrapper";
 		const string notAuthorized = "{\"error\":{\"error_code\":5,\"error_msg\":\"User authorization failed\"}}";
@@ -34,7 +38,7 @@ namespace UnityEngine
 			Debug.Log("VK activity: " + method + (args.Length > 0 ? " " + string.Join(",", args) : ""));
 			switch (method) {
 				case "Login":
-					loggedIn = true;
+					loggedIn = !testAnswers.ContainsKey("LogInResponse");
 					Send("LogInResponse", "success");
 					break;
 				case "Logout":
@@ -81,6 +85,8 @@ namespace UnityEngine
 		/// <summary>UnitySendMessage: delivered on the next frame to the wrapper's object.</summary>
 		static void Send(string method, string text)
 		{
+			if (testAnswers.TryGetValue(method, out var answer))
+				text = answer;
 			Later.Run(() => {
 				var target = GameObject.Find(receiver);
 				if (target != null)
