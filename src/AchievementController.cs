@@ -49,11 +49,15 @@ class AchievementController : MonoBehaviour {
                 #region Handle Braches
                 if (success)
                 {
-                    // Tracking is set up only from this success callback.
+                    // Tracking is set up from this success callback, or below when already signed in.
                     SetupTracking();
                 }
                 #endregion
             });
+        }
+        else
+        {
+            SetupTracking();
         }
     }
 
@@ -205,12 +209,13 @@ class AchievementController : MonoBehaviour {
      private void Unlock(AchievementDescription a)
      {
         Debug.Log("PGP unlock called for achievement: " + a.name);
-        // Progress 100.0 is a full unlock. The id is stored whatever success holds, and stored ids
-        // are skipped on later rebuilds.
+        // Progress 100.0 is a full unlock. The id is stored only on success, and stored ids are
+        // skipped on later rebuilds, so a failed report is made again on the next one.
         Social.ReportProgress(a.id, 100.0, success =>
         {
             Debug.Log("PGP achievement success: " + a.name);
-            gc.player.persistent.reportedAchievements[a.id] = true;
+            if (success)
+                gc.player.persistent.reportedAchievements[a.id] = true;
         });
      }
 #endregion

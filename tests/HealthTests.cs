@@ -3,8 +3,10 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-public class HealthTests
+public class HealthTests : IDisposable
 {
+	public void Dispose() => Social.testReportsFail = false;
+
 	const string flyers = "Cells/ActionView(Clone)";
 
 	[Fact]
@@ -167,5 +169,35 @@ public class HealthTests
 		Assert.Contains("Play Games: leaderboard " + board + ", your score 3", FromSettings("LeaderboardsButton"));
 		Assert.Contains("Play Games: achievements unlocked: ach_health_50", FromSettings("AchievementsButton"));
 		Assert.Empty(Debug.errors);
+	}
+
+	[Fact]
+	public void SignedInFromTheSettingsBeforeLevel3StillPostsTheLevel()
+	{
+		Social.scores.Clear();
+		Game.StartReturning(p => { p.level.Value = 2; p.exp.Value = 30; }, videoOfferSeen: true);
+		FromSettings("LeaderboardsButton");
+		Game.Tap(flyers);
+		Game.Wait(10);
+		Assert.Equal(3, Social.scores[board]);
+	}
+
+	[Fact]
+	public void AnAchievementWhoseReportFailedIsReportedOnTheNextStart()
+	{
+		Social.achievements.Clear();
+		Social.testReportsFail = true;
+		Game.StartReturning(p => { p.level.Value = 3; p.persistent.restoreClicks[ResourceType.Health].Value = 49; }, videoOfferSeen: true);
+		Game.Wait(10);
+		Game.Click("TabBar/Health");
+		Game.Wait(0.5f);
+		Game.Tap("Cells/ActionView(Clone)");
+		Assert.Empty(Social.achievements);
+
+		Social.testReportsFail = false;
+		Commands.Run("pause");
+		Game.Start(false);
+		Game.Wait(10);
+		Assert.Equal(100, Social.achievements["ach_health_50"]);
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Social and UnityEngine.SocialPlatforms: sign-in succeeds on this machine; reported achievements and scores are kept (a leaderboard keeps the best) and printed.
+// Stand-in for UnityEngine.Social and UnityEngine.SocialPlatforms: sign-in succeeds on this machine; reported achievements and scores are kept (a leaderboard keeps the best) and printed; an achievement report fails while a test sets testReportsFail.
 using System;
 using System.Collections.Generic;
 
@@ -48,8 +48,15 @@ namespace UnityEngine
 		public static readonly Dictionary<string, double> achievements = new Dictionary<string, double>();
 		public static readonly Dictionary<string, long> scores = new Dictionary<string, long>();
 
+		/// <summary>A test sets it: achievement reports fail (offline) and nothing is kept.</summary>
+		public static bool testReportsFail;
+
 		public static void ReportProgress(string achievementID, double progress, Action<bool> callback)
 		{
+			if (testReportsFail) {
+				callback(false);
+				return;
+			}
 			achievements[achievementID] = progress;
 			Debug.Log("Social: achievement " + achievementID + " " + progress + "%");
 			callback(true);
