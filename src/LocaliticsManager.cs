@@ -833,7 +833,7 @@ public class LocaliticsManager : MonoBehaviour
         }
         string key = string.Empty;
         // Types not listed here write their value under an empty key.
-        if (type == LocaliticsEventType.Ads || type == LocaliticsEventType.RubDec) {
+        if (type == LocaliticsEventType.Ads || type == LocaliticsEventType.RubDec || type == LocaliticsEventType.RubInc) {
             key = "Ruble";
         }
         else if (type == LocaliticsEventType.GoldDec || type == LocaliticsEventType.GoldInc) {

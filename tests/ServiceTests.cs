@@ -166,7 +166,9 @@ public class ServiceTests : System.IDisposable
 		Assert.Equal(new[] { "Advertisment", "Gold inc" }, Tagged(() => Game.Tap("Items/MarketBuyHardWithReal(Clone)#6", "PopupLayer")));
 		Store.testAnswersPaid = true;
 		Assert.Equal(new[] { "Gold inc", "Revenue" }, Tagged(() => Game.Tap("Items/MarketBuyHardWithReal(Clone)")));
-		Assert.Equal(new[] { "Gold dec", "Rub inc" }, Tagged(() => Game.Tap("Items/MarketBuySoft(Clone)")));
+		string printed = null;
+		Assert.Equal(new[] { "Gold dec", "Rub inc" }, Tagged(() => printed = Game.Printed(() => Game.Tap("Items/MarketBuySoft(Clone)"))));
+		Assert.Contains(" Ruble:1000", printed);
 		Game.Tap("TabBar/Clothes");
 		Assert.Equal(new[] { "Rub dec" }, Tagged(() => Game.Tap("Cells/ItemView(Clone)")));
 		Assert.Equal(new[] { "Level up" }, Tagged(() => Game.gc.IncrementLevel()));
