@@ -680,8 +680,11 @@ public class LocaliticsManager : MonoBehaviour
                 float usdFromCurr = jsonResult["quotes"]["USD" + currency].AsFloat;
                 // Both quotes are per US dollar, so the amount goes through dollars to reach
                 // rubles. For example, 100 UAH with USDUAH 40 and USDRUB 90 gives 100 / 40 * 90 =
-                // 225 RUB. A missing quote parses as 0, which makes the result infinite or NaN.
-                rubRevenue = rubRevenue / usdFromCurr * usdFromRub;
+                // 225 RUB. A missing quote parses as 0 and leaves the amount unconverted, as a
+                // failed request does.
+                if (usdFromCurr > 0 && usdFromRub > 0) {
+                    rubRevenue = rubRevenue / usdFromCurr * usdFromRub;
+                }
             }
             else {
                 Debug.LogError("currency convertion failed");
