@@ -124,6 +124,7 @@ public class LocaliticsManager : MonoBehaviour
         this.data.session.lastPauseTime = this.data.session.start;
         this.data.session.goldStart = this.player.hardMoney.Value;
         this.data.session.rubleStart = this.player.money.Value;
+        this.data.session.playerLevel = this.player.level.Value;
         this.data.session.catActionClicks = new Dictionary<ResourceType, int>();
         this.data.session.catActionClicks[ResourceType.Joy] = 0;
         this.data.session.catActionClicks[ResourceType.Health] = 0;
