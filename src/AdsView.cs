@@ -12,10 +12,14 @@ public class AdsView : MonoBehaviour {
 
 	private BannerView bannerView;
 	private UniRx.ReactiveProperty<bool> adActive = new UniRx.ReactiveProperty<bool>(false);
+	private bool hidden;
 
 	public void SetBannerView(BannerView view) {
 		bannerView = view;
 		view.AdLoaded += (object sender, EventArgs args) => {
+			if (hidden) {
+				return;
+			}
 			GetComponent<DynamicHeightNode>().height = GetDynamicHeight();
 			bannerView.Show();
 			adActive.Value = true;
@@ -45,9 +49,10 @@ public class AdsView : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Requires SetBannerView to have been called first.
+	/// Requires SetBannerView to have been called first. The banner stays hidden when it loads again.
 	/// </summary>
 	public void Hide() {
+		hidden = true;
 		bannerView.Hide();
 		adActive.Value = false;
 	}

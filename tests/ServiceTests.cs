@@ -21,6 +21,7 @@ public class ServiceTests : System.IDisposable
 	{
 		Store.testAnswersPaid = false;
 		GoogleMobileAds.Api.InterstitialAd.testFailsToLoad = false;
+		GoogleMobileAds.Api.BannerView.testRefreshFrames = 0;
 		VkTokenActivity.testAnswers.Clear();
 		Engine.wwwHosts.Remove("garraren.com");
 		Engine.wwwHosts.Remove(PhotoServer.host);
@@ -29,6 +30,8 @@ public class ServiceTests : System.IDisposable
 	[Fact]
 	public void AdsForANonPayingPlayerLeadToTheShop()
 	{
+		// The banner refreshes every 10 s.
+		GoogleMobileAds.Api.BannerView.testRefreshFrames = 300;
 		var ads = Tagged(() => {
 			Game.StartReturning(p => { });
 			// A video is ready: the movie offer window is up, and a tap on the list beneath does nothing.
@@ -55,11 +58,13 @@ public class ServiceTests : System.IDisposable
 		Assert.Contains("Shop <on", screen);
 		Assert.Contains("Handful of gold", screen);
 
-		// A purchase makes a paying player: the banner goes.
+		// A purchase makes a paying player: the banner goes, and stays gone when it refreshes.
 		Store.testAnswersPaid = true;
 		Game.Tap("Items/MarketBuyHardWithReal(Clone)");
 		Game.Wait(1);
 		Assert.True(Game.player.persistent.goodCustomer.Value);
+		Assert.Equal(0, BannerHeight);
+		Game.Wait(11);
 		Assert.Equal(0, BannerHeight);
 	}
 

@@ -1,4 +1,4 @@
-// Stand-in for AdMob (GoogleMobileAds.Api): requests fill unless a test sets InterstitialAd.testFailsToLoad; a banner loads and shows, an interstitial loads, opens and closes, events on later frames.
+// Stand-in for AdMob (GoogleMobileAds.Api): requests fill unless a test sets InterstitialAd.testFailsToLoad; a banner loads and shows (and loads again every BannerView.testRefreshFrames frames when a test sets it), an interstitial loads, opens and closes, events on later frames.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -64,10 +64,20 @@ namespace GoogleMobileAds.Api
 			this.position = position;
 		}
 
+		/// <summary>A test sets it: the banner loads again (AdMob's refresh) that many frames after each load.</summary>
+		public static int testRefreshFrames;
+
 		public void LoadAd(AdRequest request)
 		{
 			Debug.Log("AdMob: banner " + adUnitId + " loading, keywords " + string.Join(",", request.keywords));
-			Later.Run(() => AdLoaded?.Invoke(this, EventArgs.Empty));
+			Later.Run(Loaded);
+		}
+
+		void Loaded()
+		{
+			AdLoaded?.Invoke(this, EventArgs.Empty);
+			if (testRefreshFrames > 0)
+				Later.Run(Loaded, testRefreshFrames);
 		}
 
 		public void Show()
