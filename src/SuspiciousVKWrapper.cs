@@ -133,10 +133,11 @@ public class SuspiciousVKWrapper : MonoBehaviour
 
         try {
             if (profileResponse.Contains ("bdate")) {
-                // The year is the last dot-separated part: "12.5.1990" gives 1990, so age is the
-                // current year minus 1990. Parse errors are swallowed and age stays 0.
+                // The year is the third dot-separated part: "12.5.1990" gives 1990, so age is the
+                // current year minus 1990. A date without the year ("12.5") and parse errors are
+                // swallowed and age stays 0.
                 var year = resp ["bdate"].ToString ().Split (
-                           new char[] { '.' }).Last ();
+                           new char[] { '.' }).ElementAtOrDefault (2);
                 test.age = DateTime.Now.Year - int.Parse (year);
             }
         } catch (Exception) {

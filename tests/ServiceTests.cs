@@ -162,6 +162,17 @@ public class ServiceTests : System.IDisposable
 	}
 
 	[Fact]
+	public void VkBirthDateWithoutTheYearGivesNoAge()
+	{
+		Engine.wwwHosts[PhotoServer.host] = PhotoServer.Start();
+		VkTokenActivity.testAnswers["ProfileResponse"] = "{\"response\": [{\"id\": 1, \"first_name\": \"Ира\", \"last_name\": \"Ли\", "
+			+ "\"photo_100\": \"https://vk.com/images/camera_100.png\", \"sex\": 1, \"bdate\": \"14.3\"}]}";
+		Game.StartReturning(videoOfferSeen: true);
+		Game.Tap("TabBar/Shop");
+		Assert.Contains("profile Application Age = 0\n", Game.Printed(() => Game.Tap("VKView(Clone)/Button")));
+	}
+
+	[Fact]
 	public void AnalyticsEventsReachLocalytics()
 	{
 		Assert.Equal(new[] { "Session start", "install" }, Tagged(() => Game.Start()));
