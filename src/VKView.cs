@@ -41,6 +41,8 @@ public class VKView : MonoBehaviour
     static Dictionary<string, Sprite> cache = new Dictionary<string, Sprite> ();
 
     private static int count = 0;
+
+    private string friendId;
     
     public void Click ()
     {
@@ -58,6 +60,7 @@ public class VKView : MonoBehaviour
     public void SetupFriend (FriendInfo info)
     {
         string avatarId = info.id;
+        friendId = avatarId;
 
         friendName.text = info.name;
         
@@ -66,12 +69,12 @@ public class VKView : MonoBehaviour
             Sprite sprite = info.gender == VKGender.Male ? defaultMale : defaultFemale;
             friendAvatar.sprite = sprite;//default
             // The placeholder is cached before the download, so a second setup for the same id
-            // starts no second request.
+            // starts no second request; a failed download drops it, so a later setup tries again.
             cache.Add (avatarId, sprite);
             ObservableWWW.GetWWW (info.photoId).Subscribe ((www) => {
                 CreateSprite (avatarId, www.texture);
                 www.Dispose ();
-            });
+            }, (error) => cache.Remove (avatarId));
         } else {
             friendAvatar.sprite = cache [avatarId];
         }
@@ -93,11 +96,13 @@ public class VKView : MonoBehaviour
     {
         ++count;
         // The sprite is replaced only for ids already cached and only when the download produced a
-        // texture.
+        // texture; the view shows it only while it is still set up for that friend and not destroyed.
         if (cache.ContainsKey (avatarId) && tex2D != null) {
             // A pivot of Vector2.one puts the pivot at the top-right corner.
             Sprite sprite = Sprite.Create (tex2D, new Rect (0, 0, tex2D.width, tex2D.height), Vector2.one);
-            friendAvatar.sprite = sprite;
+            if (this != null && friendId == avatarId) {
+                friendAvatar.sprite = sprite;
+            }
             cache [avatarId] = sprite;
         }
     }

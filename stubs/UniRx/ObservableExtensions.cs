@@ -1,4 +1,4 @@
-// Stand-in for UniRx.ObservableExtensions (UniRx): Subscribe with an onNext callback.
+// Stand-in for UniRx.ObservableExtensions (UniRx): Subscribe with an onNext callback, and an onError one.
 using System;
 
 namespace UniRx
@@ -9,6 +9,11 @@ namespace UniRx
 		public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext)
 		{
 			return System.ObservableExtensions.Subscribe(source, onNext);
+		}
+
+		public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError)
+		{
+			return System.ObservableExtensions.Subscribe(source, onNext, onError);
 		}
 	}
 }
