@@ -348,7 +348,7 @@ public class SuspiciousVKWrapper : MonoBehaviour
     private IEnumerator InviteFriendToGameCo (FriendInfo friend, Action<bool> callback)
     {
         var friends = gameController.player.vkData.invitedFriends;
-        // Friends already in invitedFriends are skipped without a native call.
+        // Friends already in invitedFriends are skipped without a native call and answered false.
         var alreadyInvited = friends.Any (id => id == friend.id);
         if (!alreadyInvited) {
             inviteFriendResponse = null;
@@ -371,6 +371,7 @@ public class SuspiciousVKWrapper : MonoBehaviour
             yield return null;
         } else {
             Debug.Log ("Friend " + friend.id + " is already invited;");
+            callback (false);
         }
     }
 
