@@ -42,7 +42,7 @@ public class StatisticManager : MonoBehaviour {
                 // runs.
                 if (!gc.player.persistent.appsflyerEventSent) {
                     gc.ownedItem("work_1").Subscribe(val => {
-                        if (val) {
+                        if (val && !gc.player.persistent.appsflyerEventSent) {
                             Debug.Log("sending appslyer event");
                             gc.player.persistent.appsflyerEventSent = true;
                             AppsFlyer.trackEvent("work_1", "bought");
