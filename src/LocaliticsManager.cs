@@ -124,6 +124,7 @@ public class LocaliticsManager : MonoBehaviour
         this.data.session.lastPauseTime = this.data.session.start;
         this.data.session.goldStart = this.player.hardMoney.Value;
         this.data.session.rubleStart = this.player.money.Value;
+        this.data.session.playerLevel = this.player.level.Value;
         this.data.session.catActionClicks = new Dictionary<ResourceType, int>();
         this.data.session.catActionClicks[ResourceType.Joy] = 0;
         this.data.session.catActionClicks[ResourceType.Health] = 0;
@@ -680,8 +681,11 @@ public class LocaliticsManager : MonoBehaviour
                 float usdFromCurr = jsonResult["quotes"]["USD" + currency].AsFloat;
                 // Both quotes are per US dollar, so the amount goes through dollars to reach
                 // rubles. For example, 100 UAH with USDUAH 40 and USDRUB 90 gives 100 / 40 * 90 =
-                // 225 RUB. A missing quote parses as 0, which makes the result infinite or NaN.
-                rubRevenue = rubRevenue / usdFromCurr * usdFromRub;
+                // 225 RUB. A missing quote parses as 0 and leaves the amount unconverted, as a
+                // failed request does.
+                if (usdFromCurr > 0 && usdFromRub > 0) {
+                    rubRevenue = rubRevenue / usdFromCurr * usdFromRub;
+                }
             }
             else {
                 Debug.LogError("currency convertion failed");
@@ -833,7 +837,7 @@ public class LocaliticsManager : MonoBehaviour
         }
         string key = string.Empty;
         // Types not listed here write their value under an empty key.
-        if (type == LocaliticsEventType.Ads || type == LocaliticsEventType.RubDec) {
+        if (type == LocaliticsEventType.Ads || type == LocaliticsEventType.RubDec || type == LocaliticsEventType.RubInc) {
             key = "Ruble";
         }
         else if (type == LocaliticsEventType.GoldDec || type == LocaliticsEventType.GoldInc) {

@@ -133,10 +133,11 @@ public class SuspiciousVKWrapper : MonoBehaviour
 
         try {
             if (profileResponse.Contains ("bdate")) {
-                // The year is the last dot-separated part: "12.5.1990" gives 1990, so age is the
-                // current year minus 1990. Parse errors are swallowed and age stays 0.
+                // The year is the third dot-separated part: "12.5.1990" gives 1990, so age is the
+                // current year minus 1990. A date without the year ("12.5") and parse errors are
+                // swallowed and age stays 0.
                 var year = resp ["bdate"].ToString ().Split (
-                           new char[] { '.' }).Last ();
+                           new char[] { '.' }).ElementAtOrDefault (2);
                 test.age = DateTime.Now.Year - int.Parse (year);
             }
         } catch (Exception) {
@@ -204,13 +205,14 @@ public class SuspiciousVKWrapper : MonoBehaviour
     string profileResponse;
 
     /// <summary>
-    /// On error or timeout, loginResponse stays null, so LogInCo keeps waiting while GetUserProfile
-    /// is retried after 4 s. Invoke finds it by name, so renaming it breaks the retry.
+    /// On error or timeout, LogInCo ends with a failure and GetUserProfile is retried after 4 s.
+    /// Invoke finds it by name, so renaming it breaks the retry.
     /// </summary>
     public void LogInResponse (string response)
     {
         if (response.StartsWith ("error") || response.StartsWith ("timeout")) {
             Invoke ("GetUserProfile", 4f);
+            loginResponse = response;
         } else {
             loginResponse = response;   
         }
@@ -295,11 +297,11 @@ public class SuspiciousVKWrapper : MonoBehaviour
 
             Debug.Log ("LogIn response: " + loginResponse);
 
-            // Success means the reply contains no "error". The callback runs before the profile
-            // fetch starts.
-            callback (!loginResponse.Contains ("error"));
+            // Success means the reply contains neither "error" nor "timeout". The callback runs
+            // before the profile fetch starts.
+            callback (!loginResponse.Contains ("error") && !loginResponse.Contains ("timeout"));
 
-            if (!loginResponse.Contains ("error")) {
+            if (!loginResponse.Contains ("error") && !loginResponse.Contains ("timeout")) {
                 GetProfileInfo ();
             }
 
@@ -346,7 +348,7 @@ public class SuspiciousVKWrapper : MonoBehaviour
     private IEnumerator InviteFriendToGameCo (FriendInfo friend, Action<bool> callback)
     {
         var friends = gameController.player.vkData.invitedFriends;
-        // Friends already in invitedFriends are skipped without a native call.
+        // Friends already in invitedFriends are skipped without a native call and answered false.
         var alreadyInvited = friends.Any (id => id == friend.id);
         if (!alreadyInvited) {
             inviteFriendResponse = null;
@@ -369,6 +371,7 @@ public class SuspiciousVKWrapper : MonoBehaviour
             yield return null;
         } else {
             Debug.Log ("Friend " + friend.id + " is already invited;");
+            callback (false);
         }
     }
 

@@ -20,6 +20,9 @@ public class ServiceTests : System.IDisposable
 	public void Dispose()
 	{
 		Store.testAnswersPaid = false;
+		GoogleMobileAds.Api.InterstitialAd.testFailsToLoad = false;
+		GoogleMobileAds.Api.BannerView.testRefreshFrames = 0;
+		VkTokenActivity.testAnswers.Clear();
 		Engine.wwwHosts.Remove("garraren.com");
 		Engine.wwwHosts.Remove(PhotoServer.host);
 	}
@@ -27,6 +30,8 @@ public class ServiceTests : System.IDisposable
 	[Fact]
 	public void AdsForANonPayingPlayerLeadToTheShop()
 	{
+		// The banner refreshes every 10 s.
+		GoogleMobileAds.Api.BannerView.testRefreshFrames = 300;
 		var ads = Tagged(() => {
 			Game.StartReturning(p => { });
 			// A video is ready: the movie offer window is up, and a tap on the list beneath does nothing.
@@ -53,12 +58,23 @@ public class ServiceTests : System.IDisposable
 		Assert.Contains("Shop <on", screen);
 		Assert.Contains("Handful of gold", screen);
 
-		// A purchase makes a paying player: the banner goes.
+		// A purchase makes a paying player: the banner goes, and stays gone when it refreshes.
 		Store.testAnswersPaid = true;
 		Game.Tap("Items/MarketBuyHardWithReal(Clone)");
 		Game.Wait(1);
 		Assert.True(Game.player.persistent.goodCustomer.Value);
 		Assert.Equal(0, BannerHeight);
+		Game.Wait(11);
+		Assert.Equal(0, BannerHeight);
+	}
+
+	[Fact]
+	public void AnInterstitialThatFailsToLoadEndsItsTurnInTheAdRound()
+	{
+		GoogleMobileAds.Api.InterstitialAd.testFailsToLoad = true;
+		Game.StartReturning(videoOfferSeen: true);
+		Game.Wait(45);
+		Assert.Contains("WindowTiredOfAids", Game.Screen());
 	}
 
 	[Fact]
@@ -133,6 +149,30 @@ public class ServiceTests : System.IDisposable
 	}
 
 	[Fact]
+	public void VkLogInThatErrsOrTimesOutAnswersFailed()
+	{
+		Game.StartReturning(videoOfferSeen: true);
+		var answers = new List<bool>();
+		foreach (var reply in new[] { "error: canceled", "timeout" }) {
+			VkTokenActivity.testAnswers["LogInResponse"] = reply;
+			SuspiciousVKWrapper.instance.LogIn(answers.Add);
+			Game.Wait(1);
+		}
+		Assert.Equal(new[] { false, false }, answers);
+	}
+
+	[Fact]
+	public void VkBirthDateWithoutTheYearGivesNoAge()
+	{
+		Engine.wwwHosts[PhotoServer.host] = PhotoServer.Start();
+		VkTokenActivity.testAnswers["ProfileResponse"] = "{\"response\": [{\"id\": 1, \"first_name\": \"Ира\", \"last_name\": \"Ли\", "
+			+ "\"photo_100\": \"https://vk.com/images/camera_100.png\", \"sex\": 1, \"bdate\": \"14.3\"}]}";
+		Game.StartReturning(videoOfferSeen: true);
+		Game.Tap("TabBar/Shop");
+		Assert.Contains("profile Application Age = 0\n", Game.Printed(() => Game.Tap("VKView(Clone)/Button")));
+	}
+
+	[Fact]
 	public void AnalyticsEventsReachLocalytics()
 	{
 		Assert.Equal(new[] { "Session start", "install" }, Tagged(() => Game.Start()));
@@ -142,7 +182,9 @@ public class ServiceTests : System.IDisposable
 		Assert.Equal(new[] { "Advertisment", "Gold inc" }, Tagged(() => Game.Tap("Items/MarketBuyHardWithReal(Clone)#6", "PopupLayer")));
 		Store.testAnswersPaid = true;
 		Assert.Equal(new[] { "Gold inc", "Revenue" }, Tagged(() => Game.Tap("Items/MarketBuyHardWithReal(Clone)")));
-		Assert.Equal(new[] { "Gold dec", "Rub inc" }, Tagged(() => Game.Tap("Items/MarketBuySoft(Clone)")));
+		string printed = null;
+		Assert.Equal(new[] { "Gold dec", "Rub inc" }, Tagged(() => printed = Game.Printed(() => Game.Tap("Items/MarketBuySoft(Clone)"))));
+		Assert.Contains(" Ruble:1000", printed);
 		Game.Tap("TabBar/Clothes");
 		Assert.Equal(new[] { "Rub dec" }, Tagged(() => Game.Tap("Cells/ItemView(Clone)")));
 		Assert.Equal(new[] { "Level up" }, Tagged(() => Game.gc.IncrementLevel()));

@@ -1,4 +1,4 @@
-// Stand-in for AdMob (GoogleMobileAds.Api): requests always fill; a banner loads and shows, an interstitial loads, opens and closes, events on later frames.
+// Stand-in for AdMob (GoogleMobileAds.Api): requests fill unless a test sets InterstitialAd.testFailsToLoad; a banner loads and shows (and loads again every BannerView.testRefreshFrames frames when a test sets it), an interstitial loads, opens and closes, events on later frames.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -64,10 +64,20 @@ namespace GoogleMobileAds.Api
 			this.position = position;
 		}
 
+		/// <summary>A test sets it: the banner loads again (AdMob's refresh) that many frames after each load.</summary>
+		public static int testRefreshFrames;
+
 		public void LoadAd(AdRequest request)
 		{
 			Debug.Log("AdMob: banner " + adUnitId + " loading, keywords " + string.Join(",", request.keywords));
-			Later.Run(() => AdLoaded?.Invoke(this, EventArgs.Empty));
+			Later.Run(Loaded);
+		}
+
+		void Loaded()
+		{
+			AdLoaded?.Invoke(this, EventArgs.Empty);
+			if (testRefreshFrames > 0)
+				Later.Run(Loaded, testRefreshFrames);
 		}
 
 		public void Show()
@@ -88,6 +98,9 @@ namespace GoogleMobileAds.Api
 		public event EventHandler<EventArgs> AdLeftApplication;
 		public event EventHandler<AdFailedToLoadEventArgs> AdFailedToLoad;
 
+		/// <summary>A test sets it: every interstitial request fails to load (no fill).</summary>
+		public static bool testFailsToLoad;
+
 		readonly string adUnitId;
 		bool loaded;
 		bool destroyed;
@@ -100,7 +113,10 @@ namespace GoogleMobileAds.Api
 		public void LoadAd(AdRequest request)
 		{
 			Debug.Log("AdMob: interstitial " + adUnitId + " loading");
-			Later.Run(() => loaded = !destroyed);
+			if (testFailsToLoad)
+				Later.Run(() => AdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs { Message = "No fill" }));
+			else
+				Later.Run(() => loaded = !destroyed);
 		}
 
 		public bool IsLoaded()
