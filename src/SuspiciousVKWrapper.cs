@@ -212,10 +212,8 @@ public class SuspiciousVKWrapper : MonoBehaviour
     {
         if (response.StartsWith ("error") || response.StartsWith ("timeout")) {
             Invoke ("GetUserProfile", 4f);
-            loginResponse = response;
-        } else {
-            loginResponse = response;   
         }
+        loginResponse = response;
     }
 
     public void FriendListResponse (string response)
@@ -299,9 +297,10 @@ public class SuspiciousVKWrapper : MonoBehaviour
 
             // Success means the reply contains neither "error" nor "timeout". The callback runs
             // before the profile fetch starts.
-            callback (!loginResponse.Contains ("error") && !loginResponse.Contains ("timeout"));
+            var success = !loginResponse.Contains ("error") && !loginResponse.Contains ("timeout");
+            callback (success);
 
-            if (!loginResponse.Contains ("error") && !loginResponse.Contains ("timeout")) {
+            if (success) {
                 GetProfileInfo ();
             }
 
