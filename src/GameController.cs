@@ -863,7 +863,7 @@ public class GameController : MonoBehaviour
 		reactivePlayer.Value = player;
 	}
 
-	bool flag = false;
+	bool movieWindowShown = false;
 	void SetupMovie()
 	{
 		// A stored time ahead of the clock (e.g. device clock moved back) is pulled to now so it
@@ -888,7 +888,7 @@ public class GameController : MonoBehaviour
 				return;
 
 			// Set while the ad window is open so the 1 s poll does not queue a second one.
-			if (flag)
+			if (movieWindowShown)
 				return;
 
 			var time = DateTime.Now.Subtract(TimeSpan.FromMinutes(5)); // если смотрели рекламу, то в течении 5 минут не показываем
@@ -901,10 +901,10 @@ public class GameController : MonoBehaviour
 	void ShowGirlWindow()
 	{
 		var win = ShowMovieWindow();
-		flag = true;
+		movieWindowShown = true;
 		win.hideEvent.First().Subscribe(censure =>
 		{
-			flag = false;
+			movieWindowShown = false;
 			player.lastAdsVideoWindowUse.Value = DateTime.Now;
 		});
 	}
