@@ -902,7 +902,7 @@ public class GameController : MonoBehaviour
 	{
 		var win = ShowMovieWindow();
 		movieWindowShown = true;
-		win.hideEvent.First().Subscribe(censure =>
+		win.hideEvent.First().Subscribe(_ =>
 		{
 			movieWindowShown = false;
 			player.lastAdsVideoWindowUse.Value = DateTime.Now;
