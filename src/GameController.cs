@@ -780,9 +780,9 @@ public class GameController : MonoBehaviour
 		
 			var rolikiTopStartPart1ConditionObservable = player.level
 				.CombineLatest(boughtItem("oldfashion"), player.persistent.tutorialStep, (level, alreadyBought, tutorialStep) => new {level, alreadyBought, tutorialStep})
-				.First(b => b.alreadyBought && b.tutorialStep == 2);
+				.First(obj => obj.alreadyBought && obj.tutorialStep == 2);
 
-			playerConnections.add = rolikiTopStartPart1ConditionObservable.Subscribe(b =>
+			playerConnections.add = rolikiTopStartPart1ConditionObservable.Subscribe(_ =>
 			{
 				Market().freeGoldPurchase.Value = true;
 				scene.tutorial.Play(TutorialScenario.GetRolikiPart1(), () =>
@@ -801,9 +801,9 @@ public class GameController : MonoBehaviour
 										 .SelectMany(ressourceCategoryObserver);
 
 			var freeGoldItem = ownedItem("oldfashion");
-			playerConnections.add = resourceTypeTaped.First().CombineLatest(freeGoldItem, (l, b) => new {l, b}).First().Subscribe(obj =>
+			playerConnections.add = resourceTypeTaped.First().CombineLatest(freeGoldItem, (type, owned) => new {type, owned}).First().Subscribe(obj =>
 			{
-				if (!obj.b)
+				if (!obj.owned)
 				{
 					scene.tutorial.Play(TutorialScenario.GetRolikiPart2(), () =>
 					{
