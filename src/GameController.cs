@@ -1783,19 +1783,19 @@ public class GameController : MonoBehaviour
 				{
 					try
 					{
-						var newData = int.Parse (request.text);
+						var remoteTime = int.Parse (request.text);
 						if (player.lastTurnTickServer != 0) 
 						{
 							// When both clocks agree the local and remote counts match; if they
 							// differ the remote count wins and lastTurnTick is shifted by the gap,
 							// so changing the device clock does not grant extra turns.
-							var remoteDiff = newData - player.lastTurnTickServer;
-							var n = remoteDiff / (int)turnRestoreInterval;
-							if (n != cycles) 
+							var remoteDiff = remoteTime - player.lastTurnTickServer;
+							var remoteCycles = remoteDiff / (int)turnRestoreInterval;
+							if (remoteCycles != cycles) 
 							{
 								player.lastTurnTick += TimeSpan.FromSeconds (secs - remoteDiff);
 							}
-							cycles = n;
+							cycles = remoteCycles;
 							if (cycles > 0) 
 							{
 								// Advance the remote anchor by the same whole intervals granted,
@@ -1809,7 +1809,7 @@ public class GameController : MonoBehaviour
 							// stands as far behind the remote time as lastTurnTick stands behind
 							// the local clock, then advance it by the cycles granted, as
 							// lastTurnTick advances below.
-							player.lastTurnTickServer = -(int)(DateTime.Now - player.lastTurnTick).TotalSeconds + newData;
+							player.lastTurnTickServer = -(int)(DateTime.Now - player.lastTurnTick).TotalSeconds + remoteTime;
 							player.lastTurnTickServer += (int)turnRestoreInterval * cycles;
 						}
 					}
