@@ -1460,14 +1460,14 @@ public class GameController : MonoBehaviour
 		{
 			// A percentage of the current rubles; a negative incomePercent is spent as a loss, and
 			// the (long) cast truncates toward zero.
-			var g = op.incomePercent / 100d * player.money.Value;
-			if (g > 0)
+			var gain = op.incomePercent / 100d * player.money.Value;
+			if (gain > 0)
 			{
-				player.GainRubles((long)g, RubleGain.Event, op.name);
+				player.GainRubles((long)gain, RubleGain.Event, op.name);
 			}
 			else
 			{
-				player.SpendRubles((long)(-g), ResourceType.Invalid, op.name, RubleSpend.Event);
+				player.SpendRubles((long)(-gain), ResourceType.Invalid, op.name, RubleSpend.Event);
 			}
 		}
 
