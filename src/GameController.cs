@@ -1493,7 +1493,7 @@ public class GameController : MonoBehaviour
 
 			if (op.isItem)
 			{
-				var instantSelect = op.catType == ResourceType.Girls && player.selectedItems[op.catType].Value == "girl_premium"
+				var keepSelection = op.catType == ResourceType.Girls && player.selectedItems[op.catType].Value == "girl_premium"
 						            || op.catType == ResourceType.Cars && player.selectedItems[op.catType].Value == "vehicles_premium"
 						            || op.catType == ResourceType.Gadgets && (player.selectedItems[op.catType].Value == "gadgets_premium" || ownedItem("penthouse").Value);
 				if (op.deliveryTime <= 0)
@@ -1501,7 +1501,7 @@ public class GameController : MonoBehaviour
 					item.delivered.Value = true;
 					// When a premium item is already selected in that category the new item is not
 					// auto-selected, except for the penthouse itself.
-					if (!instantSelect || op.id == "penthouse")
+					if (!keepSelection || op.id == "penthouse")
 						player.selectedItems[op.catType].Value = op.id;
 				}
 				else
