@@ -487,8 +487,7 @@ public class GameController : MonoBehaviour
 
 	MarketController Market()
 	{
-		var market = GetComponent<MarketController>();
-		return market;
+		return GetComponent<MarketController>();
 	}
 
 	void OrganizeTabBar()
@@ -1563,8 +1562,7 @@ public class GameController : MonoBehaviour
 			return false;
 		}
 
-		var operationTime = ItemState(op.id);
-		var speedUpProp = operationTime.currentSpeedUpProp;
+		var speedUpProp = ItemState(op.id).currentSpeedUpProp;
 		if (speedUpProp > 0)
 		{
 			player.SpendGold(speedUpProp, GoldSpend.SpeedUp, op.name, op.catType);
