@@ -1026,7 +1026,7 @@ public class GameController : MonoBehaviour
 	{
 		// Halves the missing fraction and scales it to the new max; e.g. 40 of 100 raised to max
 		// 150 gives 150 * (1 - 0.6 * 0.5) = 105.
-		return ((float)maxNew) * (1 - (1 - current/maxOld)*0.5f);
+		return maxNew * (1 - (1 - current/maxOld)*0.5f);
 	}
 
 	/// <summary>
