@@ -26,8 +26,7 @@ public class AdsView : MonoBehaviour {
 			Debug.Log("AdLoaded");
 		};
 		view.AdFailedToLoad += (object sender, AdFailedToLoadEventArgs args) => {
-			AdFailedToLoadEventArgs failArgs = (args as AdFailedToLoadEventArgs);
-			Debug.Log("AdFailedToLoad: " + failArgs.Message);
+			Debug.Log("AdFailedToLoad: " + args.Message);
 			adActive.Value = false;
 			bannerView.Hide();
 		};
