@@ -11,7 +11,7 @@ using UnityEngine.UI;
 public class AdsView : MonoBehaviour {
 
 	private BannerView bannerView;
-	private UniRx.ReactiveProperty<bool> adActive = new UniRx.ReactiveProperty<bool>(false);
+	private ReactiveProperty<bool> adActive = new ReactiveProperty<bool>(false);
 	private bool hidden;
 
 	public void SetBannerView(BannerView view) {
