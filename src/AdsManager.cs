@@ -289,7 +289,7 @@ public class AdsManager : MonoBehaviour {
 				yield return 0;
 			}
 			showingVideoAds = true;
-			videoShow.OnNext(Tuple.Create((ShowResult)3, false));
+			videoShow.OnNext(Tuple.Create(ShowResult.Started, false));
 			var options = new ShowOptions {
 				resultCallback = result => {
 					showingVideoAds = false;
