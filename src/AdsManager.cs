@@ -46,8 +46,8 @@ public class AdsManager : MonoBehaviour {
 	private string fyberSecurityToken = "YOUR_FYBER_SECURITY_TOKEN";
 
 	private BannerView bannerView;
-	private InterstitialAd interstellar;
-	private bool interstellarWasClicked;
+	private InterstitialAd interstitial;
+	private bool interstitialWasClicked;
 
 	private bool showingVideoAds;
 	private int i;
@@ -122,7 +122,7 @@ public class AdsManager : MonoBehaviour {
 			fyber.EnableLogging(true);
 		}
 		
-		StartCoroutine(ShowInterstellarBanner());
+		StartCoroutine(ShowInterstitialBanner());
 		ShowBottomBanner();
 		StartCoroutine(ShowInterstitial());
 	}
@@ -152,41 +152,41 @@ public class AdsManager : MonoBehaviour {
 	/// interstitial, waits for it to load and for 5 seconds without input, then shows the ad and
 	/// returns once it has opened, closed or left the app; a failed load returns at once.
 	/// </summary>
-	IEnumerator ShowInterstellarBanner() {
+	IEnumerator ShowInterstitialBanner() {
 		if (!gc.player.persistent.goodCustomer.Value) {
 			yield return new WaitForSeconds(1);
 			while (gc.scene.tutorial.IsTutorialActive) {
 				yield return null;
 			}
 			CreateAdmobRequest();
-			while (interstellar != null && (!interstellar.IsLoaded() || clickTimeout < 5)) {
+			while (interstitial != null && (!interstitial.IsLoaded() || clickTimeout < 5)) {
 				yield return 0;
 			}
-			if (interstellar != null) {
-				interstellarWasClicked = false;
+			if (interstitial != null) {
+				interstitialWasClicked = false;
 				bool shown = false;
 				// Clicked is reported when the ad leaves the app. AdClosed reports NonClicked only
 				// if no such leave happened first.
-				interstellar.AdLeftApplication += (object sender, EventArgs args) => {
+				interstitial.AdLeftApplication += (object sender, EventArgs args) => {
 					shown = true;
 					Debug.Log("interstitial left app");
 					admobResult.OnNext(AdmobInterstitialResult.Clicked);
-					interstellarWasClicked = true;
+					interstitialWasClicked = true;
 				};
-				interstellar.AdOpened += (sender, o) => {
+				interstitial.AdOpened += (sender, o) => {
 					shown = true;
 				};
-				interstellar.AdClosed += (object sender, EventArgs args) => {
+				interstitial.AdClosed += (object sender, EventArgs args) => {
 					shown = true;
 					Debug.Log("interstitial closed");
-					if (!interstellarWasClicked) {
+					if (!interstitialWasClicked) {
 						admobResult.OnNext(AdmobInterstitialResult.NonClicked);
 					}
 				};
 				// Started is published before Show, so subscribers see it ahead of any ad
 				// callback.
 				admobResult.OnNext(AdmobInterstitialResult.Started);
-				interstellar.Show();
+				interstitial.Show();
 				sendAdmobError = true;
 				Debug.Log("iter banner shown");
 				while (!shown) {
@@ -222,15 +222,15 @@ public class AdsManager : MonoBehaviour {
 	/// reachable.
 	/// </summary>
 	private void CreateAdmobRequest() {
-		if (interstellar != null) {
-			interstellar.Destroy();
+		if (interstitial != null) {
+			interstitial.Destroy();
 		}
 		AdRequest request = ComposeRequest();
-		interstellar = new InterstitialAd(adUnitId);
-		interstellar.LoadAd(request);
-		interstellar.AdFailedToLoad += (obj, args) => {
+		interstitial = new InterstitialAd(adUnitId);
+		interstitial.LoadAd(request);
+		interstitial.AdFailedToLoad += (obj, args) => {
 			Debug.Log ("admob error: " + args.Message);
-			interstellar = null;
+			interstitial = null;
 			if (Application.internetReachability != NetworkReachability.NotReachable) {
 				admobResult.OnNext(AdmobInterstitialResult.Failed);
 			}
@@ -322,7 +322,7 @@ public class AdsManager : MonoBehaviour {
 					if (gc.player.stockPurchased.Value || gc.player.persistent.goodCustomer.Value)
 						break;
 					if (i % 3 == 0) {
-						yield return StartCoroutine (ShowInterstellarBanner());
+						yield return StartCoroutine (ShowInterstitialBanner());
 					} else {
 						yield return StartCoroutine (ShowInterstitialUnityAds ());
 					}
