@@ -173,7 +173,7 @@ public class AdsManager : MonoBehaviour {
 					admobResult.OnNext(AdmobInterstitialResult.Clicked);
 					interstitialWasClicked = true;
 				};
-				interstitial.AdOpened += (sender, o) => {
+				interstitial.AdOpened += (sender, args) => {
 					shown = true;
 				};
 				interstitial.AdClosed += (object sender, EventArgs args) => {
@@ -228,7 +228,7 @@ public class AdsManager : MonoBehaviour {
 		AdRequest request = ComposeRequest();
 		interstitial = new InterstitialAd(adUnitId);
 		interstitial.LoadAd(request);
-		interstitial.AdFailedToLoad += (obj, args) => {
+		interstitial.AdFailedToLoad += (sender, args) => {
 			Debug.Log ("admob error: " + args.Message);
 			interstitial = null;
 			if (Application.internetReachability != NetworkReachability.NotReachable) {
