@@ -203,7 +203,7 @@ public class LocaliticsManager : MonoBehaviour
         // A new session starts when there is none, when the level has dropped below the one
         // recorded for the session, or when the app has been paused for longer than the timeout.
         if (this.data.session == null || this.player.level.Value < this.data.session.playerLevel ||
-            (DateTime.Now - this.data.session.lastPauseTime).TotalSeconds > LocaliticsManager.timeoutSecs) {
+            (DateTime.Now - this.data.session.lastPauseTime).TotalSeconds > timeoutSecs) {
             try {
                 this.IncrementSession();
             }
@@ -232,7 +232,7 @@ public class LocaliticsManager : MonoBehaviour
             // % 5 = 6, and level 5 gives 5 - 4 = 1, so the labels are "6-10" and "1-5".
             int rangeStart = l - (l - 1) % 5;
             string range = string.Format("{0}-{1}", rangeStart, rangeStart + 4);
-            this.SetCustomDim(LocaliticsManager.CustomDimensions.Level, range);
+            this.SetCustomDim(CustomDimensions.Level, range);
         });
 
         connections.add = this.tutorialPlayer.TutorialStepEvent.Where(e => e.type != TutorialTask.Type.Press).Subscribe(task => {
@@ -245,7 +245,7 @@ public class LocaliticsManager : MonoBehaviour
             // Each bucket covers the range from the previous limit plus one up to the current
             // limit. For example, session 30 gives "26-50". Anything above the last limit gets
             // "200+".
-            foreach (int sessionDim in LocaliticsManager.sessionDimList) {
+            foreach (int sessionDim in sessionDimList) {
                 if (session <= sessionDim) {
                     range = string.Format("{0}-{1}", previous + 1, sessionDim);
                     break;
@@ -253,9 +253,9 @@ public class LocaliticsManager : MonoBehaviour
                 previous = sessionDim;
             }
             if (range == null) {
-                range = LocaliticsManager.sessionDimList.Last<int>().ToString() + "+";
+                range = sessionDimList.Last<int>().ToString() + "+";
             }
-            this.SetCustomDim(LocaliticsManager.CustomDimensions.SessionNumber, range);
+            this.SetCustomDim(CustomDimensions.SessionNumber, range);
         });
 
         connections.add = this.data.paymentCount.Subscribe(count => {
@@ -275,7 +275,7 @@ public class LocaliticsManager : MonoBehaviour
                 range = "31+";
             }
             if (range == null) return;
-            this.SetCustomDim(LocaliticsManager.CustomDimensions.PaymentCount, range);
+            this.SetCustomDim(CustomDimensions.PaymentCount, range);
         });
         
         connections.add = this.player.vkData.totalFriendsInvitedCount.Subscribe(count => {
@@ -304,7 +304,7 @@ public class LocaliticsManager : MonoBehaviour
             else {
                 range = "101+";
             }
-            this.SetCustomDim(LocaliticsManager.CustomDimensions.NumberOfInvitedFriends, range);
+            this.SetCustomDim(CustomDimensions.NumberOfInvitedFriends, range);
         });
         
         
@@ -330,7 +330,7 @@ public class LocaliticsManager : MonoBehaviour
                         break;
                 }
             }
-            this.SetCustomDim(LocaliticsManager.CustomDimensions.Gender, gender);
+            this.SetCustomDim(CustomDimensions.Gender, gender);
             if (profile != null) {
                 int age = profile.age;
                 string range = null;
@@ -351,12 +351,12 @@ public class LocaliticsManager : MonoBehaviour
                     // and over.
                     range = "56+";
                 }
-                this.SetCustomDim(LocaliticsManager.CustomDimensions.Age, range);
-                this.SetProfileAtribute(LocaliticsManager.ProfileAttributes.Age, profile.age.ToString());
-                this.SetProfileAtribute(LocaliticsManager.ProfileAttributes.FirstName, profile.firstName);
-                this.SetProfileAtribute(LocaliticsManager.ProfileAttributes.LastName, profile.lastName);
-                this.SetProfileAtribute(LocaliticsManager.ProfileAttributes.Gender, gender);
-                this.SetProfileAtribute(LocaliticsManager.ProfileAttributes.VkId, profile.vkId.ToString());
+                this.SetCustomDim(CustomDimensions.Age, range);
+                this.SetProfileAtribute(ProfileAttributes.Age, profile.age.ToString());
+                this.SetProfileAtribute(ProfileAttributes.FirstName, profile.firstName);
+                this.SetProfileAtribute(ProfileAttributes.LastName, profile.lastName);
+                this.SetProfileAtribute(ProfileAttributes.Gender, gender);
+                this.SetProfileAtribute(ProfileAttributes.VkId, profile.vkId.ToString());
             }
         });
         
@@ -365,7 +365,7 @@ public class LocaliticsManager : MonoBehaviour
             string range = null;
             // Unlike the session buckets, the lower bound here is the previous limit itself. For
             // example, a total of 75 gives "50-100", and a total of 0 gives "0-1".
-            foreach (float totalCash in LocaliticsManager.totalCashList) {
+            foreach (float totalCash in totalCashList) {
                 if (total <= (double)totalCash) {
                     range = string.Format("{0}-{1}", previous, totalCash);
                     break;
@@ -373,14 +373,14 @@ public class LocaliticsManager : MonoBehaviour
                 previous = totalCash;
             }
             if (range == null) {
-                range = LocaliticsManager.totalCashList.Last<float>().ToString() + "+";
+                range = totalCashList.Last<float>().ToString() + "+";
             }
-            this.SetCustomDim(LocaliticsManager.CustomDimensions.GetCash, range);
+            this.SetCustomDim(CustomDimensions.GetCash, range);
         });
 
         connections.add = this.player.statusdssdk.Subscribe(status => {
             Debug.Log("statusdssdk" + (status == DSInitType.Success));
-            this.SetCustomDim(LocaliticsManager.CustomDimensions.DC, status == DSInitType.Success ? "YES" : "NO");
+            this.SetCustomDim(CustomDimensions.DC, status == DSInitType.Success ? "YES" : "NO");
             Debug.Log("statusdssdk status finish");
         });
 
@@ -453,7 +453,7 @@ public class LocaliticsManager : MonoBehaviour
             }
             if (result.Item1 == ShowResult.Finished) {
                 // This is a fixed per-view estimate in rubles, so no conversion request is made.
-                this.ConvertAndCollectCashStat(LocaliticsManager.RevenueType.UnityAdsVideo, 0.45736334f, LocaliticsManager.mainCurrency, string.Empty);
+                this.ConvertAndCollectCashStat(RevenueType.UnityAdsVideo, 0.45736334f, mainCurrency, string.Empty);
             }
         });
         connections.add = ads.videoShow.Where(res => !res.Item2).Subscribe(result => {
@@ -474,7 +474,7 @@ public class LocaliticsManager : MonoBehaviour
                 this.SendAdsEvent("int video", status, "UnityAds");
             }
             if (result.Item1 == ShowResult.Finished) {
-                this.ConvertAndCollectCashStat(LocaliticsManager.RevenueType.UnityAdsVideo, 0.87f, LocaliticsManager.mainCurrency, string.Empty);
+                this.ConvertAndCollectCashStat(RevenueType.UnityAdsVideo, 0.87f, mainCurrency, string.Empty);
             }
         });
         connections.add = ads.admobResult.Subscribe(result => {
@@ -495,14 +495,14 @@ public class LocaliticsManager : MonoBehaviour
                 this.SendAdsEvent("int image", status, "AdMob");
             }
             if (result == AdsManager.AdmobInterstitialResult.Clicked) {
-                this.ConvertAndCollectCashStat(LocaliticsManager.RevenueType.Admob, 1.15f, LocaliticsManager.mainCurrency, string.Empty);
+                this.ConvertAndCollectCashStat(RevenueType.Admob, 1.15f, mainCurrency, string.Empty);
             }
         });
         connections.add = ads.offerWallGoldGain.Subscribe(amount => {
             float rate = 0.125f;
             // Offerwall revenue is estimated from the gold gained, at 0.125 rubles per unit of
             // gold.
-            this.ConvertAndCollectCashStat(LocaliticsManager.RevenueType.Offerwall, amount * rate, LocaliticsManager.mainCurrency, string.Empty);
+            this.ConvertAndCollectCashStat(RevenueType.Offerwall, amount * rate, mainCurrency, string.Empty);
         });
      
         connections.add = this.player.rubleGain.Subscribe(e => {
@@ -538,11 +538,11 @@ public class LocaliticsManager : MonoBehaviour
             bool cache = false;
             switch (e.type) {
                 case RubleSpend.Action:
-                    type = LocaliticsManager.CatToName(e.cat);
+                    type = CatToName(e.cat);
                     cache = true;
                     break;
                 case RubleSpend.Item:
-                    type = LocaliticsManager.CatToName(e.cat);
+                    type = CatToName(e.cat);
                     break;
                 case RubleSpend.Event:
                     type = "Events";
@@ -626,10 +626,10 @@ public class LocaliticsManager : MonoBehaviour
                     type = "Rubles";
                     break;
                 case GoldSpend.BuyNowWithCat:
-                    type = LocaliticsManager.CatToName(e.cat);
+                    type = CatToName(e.cat);
                     break;
                 case GoldSpend.SpeedUp:
-                    type = LocaliticsManager.CatToName(e.cat);
+                    type = CatToName(e.cat);
                     break;
             }
             Dictionary<string, string> dictionary = new Dictionary<string, string>() {
@@ -744,7 +744,7 @@ public class LocaliticsManager : MonoBehaviour
         return str;
     }
 
-    private void SetCustomDim(LocaliticsManager.CustomDimensions index, string value)
+    private void SetCustomDim(CustomDimensions index, string value)
     {
         if (!GameController.isReleaseBuild) {
             Debug.Log("Localytics setting custom dim: " + index.ToString() + " value: " + value);
@@ -752,7 +752,7 @@ public class LocaliticsManager : MonoBehaviour
         Localytics.SetCustomDimension((int)index, value);
     }
 
-    private void SetProfileAtribute(LocaliticsManager.ProfileAttributes attribute, string value)
+    private void SetProfileAtribute(ProfileAttributes attribute, string value)
     {
         if (!GameController.isReleaseBuild) {
             Debug.Log(string.Concat("Localytics setting profile attribute: ", attribute.ToString(), " value: ", value));
@@ -886,7 +886,7 @@ public class LocaliticsManager : MonoBehaviour
     private void SendEvent(LocaliticsEventType type, Dictionary<string, string> props, long ltv = 0)
     {
         if (!GameController.isReleaseBuild) {
-            string message = "sending event: " + LocaliticsManager.EventName(type) + " " +
+            string message = "sending event: " + EventName(type) + " " +
                           (ltv > 0 ? "ltv:" + ltv + " " : string.Empty);
             foreach (KeyValuePair<string, string> prop in props) {
                 string previous = message;
@@ -894,7 +894,7 @@ public class LocaliticsManager : MonoBehaviour
             }
             Debug.Log(message);
         }
-        Localytics.TagEvent(LocaliticsManager.EventName(type), props, ltv);
+        Localytics.TagEvent(EventName(type), props, ltv);
     }
 
     private void FlushEvents()
