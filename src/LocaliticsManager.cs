@@ -366,7 +366,7 @@ public class LocaliticsManager : MonoBehaviour
             // Unlike the session buckets, the lower bound here is the previous limit itself. For
             // example, a total of 75 gives "50-100", and a total of 0 gives "0-1".
             foreach (float totalCash in totalCashList) {
-                if (total <= (double)totalCash) {
+                if (total <= totalCash) {
                     range = string.Format("{0}-{1}", previous, totalCash);
                     break;
                 }
@@ -525,10 +525,10 @@ public class LocaliticsManager : MonoBehaviour
             // Ruble gains bought with gold are sent at once. Other gains are summed in the cache
             // until the next flush.
             if (type == "By gold") {
-                this.SendEvent(LocaliticsEventType.RubInc, this.player.level.Value, type, e.name, (double)e.amount, 0, null, null);
+                this.SendEvent(LocaliticsEventType.RubInc, this.player.level.Value, type, e.name, e.amount, 0, null, null);
             }
             else {
-                this.CacheEvent(LocaliticsEventType.RubInc, type, e.name, (double)e.amount);
+                this.CacheEvent(LocaliticsEventType.RubInc, type, e.name, e.amount);
             }
         });
         
@@ -551,10 +551,10 @@ public class LocaliticsManager : MonoBehaviour
             // Ruble spending on actions is cached and summed. Spending on items and events is sent
             // as it happens.
             if (cache) {
-                this.CacheEvent(LocaliticsEventType.RubDec, type, e.name, (double)e.amount);
+                this.CacheEvent(LocaliticsEventType.RubDec, type, e.name, e.amount);
             }
             else {
-                this.SendEvent(LocaliticsEventType.RubDec, type, e.name, (double)e.amount, 0, null, null);
+                this.SendEvent(LocaliticsEventType.RubDec, type, e.name, e.amount, 0, null, null);
             }
         });
         
