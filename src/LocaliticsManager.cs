@@ -889,8 +889,7 @@ public class LocaliticsManager : MonoBehaviour
             string message = "sending event: " + EventName(type) + " " +
                           (ltv > 0 ? "ltv:" + ltv + " " : string.Empty);
             foreach (KeyValuePair<string, string> prop in props) {
-                string previous = message;
-                message = previous + prop.Key + ":" + prop.Value + " ";
+                message += prop.Key + ":" + prop.Value + " ";
             }
             Debug.Log(message);
         }
