@@ -739,9 +739,9 @@ public class LocaliticsManager : MonoBehaviour
 
     private string MakeCurrenciesRequest(string currency)
     {
-        string str = string.Format("http://apilayer.net/api/live?access_key=YOUR_APILAYER_ACCESS_KEY&currencies=RUB,{0}", currency);
+        string url = string.Format("http://apilayer.net/api/live?access_key=YOUR_APILAYER_ACCESS_KEY&currencies=RUB,{0}", currency);
         Debug.Log("currency request for " + currency);
-        return str;
+        return url;
     }
 
     private void SetCustomDim(CustomDimensions index, string value)
