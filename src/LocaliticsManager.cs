@@ -227,10 +227,10 @@ public class LocaliticsManager : MonoBehaviour
         // restarts.
         this.data = this.player.persistent.localyticsCachedData;
         
-        connections.add = player.level.Subscribe(l => {
+        connections.add = player.level.Subscribe(level => {
             // Levels are grouped in blocks of five starting at 1. For example, level 7 gives 7 - 6
             // % 5 = 6, and level 5 gives 5 - 4 = 1, so the labels are "6-10" and "1-5".
-            int rangeStart = l - (l - 1) % 5;
+            int rangeStart = level - (level - 1) % 5;
             string range = string.Format("{0}-{1}", rangeStart, rangeStart + 4);
             this.SetCustomDim(CustomDimensions.Level, range);
         });
@@ -389,9 +389,9 @@ public class LocaliticsManager : MonoBehaviour
         this.CheckSession();
         // Aggregated events are flushed before the level changes, so each batch is sent under the
         // level it was cached for.
-        connections.add = this.player.level.SubscribeUpdates(l => {
+        connections.add = this.player.level.SubscribeUpdates(level => {
             this.FlushEvents();
-            this.data.session.playerLevel = l;
+            this.data.session.playerLevel = level;
         });
         connections.add = this.player.marketItemApplied.Subscribe(item => {
             if (item.action == MarketAction.BuyGold) {
@@ -424,8 +424,8 @@ public class LocaliticsManager : MonoBehaviour
                 }
             }
         });
-        connections.add = this.player.level.SubscribeUpdates(l => {
-            Dictionary<string, string> dictionary = this.LevelAndSession(this.data.sessionNum.Value, l);
+        connections.add = this.player.level.SubscribeUpdates(level => {
+            Dictionary<string, string> dictionary = this.LevelAndSession(this.data.sessionNum.Value, level);
             this.SendEvent(LocaliticsEventType.LevelUp, dictionary, 0);
         });
         connections.add = this.player.eventOccured.Subscribe(op => {
