@@ -48,7 +48,6 @@ public class LocaliticsManager : MonoBehaviour
             Debug.Log("Localytics Initialization Finished");
             Localytics.OnLocalyticsSessionWillOpen += delegate(bool isFirst, bool isUpgrade, bool isResume) {
                 Debug.Log(String.Format("LocalyticsSessionWillOpen isFirst: {0} isUpgrade: {1} isResume: {2}", isFirst, isUpgrade, isResume));
-                return;
             };
             Localytics.OnLocalyticsSessionDidOpen += delegate(bool isFirst, bool isUpgrade, bool isResume) {
                 Debug.Log(String.Format("LocalyticsSessionDidOpen isFirst: {0} isUpgrade: {1} isResume: {2}", isFirst, isUpgrade, isResume));
@@ -58,11 +57,9 @@ public class LocaliticsManager : MonoBehaviour
                     this.SendEvent(LocaliticsEventType.Install, new Dictionary<string, string>(), 0);
                     this.data.installSend = true;
                 }
-                return;
             };
             Localytics.OnLocalyticsSessionWillClose += delegate {
                 Debug.Log("LocalyticsSessionWillClose");
-                return;
             };
             Localytics.OpenSession();
             Debug.Log("Localytics awake finished!");
