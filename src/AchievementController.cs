@@ -127,15 +127,15 @@ class AchievementController : MonoBehaviour {
         return prop.Select(v => v >= val);
     }
 
-    private void SetupForPlayer(PlayerData player, AchievementDescription a)
+    private void SetupForPlayer(PlayerData player, AchievementDescription achievement)
     {
         IObservable<bool> ch = null;
-        int value = a.value;
-        switch (a.type)
+        int value = achievement.value;
+        switch (achievement.type)
         {
             case AchievementType.Level:
             {
-                int level = a.value;
+                int level = achievement.value;
                 ch = player.level.Select(l => l >= level);
                 break;
             }
@@ -161,7 +161,7 @@ class AchievementController : MonoBehaviour {
             }
             case AchievementType.AllInCategory:
             {
-                ch = allBought(a.valueCat);
+                ch = allBought(achievement.valueCat);
                 break;
             }
             case AchievementType.EachCategoryItem:
@@ -180,7 +180,7 @@ class AchievementController : MonoBehaviour {
         // false and back unlocks again.
         tracking.add = ch.DistinctUntilChanged().Subscribe(val =>
         {
-            if (val) Unlock(a);
+            if (val) Unlock(achievement);
         });
     }
 
@@ -206,16 +206,16 @@ class AchievementController : MonoBehaviour {
 
     #region Unlock Achievement
 
-     private void Unlock(AchievementDescription a)
+     private void Unlock(AchievementDescription achievement)
      {
-        Debug.Log("PGP unlock called for achievement: " + a.name);
+        Debug.Log("PGP unlock called for achievement: " + achievement.name);
         // Progress 100.0 is a full unlock. The id is stored only on success, and stored ids are
         // skipped on later rebuilds, so a failed report is made again on the next one.
-        Social.ReportProgress(a.id, 100.0, success =>
+        Social.ReportProgress(achievement.id, 100.0, success =>
         {
-            Debug.Log("PGP achievement success: " + a.name);
+            Debug.Log("PGP achievement success: " + achievement.name);
             if (success)
-                gc.player.persistent.reportedAchievements[a.id] = true;
+                gc.player.persistent.reportedAchievements[achievement.id] = true;
         });
      }
 #endregion
