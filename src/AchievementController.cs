@@ -129,39 +129,39 @@ class AchievementController : MonoBehaviour {
 
     private void SetupForPlayer(PlayerData player, AchievementDescription achievement)
     {
-        IObservable<bool> ch = null;
+        IObservable<bool> achieved = null;
         int value = achievement.value;
         switch (achievement.type)
         {
             case AchievementType.Level:
             {
                 int level = achievement.value;
-                ch = player.level.Select(l => l >= level);
+                achieved = player.level.Select(l => l >= level);
                 break;
             }
             case AchievementType.MoneyGain:
             {
-                ch = More(player.persistent.moneyGain, value);
+                achieved = More(player.persistent.moneyGain, value);
                 break;
             }
             case AchievementType.HealthRestore:
             {
-                ch = More(player.persistent.restoreClicks[ResourceType.Health], value);
+                achieved = More(player.persistent.restoreClicks[ResourceType.Health], value);
                 break;
             }
             case AchievementType.JoyRestore:
             {
-                ch = More(player.persistent.restoreClicks[ResourceType.Joy], value);
+                achieved = More(player.persistent.restoreClicks[ResourceType.Joy], value);
                 break;
             }
             case AchievementType.KnowledgeRestore:
             {
-                ch = More(player.persistent.restoreClicks[ResourceType.Knowledge], value);
+                achieved = More(player.persistent.restoreClicks[ResourceType.Knowledge], value);
                 break;
             }
             case AchievementType.AllInCategory:
             {
-                ch = allBought(achievement.valueCat);
+                achieved = allBought(achievement.valueCat);
                 break;
             }
             case AchievementType.EachCategoryItem:
@@ -172,13 +172,13 @@ class AchievementController : MonoBehaviour {
                     ResourceType.Gadgets, 
                     ResourceType.Clothes } ;
                 // True only once every listed category has an owned item in its last subcategory.
-                ch = cats.Select(atLeastOneBought).CombineLatestValuesAreAllTrue();
+                achieved = cats.Select(atLeastOneBought).CombineLatestValuesAreAllTrue();
                 break;
             }
         }
         // DistinctUntilChanged unlocks on a change to true, not on every progress value. A drop to
         // false and back unlocks again.
-        tracking.add = ch.DistinctUntilChanged().Subscribe(val =>
+        tracking.add = achieved.DistinctUntilChanged().Subscribe(val =>
         {
             if (val) Unlock(achievement);
         });
