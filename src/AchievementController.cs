@@ -93,9 +93,9 @@ class AchievementController : MonoBehaviour {
 
                 // Every level value is posted to the leaderboard, including the current one on
                 // subscribe.
-                tracking.add = player.level.Subscribe(l =>
+                tracking.add = player.level.Subscribe(level =>
                 {
-                    ReportLiderboard(levelLeaderBoardId, l);
+                    ReportLiderboard(levelLeaderBoardId, level);
                 });
 
             }
