@@ -93,9 +93,9 @@ class AchievementController : MonoBehaviour {
 
                 // Every level value is posted to the leaderboard, including the current one on
                 // subscribe.
-                tracking.add = player.level.Subscribe(l =>
+                tracking.add = player.level.Subscribe(level =>
                 {
-                    ReportLiderboard(levelLeaderBoardId, l);
+                    ReportLiderboard(levelLeaderBoardId, level);
                 });
 
             }
@@ -127,41 +127,41 @@ class AchievementController : MonoBehaviour {
         return prop.Select(v => v >= val);
     }
 
-    private void SetupForPlayer(PlayerData player, AchievementDescription a)
+    private void SetupForPlayer(PlayerData player, AchievementDescription achievement)
     {
-        IObservable<bool> ch = null;
-        int value = a.value;
-        switch (a.type)
+        IObservable<bool> achieved = null;
+        int value = achievement.value;
+        switch (achievement.type)
         {
             case AchievementType.Level:
             {
-                int level = a.value;
-                ch = player.level.Select(l => l >= level);
+                int level = achievement.value;
+                achieved = player.level.Select(l => l >= level);
                 break;
             }
             case AchievementType.MoneyGain:
             {
-                ch = More(player.persistent.moneyGain, value);
+                achieved = More(player.persistent.moneyGain, value);
                 break;
             }
             case AchievementType.HealthRestore:
             {
-                ch = More(player.persistent.restoreClicks[ResourceType.Health], value);
+                achieved = More(player.persistent.restoreClicks[ResourceType.Health], value);
                 break;
             }
             case AchievementType.JoyRestore:
             {
-                ch = More(player.persistent.restoreClicks[ResourceType.Joy], value);
+                achieved = More(player.persistent.restoreClicks[ResourceType.Joy], value);
                 break;
             }
             case AchievementType.KnowledgeRestore:
             {
-                ch = More(player.persistent.restoreClicks[ResourceType.Knowledge], value);
+                achieved = More(player.persistent.restoreClicks[ResourceType.Knowledge], value);
                 break;
             }
             case AchievementType.AllInCategory:
             {
-                ch = allBought(a.valueCat);
+                achieved = allBought(achievement.valueCat);
                 break;
             }
             case AchievementType.EachCategoryItem:
@@ -172,15 +172,15 @@ class AchievementController : MonoBehaviour {
                     ResourceType.Gadgets, 
                     ResourceType.Clothes } ;
                 // True only once every listed category has an owned item in its last subcategory.
-                ch = cats.Select(atLeastOneBought).CombineLatestValuesAreAllTrue();
+                achieved = cats.Select(atLeastOneBought).CombineLatestValuesAreAllTrue();
                 break;
             }
         }
         // DistinctUntilChanged unlocks on a change to true, not on every progress value. A drop to
         // false and back unlocks again.
-        tracking.add = ch.DistinctUntilChanged().Subscribe(val =>
+        tracking.add = achieved.DistinctUntilChanged().Subscribe(val =>
         {
-            if (val) Unlock(a);
+            if (val) Unlock(achievement);
         });
     }
 
@@ -206,16 +206,16 @@ class AchievementController : MonoBehaviour {
 
     #region Unlock Achievement
 
-     private void Unlock(AchievementDescription a)
+     private void Unlock(AchievementDescription achievement)
      {
-        Debug.Log("PGP unlock called for achievement: " + a.name);
+        Debug.Log("PGP unlock called for achievement: " + achievement.name);
         // Progress 100.0 is a full unlock. The id is stored only on success, and stored ids are
         // skipped on later rebuilds, so a failed report is made again on the next one.
-        Social.ReportProgress(a.id, 100.0, success =>
+        Social.ReportProgress(achievement.id, 100.0, success =>
         {
-            Debug.Log("PGP achievement success: " + a.name);
+            Debug.Log("PGP achievement success: " + achievement.name);
             if (success)
-                gc.player.persistent.reportedAchievements[a.id] = true;
+                gc.player.persistent.reportedAchievements[achievement.id] = true;
         });
      }
 #endregion

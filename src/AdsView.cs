@@ -11,7 +11,7 @@ using UnityEngine.UI;
 public class AdsView : MonoBehaviour {
 
 	private BannerView bannerView;
-	private UniRx.ReactiveProperty<bool> adActive = new UniRx.ReactiveProperty<bool>(false);
+	private ReactiveProperty<bool> adActive = new ReactiveProperty<bool>(false);
 	private bool hidden;
 
 	public void SetBannerView(BannerView view) {
@@ -26,8 +26,7 @@ public class AdsView : MonoBehaviour {
 			Debug.Log("AdLoaded");
 		};
 		view.AdFailedToLoad += (object sender, AdFailedToLoadEventArgs args) => {
-			AdFailedToLoadEventArgs failArgs = (args as AdFailedToLoadEventArgs);
-			Debug.Log("AdFailedToLoad: " + failArgs.Message);
+			Debug.Log("AdFailedToLoad: " + args.Message);
 			adActive.Value = false;
 			bannerView.Hide();
 		};

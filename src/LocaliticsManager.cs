@@ -48,7 +48,6 @@ public class LocaliticsManager : MonoBehaviour
             Debug.Log("Localytics Initialization Finished");
             Localytics.OnLocalyticsSessionWillOpen += delegate(bool isFirst, bool isUpgrade, bool isResume) {
                 Debug.Log(String.Format("LocalyticsSessionWillOpen isFirst: {0} isUpgrade: {1} isResume: {2}", isFirst, isUpgrade, isResume));
-                return;
             };
             Localytics.OnLocalyticsSessionDidOpen += delegate(bool isFirst, bool isUpgrade, bool isResume) {
                 Debug.Log(String.Format("LocalyticsSessionDidOpen isFirst: {0} isUpgrade: {1} isResume: {2}", isFirst, isUpgrade, isResume));
@@ -58,11 +57,9 @@ public class LocaliticsManager : MonoBehaviour
                     this.SendEvent(LocaliticsEventType.Install, new Dictionary<string, string>(), 0);
                     this.data.installSend = true;
                 }
-                return;
             };
             Localytics.OnLocalyticsSessionWillClose += delegate {
                 Debug.Log("LocalyticsSessionWillClose");
-                return;
             };
             Localytics.OpenSession();
             Debug.Log("Localytics awake finished!");
@@ -203,7 +200,7 @@ public class LocaliticsManager : MonoBehaviour
         // A new session starts when there is none, when the level has dropped below the one
         // recorded for the session, or when the app has been paused for longer than the timeout.
         if (this.data.session == null || this.player.level.Value < this.data.session.playerLevel ||
-            (DateTime.Now - this.data.session.lastPauseTime).TotalSeconds > LocaliticsManager.timeoutSecs) {
+            (DateTime.Now - this.data.session.lastPauseTime).TotalSeconds > timeoutSecs) {
             try {
                 this.IncrementSession();
             }
@@ -227,12 +224,12 @@ public class LocaliticsManager : MonoBehaviour
         // restarts.
         this.data = this.player.persistent.localyticsCachedData;
         
-        connections.add = player.level.Subscribe(l => {
+        connections.add = player.level.Subscribe(level => {
             // Levels are grouped in blocks of five starting at 1. For example, level 7 gives 7 - 6
             // % 5 = 6, and level 5 gives 5 - 4 = 1, so the labels are "6-10" and "1-5".
-            int rangeStart = l - (l - 1) % 5;
+            int rangeStart = level - (level - 1) % 5;
             string range = string.Format("{0}-{1}", rangeStart, rangeStart + 4);
-            this.SetCustomDim(LocaliticsManager.CustomDimensions.Level, range);
+            this.SetCustomDim(CustomDimensions.Level, range);
         });
 
         connections.add = this.tutorialPlayer.TutorialStepEvent.Where(e => e.type != TutorialTask.Type.Press).Subscribe(task => {
@@ -245,7 +242,7 @@ public class LocaliticsManager : MonoBehaviour
             // Each bucket covers the range from the previous limit plus one up to the current
             // limit. For example, session 30 gives "26-50". Anything above the last limit gets
             // "200+".
-            foreach (int sessionDim in LocaliticsManager.sessionDimList) {
+            foreach (int sessionDim in sessionDimList) {
                 if (session <= sessionDim) {
                     range = string.Format("{0}-{1}", previous + 1, sessionDim);
                     break;
@@ -253,9 +250,9 @@ public class LocaliticsManager : MonoBehaviour
                 previous = sessionDim;
             }
             if (range == null) {
-                range = LocaliticsManager.sessionDimList.Last<int>().ToString() + "+";
+                range = sessionDimList.Last<int>().ToString() + "+";
             }
-            this.SetCustomDim(LocaliticsManager.CustomDimensions.SessionNumber, range);
+            this.SetCustomDim(CustomDimensions.SessionNumber, range);
         });
 
         connections.add = this.data.paymentCount.Subscribe(count => {
@@ -275,7 +272,7 @@ public class LocaliticsManager : MonoBehaviour
                 range = "31+";
             }
             if (range == null) return;
-            this.SetCustomDim(LocaliticsManager.CustomDimensions.PaymentCount, range);
+            this.SetCustomDim(CustomDimensions.PaymentCount, range);
         });
         
         connections.add = this.player.vkData.totalFriendsInvitedCount.Subscribe(count => {
@@ -304,7 +301,7 @@ public class LocaliticsManager : MonoBehaviour
             else {
                 range = "101+";
             }
-            this.SetCustomDim(LocaliticsManager.CustomDimensions.NumberOfInvitedFriends, range);
+            this.SetCustomDim(CustomDimensions.NumberOfInvitedFriends, range);
         });
         
         
@@ -330,7 +327,7 @@ public class LocaliticsManager : MonoBehaviour
                         break;
                 }
             }
-            this.SetCustomDim(LocaliticsManager.CustomDimensions.Gender, gender);
+            this.SetCustomDim(CustomDimensions.Gender, gender);
             if (profile != null) {
                 int age = profile.age;
                 string range = null;
@@ -351,12 +348,12 @@ public class LocaliticsManager : MonoBehaviour
                     // and over.
                     range = "56+";
                 }
-                this.SetCustomDim(LocaliticsManager.CustomDimensions.Age, range);
-                this.SetProfileAtribute(LocaliticsManager.ProfileAttributes.Age, profile.age.ToString());
-                this.SetProfileAtribute(LocaliticsManager.ProfileAttributes.FirstName, profile.firstName);
-                this.SetProfileAtribute(LocaliticsManager.ProfileAttributes.LastName, profile.lastName);
-                this.SetProfileAtribute(LocaliticsManager.ProfileAttributes.Gender, gender);
-                this.SetProfileAtribute(LocaliticsManager.ProfileAttributes.VkId, profile.vkId.ToString());
+                this.SetCustomDim(CustomDimensions.Age, range);
+                this.SetProfileAtribute(ProfileAttributes.Age, profile.age.ToString());
+                this.SetProfileAtribute(ProfileAttributes.FirstName, profile.firstName);
+                this.SetProfileAtribute(ProfileAttributes.LastName, profile.lastName);
+                this.SetProfileAtribute(ProfileAttributes.Gender, gender);
+                this.SetProfileAtribute(ProfileAttributes.VkId, profile.vkId.ToString());
             }
         });
         
@@ -365,22 +362,22 @@ public class LocaliticsManager : MonoBehaviour
             string range = null;
             // Unlike the session buckets, the lower bound here is the previous limit itself. For
             // example, a total of 75 gives "50-100", and a total of 0 gives "0-1".
-            foreach (float totalCash in LocaliticsManager.totalCashList) {
-                if (total <= (double)totalCash) {
+            foreach (float totalCash in totalCashList) {
+                if (total <= totalCash) {
                     range = string.Format("{0}-{1}", previous, totalCash);
                     break;
                 }
                 previous = totalCash;
             }
             if (range == null) {
-                range = LocaliticsManager.totalCashList.Last<float>().ToString() + "+";
+                range = totalCashList.Last<float>().ToString() + "+";
             }
-            this.SetCustomDim(LocaliticsManager.CustomDimensions.GetCash, range);
+            this.SetCustomDim(CustomDimensions.GetCash, range);
         });
 
         connections.add = this.player.statusdssdk.Subscribe(status => {
             Debug.Log("statusdssdk" + (status == DSInitType.Success));
-            this.SetCustomDim(LocaliticsManager.CustomDimensions.DC, status == DSInitType.Success ? "YES" : "NO");
+            this.SetCustomDim(CustomDimensions.DC, status == DSInitType.Success ? "YES" : "NO");
             Debug.Log("statusdssdk status finish");
         });
 
@@ -389,9 +386,9 @@ public class LocaliticsManager : MonoBehaviour
         this.CheckSession();
         // Aggregated events are flushed before the level changes, so each batch is sent under the
         // level it was cached for.
-        connections.add = this.player.level.SubscribeUpdates(l => {
+        connections.add = this.player.level.SubscribeUpdates(level => {
             this.FlushEvents();
-            this.data.session.playerLevel = l;
+            this.data.session.playerLevel = level;
         });
         connections.add = this.player.marketItemApplied.Subscribe(item => {
             if (item.action == MarketAction.BuyGold) {
@@ -424,8 +421,8 @@ public class LocaliticsManager : MonoBehaviour
                 }
             }
         });
-        connections.add = this.player.level.SubscribeUpdates(l => {
-            Dictionary<string, string> dictionary = this.LevelAndSession(this.data.sessionNum.Value, l);
+        connections.add = this.player.level.SubscribeUpdates(level => {
+            Dictionary<string, string> dictionary = this.LevelAndSession(this.data.sessionNum.Value, level);
             this.SendEvent(LocaliticsEventType.LevelUp, dictionary, 0);
         });
         connections.add = this.player.eventOccured.Subscribe(op => {
@@ -453,7 +450,7 @@ public class LocaliticsManager : MonoBehaviour
             }
             if (result.Item1 == ShowResult.Finished) {
                 // This is a fixed per-view estimate in rubles, so no conversion request is made.
-                this.ConvertAndCollectCashStat(LocaliticsManager.RevenueType.UnityAdsVideo, 0.45736334f, LocaliticsManager.mainCurrency, string.Empty);
+                this.ConvertAndCollectCashStat(RevenueType.UnityAdsVideo, 0.45736334f, mainCurrency, string.Empty);
             }
         });
         connections.add = ads.videoShow.Where(res => !res.Item2).Subscribe(result => {
@@ -474,7 +471,7 @@ public class LocaliticsManager : MonoBehaviour
                 this.SendAdsEvent("int video", status, "UnityAds");
             }
             if (result.Item1 == ShowResult.Finished) {
-                this.ConvertAndCollectCashStat(LocaliticsManager.RevenueType.UnityAdsVideo, 0.87f, LocaliticsManager.mainCurrency, string.Empty);
+                this.ConvertAndCollectCashStat(RevenueType.UnityAdsVideo, 0.87f, mainCurrency, string.Empty);
             }
         });
         connections.add = ads.admobResult.Subscribe(result => {
@@ -495,14 +492,14 @@ public class LocaliticsManager : MonoBehaviour
                 this.SendAdsEvent("int image", status, "AdMob");
             }
             if (result == AdsManager.AdmobInterstitialResult.Clicked) {
-                this.ConvertAndCollectCashStat(LocaliticsManager.RevenueType.Admob, 1.15f, LocaliticsManager.mainCurrency, string.Empty);
+                this.ConvertAndCollectCashStat(RevenueType.Admob, 1.15f, mainCurrency, string.Empty);
             }
         });
         connections.add = ads.offerWallGoldGain.Subscribe(amount => {
             float rate = 0.125f;
             // Offerwall revenue is estimated from the gold gained, at 0.125 rubles per unit of
             // gold.
-            this.ConvertAndCollectCashStat(LocaliticsManager.RevenueType.Offerwall, amount * rate, LocaliticsManager.mainCurrency, string.Empty);
+            this.ConvertAndCollectCashStat(RevenueType.Offerwall, amount * rate, mainCurrency, string.Empty);
         });
      
         connections.add = this.player.rubleGain.Subscribe(e => {
@@ -525,10 +522,10 @@ public class LocaliticsManager : MonoBehaviour
             // Ruble gains bought with gold are sent at once. Other gains are summed in the cache
             // until the next flush.
             if (type == "By gold") {
-                this.SendEvent(LocaliticsEventType.RubInc, this.player.level.Value, type, e.name, (double)e.amount, 0, null, null);
+                this.SendEvent(LocaliticsEventType.RubInc, this.player.level.Value, type, e.name, e.amount, 0, null, null);
             }
             else {
-                this.CacheEvent(LocaliticsEventType.RubInc, type, e.name, (double)e.amount);
+                this.CacheEvent(LocaliticsEventType.RubInc, type, e.name, e.amount);
             }
         });
         
@@ -538,11 +535,11 @@ public class LocaliticsManager : MonoBehaviour
             bool cache = false;
             switch (e.type) {
                 case RubleSpend.Action:
-                    type = LocaliticsManager.CatToName(e.cat);
+                    type = CatToName(e.cat);
                     cache = true;
                     break;
                 case RubleSpend.Item:
-                    type = LocaliticsManager.CatToName(e.cat);
+                    type = CatToName(e.cat);
                     break;
                 case RubleSpend.Event:
                     type = "Events";
@@ -551,10 +548,10 @@ public class LocaliticsManager : MonoBehaviour
             // Ruble spending on actions is cached and summed. Spending on items and events is sent
             // as it happens.
             if (cache) {
-                this.CacheEvent(LocaliticsEventType.RubDec, type, e.name, (double)e.amount);
+                this.CacheEvent(LocaliticsEventType.RubDec, type, e.name, e.amount);
             }
             else {
-                this.SendEvent(LocaliticsEventType.RubDec, type, e.name, (double)e.amount, 0, null, null);
+                this.SendEvent(LocaliticsEventType.RubDec, type, e.name, e.amount, 0, null, null);
             }
         });
         
@@ -626,10 +623,10 @@ public class LocaliticsManager : MonoBehaviour
                     type = "Rubles";
                     break;
                 case GoldSpend.BuyNowWithCat:
-                    type = LocaliticsManager.CatToName(e.cat);
+                    type = CatToName(e.cat);
                     break;
                 case GoldSpend.SpeedUp:
-                    type = LocaliticsManager.CatToName(e.cat);
+                    type = CatToName(e.cat);
                     break;
             }
             Dictionary<string, string> dictionary = new Dictionary<string, string>() {
@@ -739,12 +736,12 @@ public class LocaliticsManager : MonoBehaviour
 
     private string MakeCurrenciesRequest(string currency)
     {
-        string str = string.Format("http://apilayer.net/api/live?access_key=YOUR_APILAYER_ACCESS_KEY&currencies=RUB,{0}", currency);
+        string url = string.Format("http://apilayer.net/api/live?access_key=YOUR_APILAYER_ACCESS_KEY&currencies=RUB,{0}", currency);
         Debug.Log("currency request for " + currency);
-        return str;
+        return url;
     }
 
-    private void SetCustomDim(LocaliticsManager.CustomDimensions index, string value)
+    private void SetCustomDim(CustomDimensions index, string value)
     {
         if (!GameController.isReleaseBuild) {
             Debug.Log("Localytics setting custom dim: " + index.ToString() + " value: " + value);
@@ -752,7 +749,7 @@ public class LocaliticsManager : MonoBehaviour
         Localytics.SetCustomDimension((int)index, value);
     }
 
-    private void SetProfileAtribute(LocaliticsManager.ProfileAttributes attribute, string value)
+    private void SetProfileAtribute(ProfileAttributes attribute, string value)
     {
         if (!GameController.isReleaseBuild) {
             Debug.Log(string.Concat("Localytics setting profile attribute: ", attribute.ToString(), " value: ", value));
@@ -886,15 +883,14 @@ public class LocaliticsManager : MonoBehaviour
     private void SendEvent(LocaliticsEventType type, Dictionary<string, string> props, long ltv = 0)
     {
         if (!GameController.isReleaseBuild) {
-            string message = "sending event: " + LocaliticsManager.EventName(type) + " " +
+            string message = "sending event: " + EventName(type) + " " +
                           (ltv > 0 ? "ltv:" + ltv + " " : string.Empty);
             foreach (KeyValuePair<string, string> prop in props) {
-                string previous = message;
-                message = previous + prop.Key + ":" + prop.Value + " ";
+                message += prop.Key + ":" + prop.Value + " ";
             }
             Debug.Log(message);
         }
-        Localytics.TagEvent(LocaliticsManager.EventName(type), props, ltv);
+        Localytics.TagEvent(EventName(type), props, ltv);
     }
 
     private void FlushEvents()
