@@ -75,11 +75,11 @@ public class SuspiciousVKWrapper : MonoBehaviour
     
     public IEnumerator GetProfileInfoCo ()
     {
-        var test = new VKProfileInfo ();
-        test.country = string.Empty;
-        test.age = 0;
-        test.firstName = string.Empty;
-        test.lastName = string.Empty;
+        var profile = new VKProfileInfo ();
+        profile.country = string.Empty;
+        profile.age = 0;
+        profile.firstName = string.Empty;
+        profile.lastName = string.Empty;
 
         // Cleared before the native call so the loop below waits for a fresh reply rather than
         // reading a previous one.
@@ -98,36 +98,36 @@ public class SuspiciousVKWrapper : MonoBehaviour
         // read.
         Dictionary<string, object> resp = (dict ["response"] as List<object>) [0] as Dictionary<string, object>;
 
-        test.vkId = GetSafeKey (resp, "id");
-        test.firstName = GetSafeKey (resp, "first_name");
-        test.lastName = GetSafeKey (resp, "last_name");
+        profile.vkId = GetSafeKey (resp, "id");
+        profile.firstName = GetSafeKey (resp, "first_name");
+        profile.lastName = GetSafeKey (resp, "last_name");
 
-        var avatarId = GetSafeKey (resp, "photo_100");
+        var avatarUrl = GetSafeKey (resp, "photo_100");
 
         // The avatar arrives after the profile is published, so listeners must watch avatarTexture
         // rather than read it once.
-        ObservableWWW.GetWWW (avatarId).Subscribe (www => {
-            test.avatarTexture.Value = www.texture;
+        ObservableWWW.GetWWW (avatarUrl).Subscribe (www => {
+            profile.avatarTexture.Value = www.texture;
         });
 
         // The sex codes are "1" for female and "2" for male; anything else maps to Unknown.
         var gender = GetSafeKey (resp, "sex");
         switch (gender) {
             case "1":
-                test.gender = VKGender.Female;
+                profile.gender = VKGender.Female;
                 break;
             case "2":
-                test.gender = VKGender.Male;
+                profile.gender = VKGender.Male;
                 break;
             default:
-                test.gender = VKGender.Unknown;
+                profile.gender = VKGender.Unknown;
                 break;
         }
 
         if (profileResponse.Contains ("country")) {
             var country = resp ["country"] as Dictionary<string, object>;
             if (country != null && country.ContainsKey("title")) {
-                test.country = (country ["title"]) as string;
+                profile.country = (country ["title"]) as string;
             }
         }
 
@@ -138,14 +138,14 @@ public class SuspiciousVKWrapper : MonoBehaviour
                 // swallowed and age stays 0.
                 var year = resp ["bdate"].ToString ().Split (
                            new char[] { '.' }).ElementAtOrDefault (2);
-                test.age = DateTime.Now.Year - int.Parse (year);
+                profile.age = DateTime.Now.Year - int.Parse (year);
             }
         } catch (Exception) {
 
         }
 
         // Published last so that subscribers see every field filled except the avatar.
-        GameController.instance.player.vkData.vkProfileInfo.Value = test;
+        GameController.instance.player.vkData.vkProfileInfo.Value = profile;
 
         yield return null;
     }
