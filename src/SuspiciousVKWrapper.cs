@@ -374,12 +374,12 @@ public class SuspiciousVKWrapper : MonoBehaviour
         }
     }
 
-    public void GetFriendList (Action<List<FriendInfo>> friends)
+    public void GetFriendList (Action<List<FriendInfo>> callback)
     {
-        StartCoroutine (GetFriendListCo (friends));
+        StartCoroutine (GetFriendListCo (callback));
     }
     
-    private IEnumerator GetFriendListCo (Action<List<FriendInfo>> friends)
+    private IEnumerator GetFriendListCo (Action<List<FriendInfo>> callback)
     {
         var newFriends = new List<FriendInfo>();
         var invitedFriends = gameController.player.vkData.invitedFriends;
@@ -448,7 +448,7 @@ public class SuspiciousVKWrapper : MonoBehaviour
             Debug.Log ("VKSDK(C#) can invite: " + fr.id);
         }
 
-        friends (newFriends);
+        callback (newFriends);
     }
     #endregion
 }
