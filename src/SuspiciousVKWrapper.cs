@@ -403,12 +403,12 @@ public class SuspiciousVKWrapper : MonoBehaviour
         Dictionary<string, object> resp   = dict ["response"] as Dictionary<string, object>;
         List<object> users                = resp ["items"] as List<object>;
         
-        Dictionary<string, object> dict2  = Json.Deserialize (friendListAppUsersResponse) as Dictionary<string, object>;
-        List<object> users2               = dict2 ["response"] as List<object>;
+        Dictionary<string, object> appUsersDict = Json.Deserialize (friendListAppUsersResponse) as Dictionary<string, object>;
+        List<object> appUserIds           = appUsersDict ["response"] as List<object>;
         
         var appUsers = new List<string> ();
         
-        foreach (object appUser in users2) {
+        foreach (object appUser in appUserIds) {
             appUsers.Add (appUser.ToString ());
         }
 
