@@ -334,7 +334,7 @@ public class SuspiciousVKWrapper : MonoBehaviour
         yield return null;
     }
 
-    public void PostAchievement (AchievementDescription a)
+    public void PostAchievement (AchievementDescription achievement)
     {
 
     } 
