@@ -168,16 +168,16 @@ public class MarketController : MonoBehaviour {
 			btn.transform.localScale = Vector3.one;
 		}
 
-		var vk_info = SuspiciousVKWrapper.instance;
+		var vkWrapper = SuspiciousVKWrapper.instance;
 
 		var prefab = Resources.Load("Prefabs/Market/VKView");
 
 		var login = Instantiate(prefab) as GameObject;
 		var loginView = login.GetComponent<VKView>();
 		loginView.button.OnClickAsObservable().Subscribe(delegate(Unit a) {
-			if (!vk_info.isLoggedIn()) {
+			if (!vkWrapper.isLoggedIn()) {
 				if (Application.internetReachability != NetworkReachability.NotReachable) {
-					vk_info.LogIn(delegate(bool b) {
+					vkWrapper.LogIn(delegate(bool b) {
 						if (b) {
 							// The login reward of 50 is granted only on the first successful
 							// login, guarded by the firstLogin flag.
@@ -191,7 +191,7 @@ public class MarketController : MonoBehaviour {
 					gc.ShowWindowNotice(WindowNotice.NoticeType.NotInternet);
 				}
 			} else {
-				vk_info.Logout();
+				vkWrapper.Logout();
 			}
 		});
 		loginView.salaryText.text = "50";
@@ -205,7 +205,7 @@ public class MarketController : MonoBehaviour {
 		var inviteFriends = Instantiate(prefab) as GameObject;
 		var inviteFriendsView = inviteFriends.GetComponent<VKView>();
 		inviteFriendsView.button.OnClickAsObservable().Subscribe(delegate(Unit a) {
-			if (vk_info.isLoggedIn()) {
+			if (vkWrapper.isLoggedIn()) {
 				GameController.instance.ShowFriendsWindow ();
 			}
 		});
@@ -225,7 +225,7 @@ public class MarketController : MonoBehaviour {
 		var joinGroup = Instantiate(prefab) as GameObject;
 		var joinGroupView = joinGroup.GetComponent<VKView>();
 		joinGroupView.button.OnClickAsObservable().Subscribe(delegate(Unit a) {
-			if (vk_info.isLoggedIn()) {
+			if (vkWrapper.isLoggedIn()) {
 				SuspiciousVKWrapper.instance.JoinGroup ("YOUR_VK_GROUP_ID", delegate(bool b) {
 					Debug.Log ("VK JoinGroup RESPONSE: " + b);
 					if (b) {
@@ -257,13 +257,13 @@ public class MarketController : MonoBehaviour {
 			gc.player.vkData.vkProfileInfo = new ReactiveProperty<VKProfileInfo>();
 		}
 
-		if (vk_info.LoggedIn.Value && gc.player.vkData.vkProfileInfo.Value == null) {
-			vk_info.GetProfileInfo();
+		if (vkWrapper.LoggedIn.Value && gc.player.vkData.vkProfileInfo.Value == null) {
+			vkWrapper.GetProfileInfo();
 		}
 
 		// Re-renders the login, invite and join rows whenever the login state or profile info
 		// changes.
-		Observable.CombineLatest(vk_info.LoggedIn, gc.player.vkData.vkProfileInfo, (bool loggedIn, VKProfileInfo info) => new { loggedIn, info }).Subscribe(obj => {
+		Observable.CombineLatest(vkWrapper.LoggedIn, gc.player.vkData.vkProfileInfo, (bool loggedIn, VKProfileInfo info) => new { loggedIn, info }).Subscribe(obj => {
 			inviteFriendsView.dimming.gameObject.SetActive(!obj.loggedIn);
 			joinGroupView.dimming.gameObject.SetActive(!obj.loggedIn || (obj.loggedIn && gc.player.vkData.firstJoinGroup.Value));
 			if (obj.loggedIn) {
