@@ -83,7 +83,7 @@ public class MarketController : MonoBehaviour {
 			if (playerLevelConnection != null) {
 				playerLevelConnection.Dispose();
 			}
-			playerLevelConnection = p.level.Subscribe(delegate(int l) {
+			playerLevelConnection = p.level.Subscribe(delegate(int level) {
 				needRecalculateIncome.OnNext(Unit.Default);
 			});
 		});
@@ -174,11 +174,11 @@ public class MarketController : MonoBehaviour {
 
 		var login = Instantiate(prefab) as GameObject;
 		var loginView = login.GetComponent<VKView>();
-		loginView.button.OnClickAsObservable().Subscribe(delegate(Unit a) {
+		loginView.button.OnClickAsObservable().Subscribe(delegate(Unit _) {
 			if (!vkWrapper.isLoggedIn()) {
 				if (Application.internetReachability != NetworkReachability.NotReachable) {
-					vkWrapper.LogIn(delegate(bool b) {
-						if (b) {
+					vkWrapper.LogIn(delegate(bool success) {
+						if (success) {
 							// The login reward of 50 is granted only on the first successful
 							// login, guarded by the firstLogin flag.
 							if (!gc.player.vkData.firstLogin.Value) {
@@ -204,7 +204,7 @@ public class MarketController : MonoBehaviour {
 
 		var inviteFriends = Instantiate(prefab) as GameObject;
 		var inviteFriendsView = inviteFriends.GetComponent<VKView>();
-		inviteFriendsView.button.OnClickAsObservable().Subscribe(delegate(Unit a) {
+		inviteFriendsView.button.OnClickAsObservable().Subscribe(delegate(Unit _) {
 			if (vkWrapper.isLoggedIn()) {
 				GameController.instance.ShowFriendsWindow ();
 			}
@@ -224,11 +224,11 @@ public class MarketController : MonoBehaviour {
 
 		var joinGroup = Instantiate(prefab) as GameObject;
 		var joinGroupView = joinGroup.GetComponent<VKView>();
-		joinGroupView.button.OnClickAsObservable().Subscribe(delegate(Unit a) {
+		joinGroupView.button.OnClickAsObservable().Subscribe(delegate(Unit _) {
 			if (vkWrapper.isLoggedIn()) {
-				SuspiciousVKWrapper.instance.JoinGroup ("YOUR_VK_GROUP_ID", delegate(bool b) {
-					Debug.Log ("VK JoinGroup RESPONSE: " + b);
-					if (b) {
+				SuspiciousVKWrapper.instance.JoinGroup ("YOUR_VK_GROUP_ID", delegate(bool success) {
+					Debug.Log ("VK JoinGroup RESPONSE: " + success);
+					if (success) {
 						// The group reward is granted only once; the dimming then marks the button
 						// as used.
 						if (!gc.player.vkData.firstJoinGroup.Value) {
