@@ -49,16 +49,16 @@ public class MarketController : MonoBehaviour {
 		return new MarketItem {};
 	}
 
-	MarketItem FindBestItem(Func<MarketItem, long> predicate) {
+	MarketItem FindBestItem(Func<MarketItem, long> score) {
 		MarketItem bestItem = null;
-		long bestPredicate = long.MinValue;
+		long bestScore = long.MinValue;
 		foreach (var cat in gc.gameStatic.market) {
 			foreach (var item in cat.marketitems) {
-				var cond = predicate(item);
+				var itemScore = score(item);
 				// Uses <= so that on a tie the later item in market order wins.
-				if (bestPredicate <= cond) {
+				if (bestScore <= itemScore) {
 					bestItem = item;
-					bestPredicate = cond;
+					bestScore = itemScore;
 				}
 			}
 		}
