@@ -126,9 +126,9 @@ public class MarketController : MonoBehaviour {
 
 			foreach (var cat in gc.gameStatic.market) {
 
-				var catt = MakeCategory(cat);
-				catt.SetParent(panel.content, false);
-				catt.localScale = Vector3.one;
+				var catHeader = MakeCategory(cat);
+				catHeader.SetParent(panel.content, false);
+				catHeader.localScale = Vector3.one;
 
 				foreach (var item in cat.marketitems) {
 					if (item.hidden) continue;
@@ -161,11 +161,11 @@ public class MarketController : MonoBehaviour {
 	}
 
 	void SetupVKInfo(Transform parent) {
-		var btn = Instantiate (Resources.Load ("Prefabs/Market/VKCat")) as GameObject;
-		if (null != btn) {
-			btn.GetComponentInChildren<Text>().text = I18n.Get ("vk_login").Value;
-			btn.transform.SetParent(parent, false);
-			btn.transform.localScale = Vector3.one;
+		var header = Instantiate (Resources.Load ("Prefabs/Market/VKCat")) as GameObject;
+		if (null != header) {
+			header.GetComponentInChildren<Text>().text = I18n.Get ("vk_login").Value;
+			header.transform.SetParent(parent, false);
+			header.transform.localScale = Vector3.one;
 		}
 
 		var vkWrapper = SuspiciousVKWrapper.instance;
@@ -295,11 +295,11 @@ public class MarketController : MonoBehaviour {
 	}
 
 	Transform MakeCategory(MarketCategory cat) {
-		var btn = Instantiate (Resources.Load ("Prefabs/Market/MarketCat")) as GameObject;
-		if (null != btn) {
-			btn.GetComponentInChildren<Text>().text = cat.Name;
+		var header = Instantiate (Resources.Load ("Prefabs/Market/MarketCat")) as GameObject;
+		if (null != header) {
+			header.GetComponentInChildren<Text>().text = cat.Name;
 		}
-		return btn.transform;
+		return header.transform;
 	}
 
 	public void HideMarketNode() {
