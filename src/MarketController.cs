@@ -132,8 +132,7 @@ public class MarketController : MonoBehaviour {
 
 				foreach (var item in cat.marketitems) {
 					if (item.hidden) continue;
-					var market = MakeItem(item);
-					var mr = market.transform;
+					var mr = MakeItem(item).transform;
 					mr.SetParent(panel.content, false);
 					mr.localScale = Vector3.one;
 				}
