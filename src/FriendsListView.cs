@@ -140,8 +140,7 @@ class FriendDataSource : ITableViewDataSource
             return factory(defInfo, cell.gameObject);
         }
 
-        var itemData = data[row];
-        return factory(itemData, cell.gameObject);
+        return factory(data[row], cell.gameObject);
     }
 
 
