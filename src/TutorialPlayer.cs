@@ -440,9 +440,7 @@ public class TutorialPlayer: MonoBehaviour, ICanvasRaycastFilter
 
         if (viewToHit != null)
         {
-            var itemView = viewToHit.GetComponent<ItemView>();
-            var res = RectTransformUtility.RectangleContainsScreenPoint(viewToHit, sp, eventCamera);
-            return !res;
+            return !RectTransformUtility.RectangleContainsScreenPoint(viewToHit, sp, eventCamera);
         }
 
         return blockRayCast;
@@ -451,9 +449,7 @@ public class TutorialPlayer: MonoBehaviour, ICanvasRaycastFilter
     private void ShowArrow(RectTransform view)
     {
         animatedArrow.gameObject.SetActive(true);
-        var col = cam.WorldToScreenPoint(view.position);
-        var pos = new Vector2();
-        pos = RectTransformUtility.WorldToScreenPoint(cam, view.position);
+        var pos = RectTransformUtility.WorldToScreenPoint(cam, view.position);
 
         // The screen point is turned into a fraction of the screen. On a 1080x1920 screen, (540,
         // 960) gives (0.5, 0.5). Equal min and max anchors pin the arrow there.
