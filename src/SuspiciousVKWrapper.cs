@@ -346,9 +346,9 @@ public class SuspiciousVKWrapper : MonoBehaviour
     
     private IEnumerator InviteFriendToGameCo (FriendInfo friend, Action<bool> callback)
     {
-        var friends = gameController.player.vkData.invitedFriends;
+        var invitedFriends = gameController.player.vkData.invitedFriends;
         // Friends already in invitedFriends are skipped without a native call and answered false.
-        var alreadyInvited = friends.Any (id => id == friend.id);
+        var alreadyInvited = invitedFriends.Any (id => id == friend.id);
         if (!alreadyInvited) {
             inviteFriendResponse = null;
             tokenActivityClass.CallStatic ("InviteFriend", new object[]{ friend.id });
@@ -359,10 +359,10 @@ public class SuspiciousVKWrapper : MonoBehaviour
                 Debug.LogError (inviteFriendResponse);
                 callback (false);
             } else {
-                friends.Add (friend.id);
+                invitedFriends.Add (friend.id);
                 // invitedFriendsCount is capped at 5 (7 invites give 5). totalFriendsInvitedCount
                 // keeps counting.
-                gameController.player.vkData.invitedFriendsCount.Value = Mathf.Min (friends.Count, 5);
+                gameController.player.vkData.invitedFriendsCount.Value = Mathf.Min (invitedFriends.Count, 5);
                 gameController.player.vkData.totalFriendsInvitedCount.Value++;
                 callback (true);
             }
