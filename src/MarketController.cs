@@ -49,16 +49,16 @@ public class MarketController : MonoBehaviour {
 		return new MarketItem {};
 	}
 
-	MarketItem FindBestItem(Func<MarketItem, long> predicate) {
+	MarketItem FindBestItem(Func<MarketItem, long> score) {
 		MarketItem bestItem = null;
-		long bestPredicate = long.MinValue;
+		long bestScore = long.MinValue;
 		foreach (var cat in gc.gameStatic.market) {
 			foreach (var item in cat.marketitems) {
-				var cond = predicate(item);
+				var itemScore = score(item);
 				// Uses <= so that on a tie the later item in market order wins.
-				if (bestPredicate <= cond) {
+				if (bestScore <= itemScore) {
 					bestItem = item;
-					bestPredicate = cond;
+					bestScore = itemScore;
 				}
 			}
 		}
@@ -83,7 +83,7 @@ public class MarketController : MonoBehaviour {
 			if (playerLevelConnection != null) {
 				playerLevelConnection.Dispose();
 			}
-			playerLevelConnection = p.level.Subscribe(delegate(int l) {
+			playerLevelConnection = p.level.Subscribe(delegate(int level) {
 				needRecalculateIncome.OnNext(Unit.Default);
 			});
 		});
@@ -126,14 +126,13 @@ public class MarketController : MonoBehaviour {
 
 			foreach (var cat in gc.gameStatic.market) {
 
-				var catt = MakeCategory(cat);
-				catt.SetParent(panel.content, false);
-				catt.localScale = Vector3.one;
+				var catHeader = MakeCategory(cat);
+				catHeader.SetParent(panel.content, false);
+				catHeader.localScale = Vector3.one;
 
 				foreach (var item in cat.marketitems) {
 					if (item.hidden) continue;
-					var market = MakeItem(item);
-					var mr = market.transform;
+					var mr = MakeItem(item).transform;
 					mr.SetParent(panel.content, false);
 					mr.localScale = Vector3.one;
 				}
@@ -161,24 +160,24 @@ public class MarketController : MonoBehaviour {
 	}
 
 	void SetupVKInfo(Transform parent) {
-		var btn = Instantiate (Resources.Load ("Prefabs/Market/VKCat")) as GameObject;
-		if (null != btn) {
-			btn.GetComponentInChildren<Text>().text = I18n.Get ("vk_login").Value;
-			btn.transform.SetParent(parent, false);
-			btn.transform.localScale = Vector3.one;
+		var header = Instantiate (Resources.Load ("Prefabs/Market/VKCat")) as GameObject;
+		if (null != header) {
+			header.GetComponentInChildren<Text>().text = I18n.Get ("vk_login").Value;
+			header.transform.SetParent(parent, false);
+			header.transform.localScale = Vector3.one;
 		}
 
-		var vk_info = SuspiciousVKWrapper.instance;
+		var vkWrapper = SuspiciousVKWrapper.instance;
 
 		var prefab = Resources.Load("Prefabs/Market/VKView");
 
 		var login = Instantiate(prefab) as GameObject;
 		var loginView = login.GetComponent<VKView>();
-		loginView.button.OnClickAsObservable().Subscribe(delegate(Unit a) {
-			if (!vk_info.isLoggedIn()) {
+		loginView.button.OnClickAsObservable().Subscribe(delegate(Unit _) {
+			if (!vkWrapper.isLoggedIn()) {
 				if (Application.internetReachability != NetworkReachability.NotReachable) {
-					vk_info.LogIn(delegate(bool b) {
-						if (b) {
+					vkWrapper.LogIn(delegate(bool success) {
+						if (success) {
 							// The login reward of 50 is granted only on the first successful
 							// login, guarded by the firstLogin flag.
 							if (!gc.player.vkData.firstLogin.Value) {
@@ -191,7 +190,7 @@ public class MarketController : MonoBehaviour {
 					gc.ShowWindowNotice(WindowNotice.NoticeType.NotInternet);
 				}
 			} else {
-				vk_info.Logout();
+				vkWrapper.Logout();
 			}
 		});
 		loginView.salaryText.text = "50";
@@ -204,8 +203,8 @@ public class MarketController : MonoBehaviour {
 
 		var inviteFriends = Instantiate(prefab) as GameObject;
 		var inviteFriendsView = inviteFriends.GetComponent<VKView>();
-		inviteFriendsView.button.OnClickAsObservable().Subscribe(delegate(Unit a) {
-			if (vk_info.isLoggedIn()) {
+		inviteFriendsView.button.OnClickAsObservable().Subscribe(delegate(Unit _) {
+			if (vkWrapper.isLoggedIn()) {
 				GameController.instance.ShowFriendsWindow ();
 			}
 		});
@@ -224,11 +223,11 @@ public class MarketController : MonoBehaviour {
 
 		var joinGroup = Instantiate(prefab) as GameObject;
 		var joinGroupView = joinGroup.GetComponent<VKView>();
-		joinGroupView.button.OnClickAsObservable().Subscribe(delegate(Unit a) {
-			if (vk_info.isLoggedIn()) {
-				SuspiciousVKWrapper.instance.JoinGroup ("YOUR_VK_GROUP_ID", delegate(bool b) {
-					Debug.Log ("VK JoinGroup RESPONSE: " + b);
-					if (b) {
+		joinGroupView.button.OnClickAsObservable().Subscribe(delegate(Unit _) {
+			if (vkWrapper.isLoggedIn()) {
+				SuspiciousVKWrapper.instance.JoinGroup ("YOUR_VK_GROUP_ID", delegate(bool success) {
+					Debug.Log ("VK JoinGroup RESPONSE: " + success);
+					if (success) {
 						// The group reward is granted only once; the dimming then marks the button
 						// as used.
 						if (!gc.player.vkData.firstJoinGroup.Value) {
@@ -257,13 +256,13 @@ public class MarketController : MonoBehaviour {
 			gc.player.vkData.vkProfileInfo = new ReactiveProperty<VKProfileInfo>();
 		}
 
-		if (vk_info.LoggedIn.Value && gc.player.vkData.vkProfileInfo.Value == null) {
-			vk_info.GetProfileInfo();
+		if (vkWrapper.LoggedIn.Value && gc.player.vkData.vkProfileInfo.Value == null) {
+			vkWrapper.GetProfileInfo();
 		}
 
 		// Re-renders the login, invite and join rows whenever the login state or profile info
 		// changes.
-		Observable.CombineLatest(vk_info.LoggedIn, gc.player.vkData.vkProfileInfo, (bool loggedIn, VKProfileInfo info) => new { loggedIn, info }).Subscribe(obj => {
+		Observable.CombineLatest(vkWrapper.LoggedIn, gc.player.vkData.vkProfileInfo, (bool loggedIn, VKProfileInfo info) => new { loggedIn, info }).Subscribe(obj => {
 			inviteFriendsView.dimming.gameObject.SetActive(!obj.loggedIn);
 			joinGroupView.dimming.gameObject.SetActive(!obj.loggedIn || (obj.loggedIn && gc.player.vkData.firstJoinGroup.Value));
 			if (obj.loggedIn) {
@@ -295,11 +294,11 @@ public class MarketController : MonoBehaviour {
 	}
 
 	Transform MakeCategory(MarketCategory cat) {
-		var btn = Instantiate (Resources.Load ("Prefabs/Market/MarketCat")) as GameObject;
-		if (null != btn) {
-			btn.GetComponentInChildren<Text>().text = cat.Name;
+		var header = Instantiate (Resources.Load ("Prefabs/Market/MarketCat")) as GameObject;
+		if (null != header) {
+			header.GetComponentInChildren<Text>().text = cat.Name;
 		}
-		return btn.transform;
+		return header.transform;
 	}
 
 	public void HideMarketNode() {
