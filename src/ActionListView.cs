@@ -73,7 +73,7 @@ public class ActionListView : MonoBehaviour
 
             // Assigned inside the click handler, so each click on a bought but undelivered item
             // adds another delivery subscription to the cell's collector.
-            IDisposable connect0 = Disposable.Empty;
+            IDisposable clickDeliveryConnection = Disposable.Empty;
             view.connections.add = view.clicked.Subscribe(_ =>
                 {
                     // A tap on an owned item selects it instead of asking to buy it again.
@@ -85,7 +85,7 @@ public class ActionListView : MonoBehaviour
                         {
                             if (_controller.boughtItem(op.id).Value)
                             {
-                                connect0 = _controller.player.items[op.id].remainingTime
+                                clickDeliveryConnection = _controller.player.items[op.id].remainingTime
                                     .CombineLatest(_controller.boughtItem(op.id), _controller.ownedItem(op.id),
                                         (secondsLeft, bought, owned) => new
                                         {
@@ -103,10 +103,10 @@ public class ActionListView : MonoBehaviour
                                         {
                                             // Owned means delivery is finished, so the countdown
                                             // subscription stops itself here.
-                                            connect0.Dispose();
+                                            clickDeliveryConnection.Dispose();
                                         }
                                     });
-                                view.connections.add = connect0;
+                                view.connections.add = clickDeliveryConnection;
                             }
                         }
                     }
@@ -126,7 +126,7 @@ public class ActionListView : MonoBehaviour
 
             // The lambda below captures this variable, so it sees the subscription assigned after
             // CombineLatest returns.
-            IDisposable connect1 = Disposable.Empty;
+            IDisposable deliveryConnection = Disposable.Empty;
 
             if (op.isItem)
             {
@@ -148,7 +148,7 @@ public class ActionListView : MonoBehaviour
                         }
                         else
                         {
-                            connect1 = itemdata.remainingTime.CombineLatest(itemdata.bought, itemdata.delivered,
+                            deliveryConnection = itemdata.remainingTime.CombineLatest(itemdata.bought, itemdata.delivered,
                                 (secondsLeft, bought, owned) => new
                                 {
                                     secondsLeft,
@@ -168,12 +168,12 @@ public class ActionListView : MonoBehaviour
                                     }
                                     else if (obj1.owned)
                                     {
-                                        connect1.Dispose();
+                                        deliveryConnection.Dispose();
                                     }
                                     view.speedUpText.text = ItemData.CalculatePrice(obj1.secondsLeft).ToString();
                                 });
                         }
-                        view.connections.add = connect1;
+                        view.connections.add = deliveryConnection;
                     }
                 }
 
