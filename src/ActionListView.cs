@@ -93,13 +93,13 @@ public class ActionListView : MonoBehaviour
                                             bought,
                                             owned
                                         })
-                                    .Subscribe(obj1 =>
+                                    .Subscribe(delivery =>
                                     {
-                                        if (obj1.bought && !obj1.owned)
+                                        if (delivery.bought && !delivery.owned)
                                         {
-                                            view.OnDelivering(obj1.secondsLeft, op);
+                                            view.OnDelivering(delivery.secondsLeft, op);
                                         }
-                                        else if (obj1.owned)
+                                        else if (delivery.owned)
                                         {
                                             // Owned means delivery is finished, so the countdown
                                             // subscription stops itself here.
@@ -155,22 +155,22 @@ public class ActionListView : MonoBehaviour
                                     bought,
                                     owned
                                 })
-                                .Subscribe(obj1 =>
+                                .Subscribe(delivery =>
                                 {
                                     // These early returns make the rest of the callback reachable
                                     // only while bought and not delivered, so the speed-up price
                                     // refreshes only during delivery.
-                                    if (!obj1.bought) return;
-                                    if (obj1.owned) return;
-                                    if (obj1.bought && !obj1.owned)
+                                    if (!delivery.bought) return;
+                                    if (delivery.owned) return;
+                                    if (delivery.bought && !delivery.owned)
                                     {
-                                        view.OnDelivering(obj1.secondsLeft, op);
+                                        view.OnDelivering(delivery.secondsLeft, op);
                                     }
-                                    else if (obj1.owned)
+                                    else if (delivery.owned)
                                     {
                                         deliveryConnection.Dispose();
                                     }
-                                    view.speedUpText.text = ItemData.CalculatePrice(obj1.secondsLeft).ToString();
+                                    view.speedUpText.text = ItemData.CalculatePrice(delivery.secondsLeft).ToString();
                                 });
                         }
                         view.connections.add = deliveryConnection;
