@@ -91,21 +91,21 @@ public class ItemView : ActionViewBase
 
 			if (op.incomePassive > 0) {
 				salaryNode.SetActive (true);
-				string timeR = Utils.GetNumberRepresentation (op.incomePassive, 3, 3) + " P / ";
+				string salary = Utils.GetNumberRepresentation (op.incomePassive, 3, 3) + " P / ";
 				switch (op.incomePassiveTimeInterval) {
 				// Intervals of 7 and 31 get week and month labels; any other value is shown per
 				// step.
 				case 7:
-					timeR += I18n.Get ("w").Value;
+					salary += I18n.Get ("w").Value;
 					break;
 				case 31:
-					timeR += I18n.Get ("m").Value;
+					salary += I18n.Get ("m").Value;
 					break;
 				default:
-					timeR += I18n.Get ("step").Value;
+					salary += I18n.Get ("step").Value;
 					break;
 				}
-				salaryText.text = timeR;
+				salaryText.text = salary;
 			} else {
 				salaryNode.SetActive (false);
 			}
