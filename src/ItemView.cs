@@ -194,8 +194,7 @@ public class ItemView : ActionViewBase
 
 				// Formats seconds as minutes and seconds, e.g. 125 gives "02:05"; minutes are not
 				// capped at 59.
-				string t = (timeLeft / 60).ToString ("00") + ":" + (timeLeft % 60).ToString ("00");
-				timer.text = t;
+				timer.text = (timeLeft / 60).ToString ("00") + ":" + (timeLeft % 60).ToString ("00");
 			}
 		}
 	}
