@@ -114,11 +114,11 @@ public class ActionView : ActionViewBase
         }
     }
 
-    public override void SetLocked(bool val)
+    public override void SetLocked(bool locked)
     {
-        if (_locked != val)
+        if (_locked != locked)
         {
-            _locked = val;
+            _locked = locked;
             // While dimming, DisableCoroutine applies the new state when it ends.
             if (!wasDisabled) UpdateState();
         }

@@ -153,9 +153,9 @@ public class ItemView : ActionViewBase
 			selectedSoldIcon.gameObject.SetActive (selected && sold);
 		}
 
-		public override void SetLocked (bool val)
+		public override void SetLocked (bool locked)
 		{
-			if (!val && currentState == State.Locked) {
+			if (!locked && currentState == State.Locked) {
 				// Each transition advances exactly one step from its required state, so the order
 				// of the State members must stay Locked, Available, Delivering, Delivered.
 				currentState++;
