@@ -109,7 +109,7 @@ public class SceneController : MonoBehaviour, ICanvasRaycastFilter {
 		// initializer runs only when an instance is created.
 		if (!windowsCached.TryGetValue(name, out obj) || obj == null) {
 
-			var window = (Resources.Load("Prefabs/" + name) ?? Resources.Load("Prefabs/OLD/" + name)) as Object;
+			var window = Resources.Load("Prefabs/" + name) ?? Resources.Load("Prefabs/OLD/" + name);
 			obj = Object.Instantiate( window) as GameObject;
 			
 			windowsCached[name] = obj;
