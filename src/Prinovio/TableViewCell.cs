@@ -23,9 +23,9 @@ namespace Prinovio {
         /// <summary>
         /// Half-open: from is inside, from + count is outside.
         /// </summary>
-        public static bool Contains(this Range range, int num)
+        public static bool Contains(this Range range, int index)
         {
-            return num >= range.from && num < range.from + range.count;
+            return index >= range.from && index < range.from + range.count;
         }
     }
     public class TableViewCell : MonoBehaviour {
