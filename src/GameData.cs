@@ -400,8 +400,7 @@ public static class GameDataUtils {
     }
 
     public static void ForEachCat(Action<ResourceType> action) {
-        var en = Enum.GetValues(typeof(ResourceType)).Cast<ResourceType>();
-        foreach (var val in en) {
+        foreach (var val in Enum.GetValues(typeof(ResourceType)).Cast<ResourceType>()) {
             action(val);
         }
     }
