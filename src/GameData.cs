@@ -320,18 +320,18 @@ public static class GameDataUtils {
 
         var levelDict = data.levelRestricted;
         var reqDict = data.reqInfos;
-        var arrays = new List<SubCategory>();
-        arrays.AddRange(data.healthCat.subcategories);
-        arrays.AddRange(data.joyCat.subcategories);
-        arrays.AddRange(data.knowledgeCat.subcategories);
-        arrays.AddRange(data.businessCat.subcategories);
-        arrays.AddRange(data.moneyCat.subcategories);
-        arrays.AddRange(data.gadgets.subcategories);
-        arrays.AddRange(data.clothes.subcategories);
-        arrays.AddRange(data.girls.subcategories);
-        arrays.AddRange(data.vehicles.subcategories);
-        arrays.AddRange(data.premiumShop.subcategories);
-        foreach (var subcategory in arrays) {
+        var subcategories = new List<SubCategory>();
+        subcategories.AddRange(data.healthCat.subcategories);
+        subcategories.AddRange(data.joyCat.subcategories);
+        subcategories.AddRange(data.knowledgeCat.subcategories);
+        subcategories.AddRange(data.businessCat.subcategories);
+        subcategories.AddRange(data.moneyCat.subcategories);
+        subcategories.AddRange(data.gadgets.subcategories);
+        subcategories.AddRange(data.clothes.subcategories);
+        subcategories.AddRange(data.girls.subcategories);
+        subcategories.AddRange(data.vehicles.subcategories);
+        subcategories.AddRange(data.premiumShop.subcategories);
+        foreach (var subcategory in subcategories) {
             foreach (var op in subcategory.operations) {
                 // Operations with levelReq zero or less are never listed as level-restricted.
                 if (op.levelReq > 0) {
