@@ -73,7 +73,7 @@ public class ActionListView : MonoBehaviour
 
             // Assigned inside the click handler, so each click on a bought but undelivered item
             // adds another delivery subscription to the cell's collector.
-            IDisposable connect0 = Disposable.Empty;
+            IDisposable clickDeliveryConnection = Disposable.Empty;
             view.connections.add = view.clicked.Subscribe(_ =>
                 {
                     // A tap on an owned item selects it instead of asking to buy it again.
@@ -85,7 +85,7 @@ public class ActionListView : MonoBehaviour
                         {
                             if (_controller.boughtItem(op.id).Value)
                             {
-                                connect0 = _controller.player.items[op.id].remainingTime
+                                clickDeliveryConnection = _controller.player.items[op.id].remainingTime
                                     .CombineLatest(_controller.boughtItem(op.id), _controller.ownedItem(op.id),
                                         (secondsLeft, bought, owned) => new
                                         {
@@ -93,20 +93,20 @@ public class ActionListView : MonoBehaviour
                                             bought,
                                             owned
                                         })
-                                    .Subscribe(obj1 =>
+                                    .Subscribe(delivery =>
                                     {
-                                        if (obj1.bought && !obj1.owned)
+                                        if (delivery.bought && !delivery.owned)
                                         {
-                                            view.OnDelivering(obj1.secondsLeft, op);
+                                            view.OnDelivering(delivery.secondsLeft, op);
                                         }
-                                        else if (obj1.owned)
+                                        else if (delivery.owned)
                                         {
                                             // Owned means delivery is finished, so the countdown
                                             // subscription stops itself here.
-                                            connect0.Dispose();
+                                            clickDeliveryConnection.Dispose();
                                         }
                                     });
-                                view.connections.add = connect0;
+                                view.connections.add = clickDeliveryConnection;
                             }
                         }
                     }
@@ -126,7 +126,7 @@ public class ActionListView : MonoBehaviour
 
             // The lambda below captures this variable, so it sees the subscription assigned after
             // CombineLatest returns.
-            IDisposable connect1 = Disposable.Empty;
+            IDisposable deliveryConnection = Disposable.Empty;
 
             if (op.isItem)
             {
@@ -148,32 +148,32 @@ public class ActionListView : MonoBehaviour
                         }
                         else
                         {
-                            connect1 = itemdata.remainingTime.CombineLatest(itemdata.bought, itemdata.delivered,
+                            deliveryConnection = itemdata.remainingTime.CombineLatest(itemdata.bought, itemdata.delivered,
                                 (secondsLeft, bought, owned) => new
                                 {
                                     secondsLeft,
                                     bought,
                                     owned
                                 })
-                                .Subscribe(obj1 =>
+                                .Subscribe(delivery =>
                                 {
                                     // These early returns make the rest of the callback reachable
                                     // only while bought and not delivered, so the speed-up price
                                     // refreshes only during delivery.
-                                    if (!obj1.bought) return;
-                                    if (obj1.owned) return;
-                                    if (obj1.bought && !obj1.owned)
+                                    if (!delivery.bought) return;
+                                    if (delivery.owned) return;
+                                    if (delivery.bought && !delivery.owned)
                                     {
-                                        view.OnDelivering(obj1.secondsLeft, op);
+                                        view.OnDelivering(delivery.secondsLeft, op);
                                     }
-                                    else if (obj1.owned)
+                                    else if (delivery.owned)
                                     {
-                                        connect1.Dispose();
+                                        deliveryConnection.Dispose();
                                     }
-                                    view.speedUpText.text = ItemData.CalculatePrice(obj1.secondsLeft).ToString();
+                                    view.speedUpText.text = ItemData.CalculatePrice(delivery.secondsLeft).ToString();
                                 });
                         }
-                        view.connections.add = connect1;
+                        view.connections.add = deliveryConnection;
                     }
                 }
 

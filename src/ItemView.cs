@@ -91,21 +91,21 @@ public class ItemView : ActionViewBase
 
 			if (op.incomePassive > 0) {
 				salaryNode.SetActive (true);
-				string timeR = Utils.GetNumberRepresentation (op.incomePassive, 3, 3) + " P / ";
+				string salary = Utils.GetNumberRepresentation (op.incomePassive, 3, 3) + " P / ";
 				switch (op.incomePassiveTimeInterval) {
 				// Intervals of 7 and 31 get week and month labels; any other value is shown per
 				// step.
 				case 7:
-					timeR += I18n.Get ("w").Value;
+					salary += I18n.Get ("w").Value;
 					break;
 				case 31:
-					timeR += I18n.Get ("m").Value;
+					salary += I18n.Get ("m").Value;
 					break;
 				default:
-					timeR += I18n.Get ("step").Value;
+					salary += I18n.Get ("step").Value;
 					break;
 				}
-				salaryText.text = timeR;
+				salaryText.text = salary;
 			} else {
 				salaryNode.SetActive (false);
 			}
@@ -153,9 +153,9 @@ public class ItemView : ActionViewBase
 			selectedSoldIcon.gameObject.SetActive (selected && sold);
 		}
 
-		public override void SetLocked (bool val)
+		public override void SetLocked (bool locked)
 		{
-			if (!val && currentState == State.Locked) {
+			if (!locked && currentState == State.Locked) {
 				// Each transition advances exactly one step from its required state, so the order
 				// of the State members must stay Locked, Available, Delivering, Delivered.
 				currentState++;
@@ -194,8 +194,7 @@ public class ItemView : ActionViewBase
 
 				// Formats seconds as minutes and seconds, e.g. 125 gives "02:05"; minutes are not
 				// capped at 59.
-				string t = (timeLeft / 60).ToString ("00") + ":" + (timeLeft % 60).ToString ("00");
-				timer.text = t;
+				timer.text = (timeLeft / 60).ToString ("00") + ":" + (timeLeft % 60).ToString ("00");
 			}
 		}
 	}
