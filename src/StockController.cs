@@ -75,7 +75,7 @@ public class StockController {
         Observable.TimerFrame(5).Subscribe(_ => 
             stockEvent.OnNext(Tuple.Create(StockEvent.StockStarted, buf)));
 
-        gc.player.stockTimer.Value = DateTime.Now.AddHours(3);
+        gc.player.stockTimer.Value = DateTime.Now.AddHours(stockTimeInHours);
         gc.player.stockActive.Value = true;
     }
 
