@@ -26,9 +26,9 @@ public class StockController {
         gc.player.stockActive.CombineLatest(gc.player.stockFirstRun, gc.player.stockTimer, gc.player.stockCurrent, gc.player.stockPurchased, 
         (a, b, c, d, e) => {
             return Tuple.Create(a, b, c, d, e);
-        }).Subscribe(obj => {
+        }).Subscribe(stockData => {
             Debug.Log(string.Format("STOCK DATA: active {0} first {1} timer {2}, currentStock {3} purchased {4} ", 
-                obj.Item1, obj.Item2, obj.Item3, obj.Item4, obj.Item5));
+                stockData.Item1, stockData.Item2, stockData.Item3, stockData.Item4, stockData.Item5));
         });
     }
 
@@ -54,7 +54,7 @@ public class StockController {
         gc.playerConnections.add = 
             Observable
             .EveryUpdate()
-            .Where(l => DateTime.Now > gc.player.stockTimer.Value)
+            .Where(_ => DateTime.Now > gc.player.stockTimer.Value)
             .Subscribe(_ => {
                 if (gc.player.stockActive.Value) {
                     StockDayIsOver();
@@ -71,9 +71,9 @@ public class StockController {
         
         // The index is copied so the delayed event reports the offer that was started, even if
         // stockCurrent changes within five frames.
-        var buf = gc.player.stockCurrent.Value;
+        var stockIndex = gc.player.stockCurrent.Value;
         Observable.TimerFrame(5).Subscribe(_ => 
-            stockEvent.OnNext(Tuple.Create(StockEvent.StockStarted, buf)));
+            stockEvent.OnNext(Tuple.Create(StockEvent.StockStarted, stockIndex)));
 
         gc.player.stockTimer.Value = DateTime.Now.AddHours(stockTimeInHours);
         gc.player.stockActive.Value = true;
