@@ -76,19 +76,19 @@ public class RestrictionWindow : MonoBehaviour
 		}
 		
 
-		bool s = info.softMoney > 0;
-		bool h = info.hardMoney > 0;
+		bool needSoft = info.softMoney > 0;
+		bool needHard = info.hardMoney > 0;
 		// Clears the thresholds from an earlier Setup so only the current requirement can react.
 		shopConnections.DisconnectAll();
-		if (h || s) {
+		if (needHard || needSoft) {
 			moneyNode.SetActive(true);
 			moneyStripe.SetActive(true);
 			lastStripe = moneyStripe;
 			// When both currencies are required, the soft amount is the one shown.
 			moneyText.text = Utils.GetNumberRepresentation(info.softMoney > 0 ? info.softMoney : info.hardMoney, 3, 3);
 
-			imageSoft.SetActive(s);
-			imageHard.SetActive(h);
+			imageSoft.SetActive(needSoft);
+			imageHard.SetActive(needHard);
 
 			shopNode.gameObject.SetActive(true);
 
@@ -97,7 +97,7 @@ public class RestrictionWindow : MonoBehaviour
 				Destroy(shopView.gameObject);
 				shopView = null;
 			}
-			if (s) {
+			if (needSoft) {
 				// Target is balance plus shortfall, e.g. 300 held and 200 missing fires at 500.
 				var needTotal = gc.player.money.Value + info.softMoney;
 				shopConnections.add = gc.player.money.Subscribe(val => {
