@@ -10,10 +10,10 @@ public class WindowDelivery : MonoBehaviour
     public void Setup(Operation op)
     {
         // Girls use a different suffix key; every other category uses the item suffix.
-        string nameKey = op.catType == ResourceType.Girls ? "delivery_girl" : "delivery_item";
-        string name = I18n.Get(nameKey).Value;
+        string suffixKey = op.catType == ResourceType.Girls ? "delivery_girl" : "delivery_item";
+        string suffix = I18n.Get(suffixKey).Value;
         // Joined with no separator, so any spacing has to come from the localized text.
-        nameField.text = op.Name + name;
+        nameField.text = op.Name + suffix;
         icon.sprite = ActionViewBase.FindIcon(op.icon);
         // Shown at 1.5 times native size, so a 64×64 sprite becomes 96×96.
         icon.rectTransform.sizeDelta = icon.sprite.rect.size * 1.5f;
