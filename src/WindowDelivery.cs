@@ -26,7 +26,6 @@ public class WindowDelivery : MonoBehaviour
 
     public void OnClickOk()
     {
-        PopupWindow popup = GetComponent<PopupWindow>();
-        popup.Close();
+        GetComponent<PopupWindow>().Close();
     }
 }
