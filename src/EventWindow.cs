@@ -21,8 +21,7 @@ public class EventWindow : MonoBehaviour
     {
         GetComponent<PopupWindow>().shownEvent.Subscribe(_ =>
         {
-            var source = GetComponent<AudioSource>();
-            source.Play();
+            GetComponent<AudioSource>().Play();
         });
     }
 
