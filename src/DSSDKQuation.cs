@@ -11,10 +11,10 @@ public class DSSDKQuation : MonoBehaviour
 	public Button later;
 	private void Awake()
 	{
-		later.onClick.AddListener(new UnityEngine.Events.UnityAction(() =>
+		later.onClick.AddListener(() =>
 		{
 			Close();
-		}));
+		});
 		// Set only in Awake, so a later language switch won't refresh these labels.
 		yesText.text = I18n.Get("dssdkYes").Value;
 		laterText.text = I18n.Get("dssdkLater").Value;
