@@ -24,6 +24,6 @@ public class DSSDKQuation : MonoBehaviour
 	public void Close()
 	{
 		// Only deactivates; reactivating won't rerun Awake.
-		base.gameObject.SetActive(false);
+		gameObject.SetActive(false);
 	}
 }
