@@ -18,28 +18,28 @@ public class ReactiveToggleGroup : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 		for (int i = 0; i < buttons.Count; i++) {
-			var b = buttons[i];
+			var toggle = buttons[i];
 
 			// The for variable is shared by all lambdas; this copy gives each its own index.
-			int ii = i;
+			int index = i;
 			// Only turning on is reported; off values from the group's own loop below are ignored.
-			b.selected.Subscribe(s => {
+			toggle.selected.Subscribe(s => {
 					if (s) {
-					currentSelected.Value = b;
-					indexSelected.Value = ii;
+					currentSelected.Value = toggle;
+					indexSelected.Value = index;
 				} 
 			});
 		}
 
 		// Turning the chosen toggle on and every other off keeps exactly one selected.
-		currentSelected.Subscribe(newB => {
-			foreach (var b in buttons)
+		currentSelected.Subscribe(selectedToggle => {
+			foreach (var toggle in buttons)
 			{
-				var sel = ReferenceEquals(b, newB);
-			 	b.selected.Value = sel;
+				var sel = ReferenceEquals(toggle, selectedToggle);
+			 	toggle.selected.Value = sel;
 				if (!allowDeselect){			
 					// The selected toggle is made unclickable so it cannot be switched off.
-					b.GetComponent<Toggle>().interactable = !sel;
+					toggle.GetComponent<Toggle>().interactable = !sel;
 				}
 			}
 		});
