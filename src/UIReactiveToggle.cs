@@ -6,17 +6,17 @@ public class UIReactiveToggle : ReactiveToggle {
 
 	void Awake()
 	{
-		var t = this.gameObject.GetComponent<Toggle>();
-		if(t)
+		var toggle = this.gameObject.GetComponent<Toggle>();
+		if(toggle)
 		{
-			selected.Value = t.isOn;
-			t.onValueChanged.AsObservable().Subscribe(s => {
+			selected.Value = toggle.isOn;
+			toggle.onValueChanged.AsObservable().Subscribe(s => {
 				selected.Value = s;
 			});
 
 			// No endless echo: Toggle and ReactiveProperty each notify only on an actual change.
 			selected.Subscribe(s => {
-				t.isOn = s;
+				toggle.isOn = s;
 			});		
 		}
 	}
