@@ -105,9 +105,9 @@ public class StudentView : MonoBehaviour {
         Good=2,
     }
 
-    public void ShowActionParticles(ResourceType r) {
+    public void ShowActionParticles(ResourceType resource) {
         Material mat = null;
-        if (!particlesMaterials.TryGetValue(r, out mat)) {
+        if (!particlesMaterials.TryGetValue(resource, out mat)) {
             return;
         }
 
