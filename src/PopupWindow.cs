@@ -43,8 +43,8 @@ public class PopupWindow : MonoBehaviour
 		if (forbidClosing) {
 			return;
 		}
-		var s = scene != null ? scene : GameController.instance.scene;
-		s.CloseWindow(this);
+		var sceneController = scene != null ? scene : GameController.instance.scene;
+		sceneController.CloseWindow(this);
 	}
 
 	void Animate(float from, float to, float duration)
