@@ -25,11 +25,11 @@ public class EnoughMoneyNotificator : MonoBehaviour
 		}
 		if (animator == null)
 		{
-			var obj = Instantiate(notifyPrefab);
-			animator = obj.GetComponent<Animator>();
-			obj.GetComponent<RectTransform>().SetParent(transform);
+			var notice = Instantiate(notifyPrefab);
+			animator = notice.GetComponent<Animator>();
+			notice.GetComponent<RectTransform>().SetParent(transform);
 			// The notice is parented to this object and offset 50 units to the left.
-			RectTransformUtils.SetPos(obj.GetComponent<RectTransform>(), new Vector2(-50f, 0f));
+			RectTransformUtils.SetPos(notice.GetComponent<RectTransform>(), new Vector2(-50f, 0f));
 		}
 
 		animator.SetTrigger("enough");
