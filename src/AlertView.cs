@@ -58,11 +58,11 @@ public class AlertView : MonoBehaviour {
 		}
 		// The money animator is created lazily under this transform, at position zero.
 		if (moneyAnimator == null) {
-			var gObj = Instantiate(moneyPrefab);
-			var rect = gObj.GetComponent<RectTransform>();
+			var moneySign = Instantiate(moneyPrefab);
+			var rect = moneySign.GetComponent<RectTransform>();
 			rect.SetParent(GetComponent<RectTransform>(), false);
 			rect.SetPos(new Vector2(0, 0));
-			moneyAnimator = gObj.GetComponent<Animator>();
+			moneyAnimator = moneySign.GetComponent<Animator>();
 		}
 		if (!moneyAnimator.gameObject.activeInHierarchy) {
 			moneyAnimator.gameObject.SetActive(true);
